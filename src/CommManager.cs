@@ -12,8 +12,8 @@ using System.IO;
 public class CommManager : MonoBehaviour {
 
     [HideInInspector]
-    private static byte[] prevOutputLevelsLeft = new byte[(int)MaestroDevices.eLimits.MaxNumOutputs]; //Storing as answer user's input from 0 to 255 just to save memory.
-    private static byte[] prevOutputLevelsRight = new byte[(int)MaestroDevices.eLimits.MaxNumOutputs];
+    private static byte[] prevOutputLevelsLeft = new byte[(int)StaticVars.cMaxNumOutputs]; //Storing as answer user's input from 0 to 255 just to save memory.
+    private static byte[] prevOutputLevelsRight = new byte[(int)StaticVars.cMaxNumOutputs];
 
     private static CommManager _instance = null;
     
@@ -202,7 +202,7 @@ public class CommManager : MonoBehaviour {
                 //Also doing that for EACH MEMORY no to mess up things when playing around with them.
                 for (int m = 0; m < 4; m++)
                 {
-                    for (int ch = 0; ch < (int)MaestroDevices.eLimits.MaxNumInputs; ch++)
+                    for (int ch = 0; ch < (int)StaticVars.cMaxNumInputs; ch++)
                     {
                         MemoriesModifier.memories[m].inputChannelMemories[ch].inputGain = currentDevice.default_ads_gain_input;
                     }
@@ -493,13 +493,13 @@ public class CommManager : MonoBehaviour {
         {
             switch (_rxData[0])
             {
-                case (byte)(ControlFlag.CMD_MCU_RECEIVED_SUCCESS):
+                case (byte)(StaticVars.CMD_MCU_RECEIVED_SUCCESS):
                     Debug.Log("CMD_MCU_RECEIVED_SUCCESS");
                     wasLastCmdReceivedSuccessfully = true;
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     break;
-                case (byte)(ControlFlag.CMD_MCU_RESET_HW_SETTINGS_SUCCESS):
+                case (byte)(StaticVars.CMD_MCU_RESET_HW_SETTINGS_SUCCESS):
                     Debug.Log("CMD_MCU_RESET_HW_SETTINGS_SUCCESS");
                     Persister.instance.setDeviceDefaultValues();
                     //Changing global RTA values as well
@@ -514,15 +514,15 @@ public class CommManager : MonoBehaviour {
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     break;
-                case (byte)(ControlFlag.CMD_MCU_INPUT_GAINS):
+                case (byte)(StaticVars.CMD_MCU_INPUT_GAINS):
                     Debug.Log("CMD_MCU_INPUT_GAINS");
                     break;
-                case (byte)(ControlFlag.CMD_MCU_SEND_PIN):
+                case (byte)(StaticVars.CMD_MCU_SEND_PIN):
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     Debug.Log("CMD_MCU_SEND_PIN");
-                    byte[] dataRxBufferUSB1 = new byte[(int)GeneralParameters.eLen.MaxLenPinPartialRx_USB];
-                    for (int idx = 0; idx < (int)GeneralParameters.eLen.MaxLenPinPartialRx_USB; ++idx)
+                    byte[] dataRxBufferUSB1 = new byte[(int)StaticVars.cMaxPINLength];
+                    for (int idx = 0; idx < (int)StaticVars.cMaxPINLength; ++idx)
                     {
                         if (idx + 1 < _rxData.Count)
                         {
@@ -530,12 +530,12 @@ public class CommManager : MonoBehaviour {
                         }
                     }
                     Persister.instance.hardwarePIN = System.Text.Encoding.ASCII.GetString(dataRxBufferUSB1, 0,
-                                                                             (int)GeneralParameters.eLen.MaxLenPinPartialRx_USB);
+                                                                             (int)StaticVars.cMaxPINLength);
                     Persister.instance.hardwarePIN = Persister.instance.hardwarePIN.Replace("\0", string.Empty); //Removes any missing '\0'.
                     Debug.Log("Rx PIN received.");
                     wasLastCmdReceivedSuccessfully = true;
                     break;
-                case (byte)(ControlFlag.CMD_MCU_SEND_BYTE):
+                case (byte)(StaticVars.CMD_MCU_SEND_ONE_BYTE):
                     rxOneByte = _rxData[1];
                     Debug.Log("Received one byte: " + rxOneByte);
                     wasLastCmdReceivedSuccessfully = true;
@@ -548,7 +548,7 @@ public class CommManager : MonoBehaviour {
                         _runFirmwareAutoUpdate = true;
                     }
                     break;
-                case (byte)(ControlFlag.CMD_MCU_SEND_TWO_BYTES):
+                case (byte)(StaticVars.CMD_MCU_SEND_TWO_BYTES):
                     rxTwoBytes[0] = _rxData[1];
                     rxTwoBytes[1] = _rxData[2];
                     Debug.Log("Received two bytes: " + rxTwoBytes[0] + ", " + rxTwoBytes[1]);
@@ -556,7 +556,7 @@ public class CommManager : MonoBehaviour {
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     break;
-                case (byte)(ControlFlag.CMD_MCU_RETURN_ALL_DATA):
+                case (byte)(StaticVars.CMD_MCU_DATA):
                     if (USB_FTDI.instance.isConnected() && Persister.instance.hardwareIsAlive)
                     {
                         commMainTimeout = 0; //Just to avoid auto-disconnection
@@ -643,7 +643,7 @@ public class CommManager : MonoBehaviour {
                         }
                     }
                     break;
-                case (byte)(ControlFlag.CMD_MCU_SET_PRESETS):
+                case (byte)(StaticVars.CMD_MCU_SEND_CH_NAME):
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     int partialDataLength = _rxData.Count - 2;
@@ -689,7 +689,7 @@ public class CommManager : MonoBehaviour {
                     }
                     wasLastCmdReceivedSuccessfully = true;
                     break;
-                case (byte)(ControlFlag.CMD_MCU_PRESET_NAME_SELECTED):
+                case (byte)(StaticVars.CMD_MCU_SEND_PRESET_NAME):
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     int partialDataLength2 = _rxData.Count - 2;
@@ -717,7 +717,7 @@ public class CommManager : MonoBehaviour {
                     }
                     wasLastCmdReceivedSuccessfully = true;
                     break;
-                case (byte)(ControlFlag.CMD_MCU_FIRMWARE_VERSION):
+                case (byte)(StaticVars.CMD_MCU_SEND_FW_VERSION):
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     int partialDataLength3 = _rxData.Count - 2;
@@ -783,7 +783,7 @@ public class CommManager : MonoBehaviour {
                     }
                     wasLastCmdReceivedSuccessfully = true;
                     break;
-                case (byte)(ControlFlag.CMD_MCU_PRESETS_DATA):
+                case (byte)(StaticVars.CMD_MCU_PRESETS_DATA):
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     Debug.Log("CMD_MCU_PRESETS_DATA");
@@ -913,12 +913,12 @@ public class CommManager : MonoBehaviour {
                     
                     wasLastCmdReceivedSuccessfully = true;
                     break;
-                case (byte)(ControlFlag.CMD_MCU_RECEIVED_UNKNOWN_CMD):
+                case (byte)(StaticVars.CMD_MCU_RECEIVED_UNKNOWN_CMD):
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     Debug.Log("CMD_MCU_RECEIVED_UNKNOWN_CMD");
                     break;
-                case (byte)(ControlFlag.CMD_MCU_LINKING_AND_BYPASSES):
+                case (byte)(StaticVars.CMD_MCU_LINKING_AND_BYPASSES):
                     Debug.Log("CMD_MCU_LINKING_AND_BYPASSES");
                     int idx25 = 1;
                     Persister.instance.txInProgress = false;
@@ -1437,7 +1437,7 @@ public class CommManager : MonoBehaviour {
     static void getChName(byte ch, bool isOutput)
     {
         byte[] data = new byte[3];
-        data[0] = (byte)(ControlFlag.CMD_MCU_NEED_CH_NAME);
+        data[0] = (byte)(StaticVars.GET_APP_CH_NAME);
         data[1] = Convert.ToByte(isOutput);
         data[2] = ch;
         sendDataToHardware(data);
@@ -1446,7 +1446,7 @@ public class CommManager : MonoBehaviour {
     static void getPresetName(byte preset)
     {
         byte[] data = new byte[2];
-        data[0] = (byte)(ControlFlag.CMD_MCU_NEED_PRESET_NAME);
+        data[0] = (byte)(StaticVars.GET_APP_PRESET_NAME);
         data[1] = preset;
         sendDataToHardware(data);
     }
@@ -1461,21 +1461,21 @@ public class CommManager : MonoBehaviour {
     void getFirmwareVersionFromMCU()
     {
         byte[] data = new byte[1];
-        data[0] = (byte)(ControlFlag.CMD_FIRMWARE_VERSION);
+        data[0] = (byte)(StaticVars.GET_APP_FIRMWARE_VERSION);
         sendDataToHardware(data);
     }
 
     static void getChLinkingAndBypassesFromHW()
     {
         byte[] data = new byte[1];
-        data[0] = (byte)(ControlFlag.CMD_LINKING_AND_BYPASSES);
+        data[0] = (byte)(StaticVars.GET_APP_CH_LINKING_BYPASSES);
         sendDataToHardware(data);
     }
 
     static void getEQTypeFromDSPs()
     {
         byte[] data = new byte[1];
-        data[0] = (byte)(ControlFlag.CMD_EQ_TYPE);
+        data[0] = (byte)(StaticVars.GET_APP_EQ_TYPE);
         sendDataToHardware(data);
     }
 

@@ -892,7 +892,7 @@ public class HeaderPanel : MonoBehaviour
         }
         else if (dropdown.captionText.text == JsonController.GetText(TextID.update_device_firmware, "Update device's firmware..."))
         {
-            if(CommManager.currentState != CommManager.CommState.NO_HARDWARE)
+            if(Persister.instance.hardwareIsAlive)
             {
                 showFWBinaryOpenDialog();
             }

@@ -209,7 +209,7 @@ public class Persister : MonoBehaviour {
                     // step.
                     if (_inputChFileIdx == 0 && _outputChFileIdx == 0) {
                         if (_memoryFileIdx < 4) {
-                            MemoriesModifier.sendPresetNumberToHW(_memoryFileIdx);
+                            MemoriesModifier.sendPresetNumberToHW(_memoryFileIdx, false);
                         }
                     }
                     else {
@@ -658,7 +658,7 @@ public class Persister : MonoBehaviour {
                 //FINISHING LOOP: Select 1st Preset
                 case 33: //Select Presen 0
                     MemoriesModifier.currentPreset = 0;
-                    MemoriesModifier.sendPresetNumberToHW(0);
+                    MemoriesModifier.sendPresetNumberToHW(0, false);
 
                     break;
                 case 34: //Recall Preset
@@ -1841,7 +1841,7 @@ public class Persister : MonoBehaviour {
 
     /// <summary>
     /// Builds the 3-byte command 37: the first flag mutes, the second keeps audio muted. It goes
-    /// out as a silent command.
+    /// out without waiting for a reply.
     /// </summary>
     void sendMuteUnmuteAudioToDSP(bool mustMuteAudio, bool mustKeepAudioMuted) {
         uint checkControl1 = System.Convert.ToUInt32(mustMuteAudio);
@@ -1853,6 +1853,6 @@ public class Persister : MonoBehaviour {
             (byte)checkControl2
         };
 
-        CommManager.sendDataToHardware(cmdViewIndex, isSilentCmd: true);
+        CommManager.sendDataToHardware(cmdViewIndex, false);
     }
 }

@@ -1,0 +1,23 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// About panel: the app's name and build date; its button closes it. HeaderPanel's Help menu opens
+/// it with SetActive(true).
+/// </summary>
+public class AboutMenuModifier : MonoBehaviour
+{
+    public Text aboutText;
+    public Button closeBtn;
+
+    void Awake() {
+        closeBtn.onClick.AddListener(() => {
+            gameObject.SetActive(false);
+        });
+    }
+
+    void OnEnable() {
+        // Same date layout as the app files in the update bucket (MM-dd-yyyy HH-mm).
+        aboutText.text = "DSP Control\nBuild date: " + BuildDate.Date().ToString("MM-dd-yyyy HH:mm");
+    }
+}
