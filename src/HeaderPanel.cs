@@ -166,6 +166,7 @@ public class HeaderPanel : MonoBehaviour
 
         loadProductNamesInDropdown();
         updateToolsMenu();
+        Persister.instance.updateMenu = updateToolsMenu;
 
         var itemsHelpList = new List<string>();
         itemsHelpList.Add(JsonController.GetText(TextID.help, "Help"));
