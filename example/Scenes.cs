@@ -64,6 +64,11 @@ public static class Scenes
         var views = Make<ViewSelectorPanel>(null);
         views.channelPref = ChannelPrefab();
         WireMoves(views.inputPanel.delay);
+        foreach (var gain in new[] { views.inputPanel.gain, views.dashboardPanel.inputGain })
+        {
+            gain.inputGainSlider.minValue = StaticVars.cMinInputGain;
+            gain.inputGainSlider.maxValue = StaticVars.cMaxInputGain;
+        }
         var output = views.outputPanel;
         output.eq = EQPanel(output.transform, popup, output.rta);
         WireSumming(output.summing);
@@ -147,6 +152,11 @@ public static class Scenes
         Trigger(s.levelRightSlider.gameObject, EventTriggerType.Drag, s.sliderOutputLevelRightOnDrag);
         Trigger(s.levelLeftSlider.gameObject, EventTriggerType.Move, s.sliderOutputLevelLeftOnMove);
         Trigger(s.levelRightSlider.gameObject, EventTriggerType.Move, s.sliderOutputLevelRightOnMove);
+        foreach (var level in new[] { s.levelStereoSlider, s.levelLeftSlider, s.levelRightSlider })
+        {
+            level.minValue = StaticVars.cMinOutputLevel;
+            level.maxValue = StaticVars.cMaxOutputLevel;
+        }
     }
 
     static void WireMoves(InputDelayModifier d)
@@ -166,6 +176,8 @@ public static class Scenes
         Trigger(c.rightDelaySlider.gameObject, EventTriggerType.Drag, c.sliderDelayRightDrag);
         Trigger(c.crossoverSlider.minSlider.gameObject, EventTriggerType.Move, c.sliderXOverLowMove);
         Trigger(c.crossoverSlider.maxSlider.gameObject, EventTriggerType.Move, c.sliderXOverHighMove);
+        Trigger(c.crossoverSlider.minSlider.gameObject, EventTriggerType.PointerUp, c.sendXOverLowFreqToDSPs);
+        Trigger(c.crossoverSlider.maxSlider.gameObject, EventTriggerType.PointerUp, c.sendXOverHighFreqToDSPs);
     }
 
     // ---- building blocks -----------------------------------------------------------------------

@@ -1254,7 +1254,6 @@ public class CommManager : MonoBehaviour {
                 if (appFileVersion.Length > 1) //If version number is present we found a O/S app!
                 {
                     Debug.Log("checkAppVersion() >> AWSApplicationFile: " + file);
-                    Persister.instance.latestApplication = file;
 
                     month = appFileVersion[1].Split(new[] { "_" }, StringSplitOptions.None)[0].Split(new[] { "-" }, StringSplitOptions.None)[0];
                     day = appFileVersion[1].Split(new[] { "_" }, StringSplitOptions.None)[0].Split(new[] { "-" }, StringSplitOptions.None)[1];
@@ -1267,6 +1266,7 @@ public class CommManager : MonoBehaviour {
                     if (DateTime.Compare(awsAppRelease, localAppRelease) > 0) //comparing the minute spread between creation date and minimum build date
                     {
                         isFWFound = true;
+                        Persister.instance.latestApplication = file;
                         Debug.Log("checkAppVersion() >> Found New App!");
                         genericMessageBox.setLeftBtnDelegate(updateAppNoMessageBox);
                         genericMessageBox.setRightBtnDelegate(updateAppYesMessageBox);

@@ -220,7 +220,7 @@ public class HeaderPanel : MonoBehaviour
 
     private void loadProductNamesInDropdown()
     {
-        ProductDropdown.ClearOptions();
+        ProductDropdown.options.Clear();
         List<string> itemsList = new List<string>();
         for (int i = 0; i < JSONReader.instance.devices.Count; i++)
         {
@@ -940,7 +940,7 @@ public class HeaderPanel : MonoBehaviour
     {
         try
         {
-            string path = binaryPaths[0].Substring(7);
+            string path = binaryPaths[0].Substring(7).Replace("%20", " ");
             Debug.Log("showFWBinaryOpenDialog() >> path: " + path);
 
             using (FileStream fileStream = new FileStream(path, FileMode.Open))

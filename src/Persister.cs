@@ -657,7 +657,6 @@ public class Persister : MonoBehaviour {
                     break;
                 //FINISHING LOOP: Select 1st Preset
                 case 33: //Select Presen 0
-                    MemoriesModifier.currentPreset = 0;
                     MemoriesModifier.sendPresetNumberToHW(0, false);
 
                     break;
