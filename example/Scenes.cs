@@ -24,9 +24,6 @@ public static class Scenes
         var persister = Make<Persister>(null);
         persister.AppBucketName = Environment.GetEnvironmentVariable("APP_BUCKET") ?? "";
         persister.DisableAWSFeatures = Environment.GetEnvironmentVariable("DISABLE_AWS") != null;
-        persister.IdentityPoolId = Environment.GetEnvironmentVariable("IDENTITY_POOL_ID") ?? "";
-        persister.CognitoIdentityRegion = Environment.GetEnvironmentVariable("COGNITO_REGION") ?? "";
-        persister.S3Region = Environment.GetEnvironmentVariable("S3_REGION") ?? "";
         var roots = new List<Component> { persister };
         roots.Add(Make<CommManager>(null));
         roots.Add(Make<USB_FTDI>(null));
