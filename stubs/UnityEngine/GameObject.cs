@@ -167,16 +167,6 @@ namespace UnityEngine
             Engine.Advance(co);
             return co;
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null) Engine.Finish(routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine co in Engine.coroutines.Where(c => c.owner == this).ToArray()) Engine.Finish(co);
-        }
     }
 
     public class YieldInstruction { }

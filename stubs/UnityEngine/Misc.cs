@@ -81,7 +81,6 @@ namespace UnityEngine
         public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
         public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
         public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
-        public static float Round(float f) { return (float)Math.Round(f); }
     }
 
     public static class Time
@@ -102,8 +101,8 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
-        static readonly HashSet<int> buttons = new HashSet<int>(), buttonsDown = new HashSet<int>(), buttonsUp = new HashSet<int>();
+        static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>();
+        static readonly HashSet<int> buttons = new HashSet<int>();
 
         /// <summary>Host hook: the pointer position in screen pixels.</summary>
         public static Vector3 mousePosition { get; set; }
@@ -111,26 +110,24 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return keys.Contains(key); }
         public static bool GetKey(string name) { return GetKey((KeyCode)Enum.Parse(typeof(KeyCode), name, true)); }
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
         public static bool GetMouseButton(int button) { return buttons.Contains(button); }
-        public static bool GetMouseButtonDown(int button) { return buttonsDown.Contains(button); }
-        public static bool GetMouseButtonUp(int button) { return buttonsUp.Contains(button); }
 
-        /// <summary>Host hook: presses (down = true) or releases a key; the down/up edge lasts until the end of the next frame.</summary>
-        public static void SetKey(KeyCode key, bool down) { Press(keys, keysDown, keysUp, key, down); }
+        /// <summary>Host hook: presses (down = true) or releases a key; the down edge lasts until the end of the next frame.</summary>
+        public static void SetKey(KeyCode key, bool down)
+        {
+            if (down && keys.Add(key)) keysDown.Add(key);
+            if (!down) keys.Remove(key);
+        }
 
         /// <summary>Host hook: presses or releases a mouse button (0 left, 1 right, 2 middle).</summary>
-        public static void SetMouseButton(int button, bool down) { Press(buttons, buttonsDown, buttonsUp, button, down); }
-
-        static void Press<T>(HashSet<T> held, HashSet<T> downs, HashSet<T> ups, T what, bool down)
+        public static void SetMouseButton(int button, bool down)
         {
-            if (down && held.Add(what)) downs.Add(what);
-            if (!down && held.Remove(what)) ups.Add(what);
+            if (down) buttons.Add(button); else buttons.Remove(button);
         }
 
         internal static void ClearEdges()
         {
-            keysDown.Clear(); keysUp.Clear(); buttonsDown.Clear(); buttonsUp.Clear();
+            keysDown.Clear();
         }
 
         internal static void Clear()
@@ -143,14 +140,12 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogWarning(object message) { Console.WriteLine(message); }
         public static void LogError(object message) { Console.WriteLine("ERROR: " + message); }
     }
 
     public static class Application
     {
         public static string dataPath { get { return Environment.GetEnvironmentVariable("DATA_PATH") ?? AppContext.BaseDirectory; } }
-        public static string persistentDataPath { get { return dataPath; } }
         public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
     }
 
@@ -161,9 +156,6 @@ namespace UnityEngine
         public static bool HasKey(string key) { return prefs.ContainsKey(key); }
         public static string GetString(string key, string defaultValue = "") { return prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
         public static void SetString(string key, string value) { prefs[key] = value; }
-        public static int GetInt(string key, int defaultValue = 0) { return prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-        public static void SetInt(string key, int value) { prefs[key] = value; }
-        public static void DeleteKey(string key) { prefs.Remove(key); }
         public static void DeleteAll() { prefs.Clear(); }
         public static void Save() { }
     }

@@ -43,21 +43,16 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
 
         private float m_MinValue = 0f, m_MaxValue = 1f, m_Value;
-        private bool m_WholeNumbers;
         public RectTransform handleRect;
         public SliderEvent onValueChanged = new SliderEvent();
 
         public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, true); } }
-        public float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value, true); } }
-
-        public void SetValueWithoutNotify(float input) { Set(input, false); }
+        public float value { get { return m_Value; } set { Set(value, true); } }
 
         void Set(float input, bool sendCallback)
         {
             float newValue = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (m_WholeNumbers) newValue = Mathf.Round(newValue);
             if (m_Value == newValue) return;
             m_Value = newValue;
             if (sendCallback) onValueChanged.Invoke(newValue);
@@ -142,9 +137,6 @@ namespace UnityEngine.UI
 
     public abstract class LayoutGroup : UIBehaviour { }
 
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup { }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public class HorizontalLayoutGroup : LayoutGroup { }
 }
