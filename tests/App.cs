@@ -106,6 +106,18 @@ public class App : IDisposable
         return Frames(5);
     }
 
+    // Level2 with a simulated unit (its PIN entered) online and taking changes again (it holds them back for 6 s);
+    // `unit` sets the unit's side before it connects.
+    public static App Online(string model = "DM-810", Action<FTD2XX_NET.DspUnit> unit = null)
+    {
+        var app = new App("DSP_UNIT=" + model);
+        unit?.Invoke(FTD2XX_NET.DspUnit.Current);
+        app.ToLevel2();
+        app.Enter("H/W detected", "1234");
+        return app.Until(() => CommManager.currentState == CommManager.States.CheckCommTimeout && FTD2XX_NET.DspUnit.Current.online)
+                  .Until(() => !BaseChannelModifier.updateInProgress && !CommManager.waitingForReplyFromHW);
+    }
+
     public static Button Button(string name) =>
         UnityEngine.Object.FindObjectsOfType<Button>().First(b => b.name == name);
 

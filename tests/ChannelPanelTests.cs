@@ -13,11 +13,7 @@ public class ChannelPanelTests
 {
     static App Connected()
     {
-        var app = new App("DSP_UNIT=DM-810");
-        app.ToLevel2();
-        app.Enter("H/W detected", "1234");
-        app.Until(() => CommManager.currentState == CommManager.States.CheckCommTimeout && App.Dialog("Please wait") == null);
-        return app.Frames(20);
+        return App.Online().Until(() => App.Dialog("Please wait") == null).Frames(20);
     }
 
     static DspUnit Unit => DspUnit.Current;

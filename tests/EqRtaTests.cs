@@ -13,10 +13,7 @@ public class EqRtaTests
     // app takes changes again (it holds them back for a while after going online and after a channel is chosen).
     static App Online()
     {
-        var app = new App("DSP_UNIT=DM-810");
-        app.ToLevel2();
-        app.Enter("H/W detected", "1234");
-        app.Until(() => CommManager.currentState == CommManager.States.CheckCommTimeout && DspUnit.Current.online);
+        var app = App.Online();
         App.Press(App.Find<ViewSelectorPanel>().outputViewBtn);
         return app.Frames(2).Until(() => !BaseChannelModifier.updateInProgress);
     }

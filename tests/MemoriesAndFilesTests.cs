@@ -28,15 +28,7 @@ public class MemoriesAndFilesTests
     }
 
     // Level2 with the unit online (its PIN entered) once the app takes changes again; `before` plays the unit's side first.
-    static App Online(Action<DspUnit> before = null)
-    {
-        var app = new App("DSP_UNIT=DM-810");
-        before?.Invoke(Unit);
-        app.ToLevel2();
-        app.Enter("H/W detected", "1234");
-        return app.Until(() => CommManager.currentState == CommManager.States.CheckCommTimeout && Unit.online)
-                  .Until(() => !BaseChannelModifier.updateInProgress && !CommManager.waitingForReplyFromHW);
-    }
+    static App Online(Action<DspUnit> before = null) => App.Online(unit: before);
 
     static App Offline() => new App().ToLevel2().Frames(3);
 

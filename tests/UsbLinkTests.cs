@@ -13,11 +13,7 @@ public class UsbLinkTests
     // The unit is attached before Level2 so a test can set what it holds; then the PIN and the data load.
     static App Connect(Action<DspUnit> unit = null, string model = "DM-810")
     {
-        var app = new App("DSP_UNIT=" + model);
-        unit?.Invoke(DspUnit.Current);
-        app.ToLevel2();
-        app.Enter("H/W detected", "1234");
-        return app.Until(() => Online() && !BaseChannelModifier.updateInProgress); // the app holds changes back for 6 s
+        return App.Online(model, unit);
     }
 
     static string Shown(HorizontalLayoutGroup row, int ch) =>
