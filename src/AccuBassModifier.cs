@@ -52,15 +52,8 @@ public class AccuBassModifier : OutputChannelModifier
 
         bypassBtn.image.color = (outputChannel.accubassBypassOn ? StaticVars.UI_BLUE : Color.black);
 
-        if (Persister.instance.accubassLEDStatus[outputChannel.chNumber]) {
-            Texture2D tex = Resources.Load("ledAccuBassActive") as Texture2D;
-            Sprite sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), Vector2.zero);
-            accuBassLED.sprite = sprite;
-        } else {
-            Texture2D tex = Resources.Load("ledAccuBassInactive") as Texture2D;
-            Sprite sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), Vector2.zero);
-            accuBassLED.sprite = sprite;
-        }
+        Texture2D tex = Resources.Load(Persister.instance.accubassLEDStatus[outputChannel.chNumber] ? "ledAccuBassActive" : "ledAccuBassInactive") as Texture2D;
+        accuBassLED.sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), Vector2.zero);
     }
 
     protected override void GetDefaultValues() {
