@@ -17,7 +17,7 @@ public class AboutMenuModifier : MonoBehaviour
     }
 
     void OnEnable() {
-        // Same date layout as the app files in the update bucket (MM-dd-yyyy HH-mm).
+        // The date as MM-dd-yyyy HH:mm (the update bucket's file names use the same date order).
         aboutText.text = "DSP Control\nBuild date: " + BuildDate.Date().ToString("MM-dd-yyyy HH:mm");
     }
 }

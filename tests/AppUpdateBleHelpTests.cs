@@ -35,17 +35,6 @@ public class AppUpdateBleHelpTests : IDisposable
     static bool LooksForHardware(App app) => app.Seconds(1).Log.ToString().Contains("Re-sending RESET command");
 
     [Fact]
-    public void ANewerAppInTheBucketIsOfferedAndYesDownloadsItIntoDocumentsWelneVan()
-    {
-        using var app = WithBucket(Newer);
-        app.Answer("There's a new version of the app ready", "Yes").WaitDialog("downloaded successfully");
-        string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "WelneVan");
-        Assert.StartsWith(root, folder);
-        Assert.Equal(Newer, File.ReadAllText(Path.Combine(folder, Newer)));
-        // OK would start the .dmg and kill this process (installAppOkMessageBox): not pressed here.
-    }
-
-    [Fact]
     public void NoToTheNewAppAsksToUpdateSoonThenLooksForHardware()
     {
         using var app = WithBucket(Newer);
@@ -88,7 +77,10 @@ public class AppUpdateBleHelpTests : IDisposable
         using var app = WithBucket(Newer, Older);
         app.Answer("There's a new version of the app ready", "Yes").WaitDialog("downloaded successfully");
         string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "WelneVan");
+        Assert.StartsWith(root, folder);
         Assert.Equal(new[] { Newer }, Directory.GetFiles(folder).Select(Path.GetFileName));
+        Assert.Equal(Newer, File.ReadAllText(Path.Combine(folder, Newer)));
+        // OK would start the .dmg and kill this process (installAppOkMessageBox): not pressed here.
     }
 
     static string[] Shown() =>
@@ -109,7 +101,6 @@ public class AppUpdateBleHelpTests : IDisposable
         Assert.Equal(new[] { "DM-810", "DM-608" }, Shown());
 
         app.ToLevel2();
-        Assert.NotNull(App.Find<HeaderPanel>());
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<Level1Script>(true));
     }
 

@@ -33,9 +33,6 @@ public class ChannelPanelTests
 
     static Button ChannelButton(HorizontalLayoutGroup row, int i) => row.transform.GetChild(i).GetComponent<Button>();
 
-    static void Fire(Component target, EventTriggerType type) =>
-        target.GetComponent<EventTrigger>().triggers.Where(e => e.eventID == type).ToList().ForEach(e => e.callback.Invoke(new PointerEventData()));
-
     // Pressing a view or channel button holds the panels' sends back for half a second.
     static void Press(Button button, App app)
     {
@@ -145,7 +142,7 @@ public class ChannelPanelTests
 
         Assert.Contains(F(4, 0, 0, 0, 255, 0, 0), Sent(app, () => App.Press(ChannelButton(s.inputChannelsCont, 2))));
         Assert.True(OutputChannel.IsInputChannelEnabled(2, ch.inputSummingChannels));
-        Assert.Contains(F(5, 0, 127, 127), Sent(app, () => { s.levelStereoSlider.value = -24; Fire(s.levelStereoSlider, EventTriggerType.Drag); }));
+        Assert.Contains(F(5, 0, 127, 127), Sent(app, () => { s.levelStereoSlider.value = -24; App.Fire(s.levelStereoSlider, EventTriggerType.Drag); }));
         Assert.True(ch.levelLeft == -24 && ch.levelRight == -24);
 
         Assert.Contains(F(38, 0, 1, 1), Sent(app, () => App.Press(s.muteStereoBtn)));
@@ -159,8 +156,8 @@ public class ChannelPanelTests
         Assert.Equal(1, Unit.settings.output180Left[0]);
 
         // The ADS routing dropdowns show in ADS Maestro mode.
-        Persister.instance.isADSMaestroOfflineEditingOn = true;
-        app.Frames(2);
+        App.Choose(App.Find<HeaderPanel>().ToolsDropdown, "Enter ADS Maestro mode...");
+        app.Answer("You have entered ADS Maestro mode!", "OK");
         Assert.True(s.ADSRoutingLeft.gameObject.activeSelf);
         Assert.Contains(F(44, 0, 0, 0x2B), Sent(app, () => App.Choose(s.ADSRoutingLeft, "Front Left Tweeter")));
         Assert.Contains(F(44, 0, 1, 0x80), Sent(app, () => App.Choose(s.ADSRoutingRight, "Sub-Woofer")));
@@ -198,7 +195,7 @@ public class ChannelPanelTests
         var c = Views.outputPanel.crossover;
         var ch = Dev.outputChannels[0];
 
-        Assert.Contains(F(9, 0, 3, 232), Sent(app, () => { c.crossoverSlider.minSlider.value = 0.6f; app.Frames(1); Fire(c.crossoverSlider.minSlider, EventTriggerType.PointerUp); }));
+        Assert.Contains(F(9, 0, 3, 232), Sent(app, () => { c.crossoverSlider.minSlider.value = 0.6f; app.Frames(1); App.Fire(c.crossoverSlider.minSlider, EventTriggerType.PointerUp); }));
         Assert.Equal(1000, ch.xoverLowFreq, 0);
         Assert.Contains(F(8, 0, 12, 24), Sent(app, () => App.Press(c.lowSlopeBtn)));
         Assert.Contains(F(8, 0, 12, 12), Sent(app, () => App.Press(c.highSlopeBtn)));
@@ -231,7 +228,7 @@ public class ChannelPanelTests
             Assert.Equal(cycle[next], CrossoverOutDelayModifier.delayUnit);
             Assert.Equal(shown[next], c.leftDelayOutputsText.text);
         }
-        Assert.Contains(F(2, 1, 0, 0xFF, 0x7F), Sent(app, () => { c.leftDelaySlider.value = 0.5f; Fire(c.leftDelaySlider, EventTriggerType.Drag); }));
+        Assert.Contains(F(2, 1, 0, 0xFF, 0x7F), Sent(app, () => { c.leftDelaySlider.value = 0.5f; App.Fire(c.leftDelaySlider, EventTriggerType.Drag); }));
     }
 
     // 6. AccuBass

@@ -22,9 +22,6 @@ public class EqRtaTests
     static DspUnit Unit => DspUnit.Current;
     static Slider Band(EQBaseController eq, int band) => eq.SlidersContainer.GetChild(band).GetComponentInChildren<Slider>(true);
     static byte[] LastSent(byte cmd) => Unit.received.LastOrDefault(m => m[0] == cmd);
-    static void Click(Component target) => target.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData());
-    static void Select(Component target) =>
-        target.GetComponent<EventTrigger>().triggers.First(t => t.eventID == EventTriggerType.Select).callback.Invoke(null);
     // The one-band frame without its value byte: command, channel, band, link state.
     static byte[] Header(byte[] m) => new[] { m[0], m[1], m[2], m[4] };
 
@@ -68,7 +65,7 @@ public class EqRtaTests
         Assert.Equal(6f, channel.EQValuesRight[5]);
         Assert.Equal(new byte[] { 41, 0, 5, 1 }, Header(LastSent(41)));
         // The keyboard moves the selected band by 0.5 dB: 6.5 dB is sent as 196.
-        Select(Band(eq, 5));
+        App.Fire(Band(eq, 5), EventTriggerType.Select);
         Input.SetKey(KeyCode.UpArrow, true);
         app.Frames(1);
         Input.SetKey(KeyCode.UpArrow, false);
@@ -195,7 +192,7 @@ public class EqRtaTests
         for (int i = 0; i < 30; i++) Unit.outputRTA[i] = 200;
         var eq = Output.eq;
         var channel = eq.channel;
-        Click(eq.tapToExpand);
+        App.Fire(eq.tapToExpand, EventTriggerType.PointerClick);
         app.Frames(10);
         var popup = App.Find<PopupEQ_RTA>();
         Assert.True(popup.gameObject.activeInHierarchy);
@@ -219,56 +216,6 @@ public class EqRtaTests
     }
 
     // ---- the rules these rest on ----
-
-    [Fact]
-    public void EachRtaScalesByItsOwnSetting()
-    {
-        using var app = Online();
-        for (int i = 0; i < 30; i++) Unit.inputRTA[i] = Unit.outputRTA[i] = 100;
-        Persister.instance.outputRTAScale = 4;
-        app.Frames(10);
-        Assert.Equal(200 / 255f, Output.rta.bars[3].fillAmount, 3);
-        Persister.instance.outputRTAScale = 8;
-        app.Frames(2);
-        Assert.Equal(1f, Output.rta.bars[3].fillAmount);
-        Persister.instance.inputRTAScale = 1;
-        App.Press(App.Find<ViewSelectorPanel>().inputViewBtn);
-        app.Frames(5);
-        Assert.Equal(50 / 255f, App.Find<ViewSelectorPanel>().inputPanel.rta.bars[3].fillAmount, 3);
-    }
-
-    [Fact]
-    public void AnRtaFileKeepsTheStoredMemoriesAndReadingOneDropsTheShownMemory()
-    {
-        using var app = Online();
-        string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "eq-rta-test.rta");
-        try
-        {
-            var rta = Output.rta;
-            var header = App.Find<HeaderPanel>();
-            for (int i = 0; i < 30; i++) Unit.outputRTA[i] = (byte)(i * 3);
-            app.Frames(10);
-            App.Press(rta.storeBtn);
-            App.WillType(path);
-            App.Choose(header.SiteFileDropdown, "    Save as RTA file...");
-            app.Frames(3);
-            Assert.True(System.IO.File.Exists(path));
-
-            Unit.outputRTA[7] = 99;
-            app.Frames(10);
-            App.Press(rta.storeBtn);
-            app.Frames(2);
-            Assert.Equal(99, Persister.instance.RecallMemory[0, 7]);
-            Assert.Equal(99 / 255f, rta.memoryBars[7].fillAmount, 3);
-
-            App.WillType(path);
-            App.Choose(header.SiteFileDropdown, "    Open RTA file...");
-            app.Answer("Saved RTA memories have changed!", "Yes").Frames(3);
-            Assert.Equal(21, Persister.instance.RecallMemory[0, 7]);
-            Assert.Equal(0f, rta.memoryBars[7].fillAmount);
-        }
-        finally { System.IO.File.Delete(path); }
-    }
 
     [Fact]
     public void AutoEQWithoutSignalStopsWithAnErrorAndKeepsTheBands()

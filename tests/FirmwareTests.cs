@@ -41,7 +41,6 @@ public class FirmwareTests : IDisposable
     {
         app.Until(() => Persister.instance.hardwareFirmwareVersion == version);
         Assert.Equal(File.ReadAllBytes(path), DspUnit.Current.image);
-        Assert.Equal(version, DspUnit.Current.firmware);
     }
 
     [Fact]

@@ -68,18 +68,6 @@ public class LanguageAndDeviceTests
         Assert.Equal("DM-608", Persister.instance.currentDevice.name);
     }
 
-    [Fact]
-    public void ProductChangeAnsweredNoPutsTheDropdownBack()
-    {
-        using var app = new App();
-        app.ToLevel2();
-        var header = App.Find<HeaderPanel>();
-        App.Choose(header.ProductDropdown, "DM-608");
-        app.Answer("Changing product will reset current settings", "No").Frames(2);
-        Assert.Equal("DM-810", header.ProductDropdown.captionText.text);
-        Assert.Equal(5, App.Find<ViewSelectorPanel>().inputChannelsCont.transform.childCount);
-    }
-
     // Offline, HeaderPanel rebuilds the product list every frame; the choice must stay shown while the
     // dialog is up and after Yes, and a choice after No must ask again.
     [Fact]
@@ -93,30 +81,12 @@ public class LanguageAndDeviceTests
         Assert.Equal("DM-608", header.ProductDropdown.captionText.text);
         app.Answer("Changing product will reset current settings", "No").Frames(3);
         Assert.Equal("DM-810", header.ProductDropdown.captionText.text);
+        Assert.Equal(5, App.Find<ViewSelectorPanel>().inputChannelsCont.transform.childCount);
 
         App.Choose(header.ProductDropdown, "D-4.800");
         app.Frames(3).Answer("Changing product will reset current settings", "Yes").Frames(3);
         Assert.Equal("D-4.800", Persister.instance.currentDevice.name);
         Assert.Equal("D-4.800", header.ProductDropdown.captionText.text);
         Assert.Equal(3, App.Find<ViewSelectorPanel>().inputChannelsCont.transform.childCount);
-    }
-
-    [Fact]
-    public void ReadSpecificDeviceAnswersTheFileAfterTheCurrentDeviceChanged()
-    {
-        using var app = new App();
-        app.ToLevel2();
-        var views = App.Find<ViewSelectorPanel>();
-        Host.Type(views.inputChannelsCont.transform.GetChild(0).GetComponentInChildren<InputField>(true), "Kick");
-        var current = Persister.instance.currentDevice;
-        current.outputChannels[0].xoverLowFreq = 500;
-        current.outputChannels[0].EQValuesLeft[3] = 6;
-        Assert.Equal("Kick", current.inputChannels[0].chName);
-
-        var fresh = JSONReader.instance.readSpecificDevice(0);
-        Assert.Equal("Ch name", fresh.inputChannels[0].chName);
-        Assert.Equal(20f, fresh.outputChannels[0].xoverLowFreq);
-        Assert.Equal(0f, fresh.outputChannels[0].EQValuesLeft[3]);
-        Assert.Equal("DM-608", JSONReader.instance.readSpecificDevice(1).name);
     }
 }

@@ -36,7 +36,7 @@ public class MemoriesAndFilesTests
     static App PressMemory(App app, int slot, float seconds)
     {
         Input.SetMouseButton(0, true);
-        Buttons[slot].GetComponent<EventTrigger>().OnPointerDown(new PointerEventData());
+        App.Fire(Buttons[slot], EventTriggerType.PointerDown);
         app.Seconds(seconds);
         Input.SetMouseButton(0, false);
         return app.Frames(3);
@@ -102,7 +102,7 @@ public class MemoriesAndFilesTests
         Assert.True(Got(18, 2) && Unit.memories[2].inputMute[0] == 0);
 
         // A name typed into memory 3's field.
-        Memories.textMem3.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData());
+        App.Fire(Memories.textMem3, EventTriggerType.PointerClick);
         Host.Type(Memories.inputField_mem3, "Stage");
         app.Until(() => Unit.memoryNames[2] == "Stage");
         Assert.Equal("Stage", Persister.instance.memoriesNames[2]);
@@ -243,7 +243,7 @@ public class MemoriesAndFilesTests
     }
 
     [Fact]
-    public void AStoredRtaMemorySavedAsRtaFileComesBackFromOpenRtaFile()
+    public void AStoredRtaMemorySavedAsRtaFileComesBackFromOpenRtaFileAndReadingItDropsTheShownMemory()
     {
         using var file = new TempFile();
         using var app = Online();
@@ -258,13 +258,19 @@ public class MemoriesAndFilesTests
         rta.memorySelector.value = 4;
         App.Press(rta.storeBtn);
         Menu(app, "    Save as RTA file...", file.Path);
-
         var kept = (double[,])Persister.instance.RecallMemory.Clone();
-        Array.Clear(Persister.instance.RecallMemory);
+
+        // Stored again since the file was written: Open asks first.
+        Unit.outputRTA[29] = 99;
+        app.Frames(10);
+        App.Press(rta.storeBtn);
+        app.Frames(2);
+        Assert.Equal(99 / 255f, rta.memoryBars[29].fillAmount, 3);
         Menu(app, "    Open RTA file...", file.Path);
         app.Answer("Saved RTA memories have changed!", "Yes");
         Assert.Equal(8 * 29 + 1, Persister.instance.RecallMemory[4, 29]);
         Assert.Equal(kept.Cast<double>().Take(6 * 30), Persister.instance.RecallMemory.Cast<double>().Take(6 * 30));
+        Assert.Equal(0f, rta.memoryBars[29].fillAmount);
     }
 
     [Fact]

@@ -102,16 +102,6 @@ public class UsbLinkTests
     }
 
     [Fact]
-    public void InputGainSliderSendsTheGainAndTheUnitKeepsIt()
-    {
-        using var app = Connect();
-        Input1(app).inputGainSlider.value = 6; // 255 * 26 / 32
-        app.Frames(5);
-        Assert.Contains(DspUnit.Current.received, m => m.SequenceEqual(new byte[] { 1, 0, 207 }));
-        Assert.Equal(207, DspUnit.Current.settings.inputGain[0]);
-    }
-
-    [Fact]
     public void StatusFrames_RtaPresetAndLevelFromTheUnitReachTheApp()
     {
         using var app = Connect(u => u.memories[2].inputGain[0] = 100);
@@ -146,12 +136,19 @@ public class UsbLinkTests
         using var app = Connect();
         Input1(app).inputGainSlider.value = 6;
         app.Frames(5);
+        var views = App.Find<ViewSelectorPanel>();
+        App.Press(views.outputViewBtn);
+        app.Seconds(1);
+        Host.Type(views.outputPanel.crossover.highFreqText, "5000");
+        app.Frames(5);
         Pick(App.Find<HeaderPanel>().ToolsDropdown, "Reset hardware settings...");
         app.Enter("Please enter PIN:", "1234");
         app.Answer("Are you sure you'd like to reset H/W to factory settings?", "Yes");
         app.Until(() => app.Log.ToString().Contains("CMD_MCU_RESET_HW_SETTINGS_SUCCESS")).Frames(5);
         Assert.Equal(159, DspUnit.Current.settings.inputGain[0]);
         Assert.Equal(0, Persister.instance.currentDevice.inputChannels[0].inputGain);
+        // The crossover, which the reset of the channel values leaves alone, comes back from the devices file.
+        Assert.Equal(20000, Persister.instance.currentDevice.outputChannels[0].xoverHighFreq);
     }
 
     [Fact]

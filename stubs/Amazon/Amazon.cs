@@ -6,12 +6,7 @@ namespace Amazon
 {
     public class RegionEndpoint
     {
-        public string SystemName;
-
-        public static RegionEndpoint GetBySystemName(string systemName)
-        {
-            return new RegionEndpoint { SystemName = systemName };
-        }
+        public static RegionEndpoint GetBySystemName(string systemName) { return new RegionEndpoint(); }
     }
 
     public static class UnityInitializer

@@ -1,7 +1,7 @@
 // Simulates the DSP unit behind the FTDI driver stand-in (there is no hardware here).
 // Attached from the environment when the driver first looks: DSP_UNIT names the model (DM-810, DM-608, D-4.800, D-6.1200,
 // D-5.1300; unset = no unit), DSP_PIN (default 1234), DSP_FIRMWARE (default v1.00; "corrupt" = a failed earlier update,
-// the unit then answers the reset with 0xA1 instead of 0x80). Tests use Attach/Detach and the public fields.
+// the unit then answers the reset with 0xA1 instead of 0x80). Tests read and set the public fields.
 //
 // Wire: each frame is a length byte then that many bytes; a length of 255 means the message goes on in the next frame
 // (so long messages such as the presets data fit). The app's messages are a command byte and its payload; each reply
@@ -117,19 +117,6 @@ namespace FTD2XX_NET
                 }
                 return _current;
             }
-        }
-
-        public static DspUnit Attach(string model, string pin = "1234", string firmware = "v1.00")
-        {
-            _looked = true;
-            _current = new DspUnit(model, pin, firmware);
-            return _current;
-        }
-
-        public static void Detach()
-        {
-            _looked = true;
-            _current = null;
         }
 
         public DspUnit(string model, string pin, string firmware)

@@ -14,7 +14,6 @@ namespace UnityEngine
 
         public Transform transform { get; internal set; }
         public bool activeSelf { get; internal set; }
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name) : this(name, true) { }
 

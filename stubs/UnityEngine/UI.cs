@@ -62,14 +62,12 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         public class SubmitEvent : UnityEvent<string> { }
-        public class OnChangeEvent : UnityEvent<string> { }
 
         /// <summary>Host hook: the field last given Select()/ActivateInputField(), null when none.</summary>
         public static InputField focused;
 
         public string text = "";
         public SubmitEvent onEndEdit = new SubmitEvent();
-        public OnChangeEvent onValueChanged = new OnChangeEvent();
 
         public bool isFocused { get { return focused == this; } }
         public void Select() { focused = this; }
@@ -83,8 +81,6 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text;
-            public Sprite image;
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
 
@@ -125,12 +121,6 @@ namespace UnityEngine.UI
         public void AddOptions(List<string> options)
         {
             foreach (string option in options) this.options.Add(new OptionData(option));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<OptionData> options)
-        {
-            this.options.AddRange(options);
             RefreshShownValue();
         }
     }
