@@ -1,12 +1,16 @@
 // The host program that Unity would be: loads AppLoader, runs frames, shows what the dialogs say and
-// takes the keyboard from standard input: a typed line goes to the input field on screen, then Return; with no
-// field on screen, a line that names a button on screen (its label or name) clicks it, as the mouse would.
+// takes the mouse and keyboard from standard input, a line each (README.md lists the forms): a line goes to the
+// input field on screen, then Return; `Name` clicks, `hold Name S` holds, `Name=value` drags a slider, types
+// into a field or picks a dropdown item, `key K1+K2` presses keys, `show Name` prints a widget's value.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -14,6 +18,7 @@ public static class Host
 {
     public const float FrameTime = 1f / 30f;
     static readonly Dictionary<Component, string> shown = new Dictionary<Component, string>();
+    static GameObject selected; // the object last clicked or dragged: the arrow keys' Move event goes to it
 
     public static void Main()
     {
@@ -29,19 +34,23 @@ public static class Host
 
         Scenes.Register();
         SceneManager.LoadScene("AppLoader");
-        float idle = 0;
+        float idle = 0, waited = 0, pause = 0;
         string typed = null;
         while (idle < 5f)
         {
             Engine.Step(FrameTime);
             ShowDialogs();
-            if (typed == null) lines.TryTake(out typed);
-            if (typed != null && InputField.focused != null && InputField.focused.gameObject.activeInHierarchy)
+            if (typed == null && (pause -= FrameTime) <= 0 && lines.TryTake(out typed)) waited = 0;
+            if (typed != null && Do(typed))
             {
-                Type(InputField.focused, typed);
+                typed = null;
+                pause = 1f; // a line a second at most, a person's pace
+            }
+            else if (typed != null && !Busy() && (waited += FrameTime) > 10f) // a line waits up to 10 s for its target
+            {
+                Console.WriteLine("[matched nothing on screen] " + typed);
                 typed = null;
             }
-            else if (typed != null && Click(typed)) typed = null;
             idle = lines.IsCompleted && lines.Count == 0 && typed == null ? idle + FrameTime : 0;
             Thread.Sleep((int)(FrameTime * 1000));
         }
@@ -61,29 +70,157 @@ public static class Host
         Engine.Step(FrameTime);
     }
 
-    // Clicks the button on screen with that label or name.
-    public static bool Click(string label)
+    // One typed line; false when it matched nothing on screen.
+    public static bool Do(string line)
     {
-        foreach (var button in UnityEngine.Object.FindObjectsOfType<Button>())
+        int space = line.LastIndexOf(' '), equals = line.IndexOf('=');
+        if (line.StartsWith("hold ") && space > 5 && float.TryParse(line.Substring(space + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+            return Click(line.Substring(5, space - 5), seconds);
+        if (line.StartsWith("key ")) return Keys(line.Substring(4).Split('+'));
+        if (line.StartsWith("show ")) return Show(line.Substring(5));
+        if (equals > 0 && Set(line.Substring(0, equals), line.Substring(equals + 1))) return true;
+        if (InputField.focused != null && InputField.focused.gameObject.activeInHierarchy)
         {
-            var text = button.GetComponentInChildren<Text>();
-            if (button.name == label || (text != null && text.text == label))
+            Type(InputField.focused, line);
+            return true;
+        }
+        return Click(line, FrameTime);
+    }
+
+    // The objects on screen with that name, with that path's last parts (`Band3/Slider`) or clickable ones with
+    // that label; while a dialog is on screen, it covers the rest.
+    static List<GameObject> OnScreen(string name)
+    {
+        string[] path = name.Split('/');
+        var dialogs = Dialogs().Select(d => d.transform).ToList();
+        return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t =>
+            (dialogs.Count == 0 || dialogs.Any(d => Within(t, d))) &&
+            (Within(t, path) || Clickable(t.gameObject) && t.GetComponentInChildren<Text>()?.text == name)).Select(t => t.gameObject).ToList();
+    }
+
+    static bool Within(Transform t, Transform dialog)
+    {
+        for (; t != null; t = t.parent) if (t == dialog) return true;
+        return false;
+    }
+
+    static bool Within(Transform t, string[] path)
+    {
+        for (int i = path.Length - 1; i >= 0; i--, t = t.parent)
+            if (t == null || t.name != path[i]) return false;
+        return true;
+    }
+
+    static bool Clickable(GameObject go) => go.GetComponent<Button>() != null || go.GetComponent<EventTrigger>() != null;
+
+    static IEnumerable<Component> Dialogs() => UnityEngine.Object.FindObjectsOfType<MessageBox>()
+        .Concat<Component>(UnityEngine.Object.FindObjectsOfType<InputBoxModifier>());
+
+    // A box with no button on screen: the app is busy, and typed lines wait for it.
+    static bool Busy() => UnityEngine.Object.FindObjectsOfType<MessageBox>()
+        .Any(b => !b.leftButton.gameObject.activeSelf && !b.rightButton.gameObject.activeSelf && !b.centerButton.gameObject.activeSelf);
+
+    // Clicks the button or pointer-wired object on screen with that label or name: mouse
+    // down on it, held for the seconds, then up, with the pointer events that the scene wires on it.
+    public static bool Click(string label, float seconds)
+    {
+        var target = OnScreen(label).FirstOrDefault(Clickable);
+        if (target == null) return false;
+        Console.WriteLine("[click] " + label);
+        Press(target);
+        for (float t = 0; t < seconds; t += FrameTime)
+        {
+            Engine.Step(FrameTime);
+            ShowDialogs();
+        }
+        Release(target);
+        Fire(target, EventTriggerType.PointerClick);
+        target.GetComponent<Button>()?.onClick.Invoke();
+        return true;
+    }
+
+    // `Name=value`: drags a slider to the value, types the value into a field, or picks the dropdown item.
+    static bool Set(string name, string value)
+    {
+        foreach (var go in OnScreen(name))
+        {
+            if (go.GetComponent<Slider>() is Slider slider && float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float v))
             {
-                Console.WriteLine("[click] " + label);
-                button.onClick.Invoke();
-                return true;
+                Press(go);
+                slider.value = v;
+                Fire(go, EventTriggerType.Drag);
+                Engine.Step(FrameTime);
+                Release(go);
             }
+            else if (go.GetComponent<InputField>() is InputField field) Type(field, value);
+            else if (go.GetComponent<Dropdown>() is Dropdown dropdown && dropdown.options.FindIndex(o => o.text.Trim() == value.Trim()) is int item && item >= 0)
+                dropdown.value = item;
+            else continue;
+            Console.WriteLine("[set] " + name + " = " + value);
+            return true;
         }
         return false;
+    }
+
+    // Holds the keys down for one frame; the arrow keys also move the selected object.
+    static bool Keys(string[] names)
+    {
+        var keys = new List<KeyCode>();
+        foreach (string name in names)
+            if (Enum.TryParse(name, true, out KeyCode key)) keys.Add(key); else return false;
+        keys.ForEach(k => Input.SetKey(k, true));
+        if (selected != null && selected.activeInHierarchy && keys.Any(k => k >= KeyCode.UpArrow && k <= KeyCode.LeftArrow))
+            Fire(selected, EventTriggerType.Move);
+        Engine.Step(FrameTime);
+        keys.ForEach(k => Input.SetKey(k, false));
+        Console.WriteLine("[key] " + string.Join("+", names));
+        return true;
+    }
+
+    // Prints the text or value of each widget on screen with that name.
+    static bool Show(string name)
+    {
+        var found = OnScreen(name);
+        foreach (var go in found)
+        {
+            string value = go.GetComponent<Slider>()?.value.ToString(CultureInfo.InvariantCulture) ?? go.GetComponent<InputField>()?.text
+                ?? go.GetComponent<Dropdown>()?.captionText.text ?? go.GetComponentInChildren<Text>()?.text;
+            Console.WriteLine("[show] " + name + " = " + value?.Replace("\n", " / "));
+        }
+        return found.Count > 0;
+    }
+
+    // Mouse down on the object: it becomes the selected one (Deselect/Select entries), then its PointerDown entries.
+    static void Press(GameObject target)
+    {
+        Input.SetMouseButton(0, true);
+        if (selected != target)
+        {
+            if (selected != null) Fire(selected, EventTriggerType.Deselect);
+            selected = target;
+            Fire(target, EventTriggerType.Select);
+        }
+        Fire(target, EventTriggerType.PointerDown);
+    }
+
+    static void Release(GameObject target)
+    {
+        Input.SetMouseButton(0, false);
+        Fire(target, EventTriggerType.PointerUp);
+    }
+
+    // Calls the entries of that kind that the scene wired on the object, as Unity's event system does.
+    static void Fire(GameObject target, EventTriggerType type)
+    {
+        foreach (var entry in target.GetComponent<EventTrigger>()?.triggers.ToArray() ?? new EventTrigger.Entry[0])
+            if (entry.eventID == type) entry.callback.Invoke(new PointerEventData());
     }
 
     // Prints each dialog when it comes on screen or its text changes.
     public static void ShowDialogs()
     {
-        foreach (var box in UnityEngine.Object.FindObjectsOfType<MessageBox>())
-            Show(box, box.messageToShow.text);
-        foreach (var form in UnityEngine.Object.FindObjectsOfType<InputBoxModifier>())
-            Show(form, form.promptText.text);
+        foreach (var dialog in Dialogs())
+            Show(dialog, dialog is MessageBox box ? box.messageToShow.text : ((InputBoxModifier)dialog).promptText.text);
         foreach (var key in new List<Component>(shown.Keys))
             if (key == null || !key.gameObject.activeInHierarchy) shown.Remove(key);
     }

@@ -65,6 +65,7 @@ public static class Scenes
         {
             gain.inputGainSlider.minValue = StaticVars.cMinInputGain;
             gain.inputGainSlider.maxValue = StaticVars.cMaxInputGain;
+            Trigger(gain.inputGainSlider.gameObject, EventTriggerType.Move, gain.sliderMove);
         }
         var output = views.outputPanel;
         output.eq = EQPanel(output.transform, popup, output.rta);
