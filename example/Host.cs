@@ -210,7 +210,7 @@ public static class Host
     }
 
     // Calls the entries of that kind that the scene wired on the object, as Unity's event system does.
-    static void Fire(GameObject target, EventTriggerType type)
+    public static void Fire(GameObject target, EventTriggerType type)
     {
         foreach (var entry in target.GetComponent<EventTrigger>()?.triggers.ToArray() ?? new EventTrigger.Entry[0])
             if (entry.eventID == type) entry.callback.Invoke(new PointerEventData());

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -123,10 +122,6 @@ public class App : IDisposable
         UnityEngine.Object.FindObjectsOfType<Button>().First(b => b.name == name);
 
     public static void Press(Button b) => b.onClick.Invoke();
-
-    // Calls the object's EventTrigger entries of that kind, as the host's pointer does.
-    public static void Fire(Component target, EventTriggerType type) =>
-        target.GetComponent<EventTrigger>().triggers.Where(e => e.eventID == type).ToList().ForEach(e => e.callback.Invoke(new PointerEventData()));
 
     // The dialog on screen whose text contains the words.
     public static MessageBox Dialog(string words) =>

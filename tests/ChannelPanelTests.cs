@@ -142,7 +142,7 @@ public class ChannelPanelTests
 
         Assert.Contains(F(4, 0, 0, 0, 255, 0, 0), Sent(app, () => App.Press(ChannelButton(s.inputChannelsCont, 2))));
         Assert.True(OutputChannel.IsInputChannelEnabled(2, ch.inputSummingChannels));
-        Assert.Contains(F(5, 0, 127, 127), Sent(app, () => { s.levelStereoSlider.value = -24; App.Fire(s.levelStereoSlider, EventTriggerType.Drag); }));
+        Assert.Contains(F(5, 0, 127, 127), Sent(app, () => { s.levelStereoSlider.value = -24; Host.Fire(s.levelStereoSlider.gameObject, EventTriggerType.Drag); }));
         Assert.True(ch.levelLeft == -24 && ch.levelRight == -24);
 
         Assert.Contains(F(38, 0, 1, 1), Sent(app, () => App.Press(s.muteStereoBtn)));
@@ -195,7 +195,7 @@ public class ChannelPanelTests
         var c = Views.outputPanel.crossover;
         var ch = Dev.outputChannels[0];
 
-        Assert.Contains(F(9, 0, 3, 232), Sent(app, () => { c.crossoverSlider.minSlider.value = 0.6f; app.Frames(1); App.Fire(c.crossoverSlider.minSlider, EventTriggerType.PointerUp); }));
+        Assert.Contains(F(9, 0, 3, 232), Sent(app, () => { c.crossoverSlider.minSlider.value = 0.6f; app.Frames(1); Host.Fire(c.crossoverSlider.minSlider.gameObject, EventTriggerType.PointerUp); }));
         Assert.Equal(1000, ch.xoverLowFreq, 0);
         Assert.Contains(F(8, 0, 12, 24), Sent(app, () => App.Press(c.lowSlopeBtn)));
         Assert.Contains(F(8, 0, 12, 12), Sent(app, () => App.Press(c.highSlopeBtn)));
@@ -228,7 +228,7 @@ public class ChannelPanelTests
             Assert.Equal(cycle[next], CrossoverOutDelayModifier.delayUnit);
             Assert.Equal(shown[next], c.leftDelayOutputsText.text);
         }
-        Assert.Contains(F(2, 1, 0, 0xFF, 0x7F), Sent(app, () => { c.leftDelaySlider.value = 0.5f; App.Fire(c.leftDelaySlider, EventTriggerType.Drag); }));
+        Assert.Contains(F(2, 1, 0, 0xFF, 0x7F), Sent(app, () => { c.leftDelaySlider.value = 0.5f; Host.Fire(c.leftDelaySlider.gameObject, EventTriggerType.Drag); }));
     }
 
     // 6. AccuBass

@@ -65,7 +65,7 @@ public class EqRtaTests
         Assert.Equal(6f, channel.EQValuesRight[5]);
         Assert.Equal(new byte[] { 41, 0, 5, 1 }, Header(LastSent(41)));
         // The keyboard moves the selected band by 0.5 dB: 6.5 dB is sent as 196.
-        App.Fire(Band(eq, 5), EventTriggerType.Select);
+        Host.Fire(Band(eq, 5).gameObject, EventTriggerType.Select);
         Input.SetKey(KeyCode.UpArrow, true);
         app.Frames(1);
         Input.SetKey(KeyCode.UpArrow, false);
@@ -192,7 +192,7 @@ public class EqRtaTests
         for (int i = 0; i < 30; i++) Unit.outputRTA[i] = 200;
         var eq = Output.eq;
         var channel = eq.channel;
-        App.Fire(eq.tapToExpand, EventTriggerType.PointerClick);
+        Host.Fire(eq.tapToExpand.gameObject, EventTriggerType.PointerClick);
         app.Frames(10);
         var popup = App.Find<PopupEQ_RTA>();
         Assert.True(popup.gameObject.activeInHierarchy);

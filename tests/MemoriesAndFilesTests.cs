@@ -36,7 +36,7 @@ public class MemoriesAndFilesTests
     static App PressMemory(App app, int slot, float seconds)
     {
         Input.SetMouseButton(0, true);
-        App.Fire(Buttons[slot], EventTriggerType.PointerDown);
+        Host.Fire(Buttons[slot].gameObject, EventTriggerType.PointerDown);
         app.Seconds(seconds);
         Input.SetMouseButton(0, false);
         return app.Frames(3);
@@ -102,7 +102,7 @@ public class MemoriesAndFilesTests
         Assert.True(Got(18, 2) && Unit.memories[2].inputMute[0] == 0);
 
         // A name typed into memory 3's field.
-        App.Fire(Memories.textMem3, EventTriggerType.PointerClick);
+        Host.Fire(Memories.textMem3.gameObject, EventTriggerType.PointerClick);
         Host.Type(Memories.inputField_mem3, "Stage");
         app.Until(() => Unit.memoryNames[2] == "Stage");
         Assert.Equal("Stage", Persister.instance.memoriesNames[2]);
