@@ -1,7 +1,8 @@
 // The host program that Unity would be: loads AppLoader, runs frames, shows what the dialogs say and
 // takes the mouse and keyboard from standard input, a line each (README.md lists the forms): a line goes to the
-// input field on screen, then Return; `Name` clicks, `hold Name S` holds, `Name=value` drags a slider, types
-// into a field or picks a dropdown item, `key K1+K2` presses keys, `show Name` prints a widget's value.
+// input field on screen, then Return, unless it names a dialog's button; `Name` clicks, `hold Name S` holds,
+// `Name=value` drags a slider, types into a field or picks a dropdown item, `key K1+K2` presses keys, `show Name`
+// prints a widget's value, a dropdown's items or an object's texts.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -79,7 +80,7 @@ public static class Host
         if (line.StartsWith("key ")) return Keys(line.Substring(4).Split('+'));
         if (line.StartsWith("show ")) return Show(line.Substring(5));
         if (equals > 0 && Set(line.Substring(0, equals), line.Substring(equals + 1))) return true;
-        if (InputField.focused != null && InputField.focused.gameObject.activeInHierarchy)
+        if (InputField.focused != null && InputField.focused.gameObject.activeInHierarchy && !(Dialogs().Any() && OnScreen(line).Any(Clickable)))
         {
             Type(InputField.focused, line);
             return true;
@@ -177,15 +178,18 @@ public static class Host
         return true;
     }
 
-    // Prints the text or value of each widget on screen with that name.
+    // Prints the value of each widget on screen with that name: a dropdown's items (the chosen one marked *), or
+    // each text the object holds.
     static bool Show(string name)
     {
         var found = OnScreen(name);
         foreach (var go in found)
         {
+            var dropdown = go.GetComponent<Dropdown>();
             string value = go.GetComponent<Slider>()?.value.ToString(CultureInfo.InvariantCulture) ?? go.GetComponent<InputField>()?.text
-                ?? go.GetComponent<Dropdown>()?.captionText.text ?? go.GetComponentInChildren<Text>()?.text;
-            Console.WriteLine("[show] " + name + " = " + value?.Replace("\n", " / "));
+                ?? (dropdown != null ? string.Join(" | ", dropdown.options.Select((o, i) => (i == dropdown.value ? "*" : "") + o.text))
+                : string.Join(" | ", go.GetComponentsInChildren<Text>().Select(t => t.text)));
+            Console.WriteLine("[show] " + name + " = " + value.Replace("\n", " / "));
         }
         return found.Count > 0;
     }
@@ -216,14 +220,22 @@ public static class Host
             if (entry.eventID == type) entry.callback.Invoke(new PointerEventData());
     }
 
-    // Prints each dialog when it comes on screen or its text changes.
+    // Prints each dialog, with the labels of its buttons on screen, when it comes on screen or they change.
     public static void ShowDialogs()
     {
         foreach (var dialog in Dialogs())
-            Show(dialog, dialog is MessageBox box ? box.messageToShow.text : ((InputBoxModifier)dialog).promptText.text);
+        {
+            var box = dialog as MessageBox;
+            var buttons = box != null ? new[] { box.leftButton, box.centerButton, box.rightButton } : dialog.GetComponentsInChildren<Button>();
+            Show(dialog, (box != null ? box.messageToShow.text : ((InputBoxModifier)dialog).promptText.text) + string.Concat(buttons
+                .Where(b => b.gameObject.activeInHierarchy).Select(b => " [" + Label(b) + "]")));
+        }
         foreach (var key in new List<Component>(shown.Keys))
             if (key == null || !key.gameObject.activeInHierarchy) shown.Remove(key);
     }
+
+    // A button's label, or its name when the scene gives it none (the PIN form's OkButton, CancelButton).
+    static string Label(Button button) => button.GetComponentInChildren<Text>().text is string label && label != "" ? label : button.name;
 
     static void Show(Component dialog, string text)
     {
