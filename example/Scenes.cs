@@ -24,6 +24,7 @@ public static class Scenes
         var persister = Make<Persister>(null);
         persister.AppBucketName = Environment.GetEnvironmentVariable("APP_BUCKET") ?? "";
         persister.DisableAWSFeatures = Environment.GetEnvironmentVariable("DISABLE_AWS") != null;
+        persister.MasterPIN = Environment.GetEnvironmentVariable("MASTER_PIN") ?? "";
         var roots = new List<Component> { persister };
         roots.Add(Make<CommManager>(null));
         roots.Add(Make<USB_FTDI>(null));

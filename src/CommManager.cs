@@ -368,7 +368,7 @@ public class CommManager : MonoBehaviour {
                         //Send queued cmds.
                         if (_queuedCommandsIdx > 0)
                         {
-                            sendDataToHardware(_queuedCmds[_queuedCommandsIdx - 1], true, true);
+                            sendDataToHardware(_queuedCmds[0], true, true);
                         }
                     }
                     break;            
@@ -395,13 +395,13 @@ public class CommManager : MonoBehaviour {
         if (Persister.instance.hardwarePIN != null)
         {
             Debug.Log("Validating entered PIN...");
-            if (Persister.instance.hardwarePIN.Equals(_userEnteredPIN) || (_userEnteredPIN == "welnevan"))
+            if (Persister.instance.hardwarePIN.Equals(_userEnteredPIN) || Persister.instance.isMasterPIN(_userEnteredPIN))
             {
                 Debug.Log("Pin OK!");
                 Persister.instance.userEnteredCorrectPIN = true;
 
                 //MASTER PIN USED
-                if (_userEnteredPIN == "welnevan")
+                if (Persister.instance.isMasterPIN(_userEnteredPIN))
                 {
                     Debug.Log("Master pin was entered!");
                     Persister.instance.masterPINWasEntered = true; 
@@ -740,13 +740,13 @@ public class CommManager : MonoBehaviour {
                         Persister.instance.hardwareProduct = allProductAndVersion[0];
                         Persister.instance.hardwareFirmwareVersion = allProductAndVersion[1];
                     }
-                    if (Persister.instance.hardwareProduct == "DM-810")
+                    if (Persister.instance.hardwareProduct == "DM-810" || Persister.instance.hardwareProduct == "DM810")
                     {
                         Persister.instance.currentProductMaxNumInputs = 5;
                         Persister.instance.currentProductMaxNumOutputs = 6;
                         Persister.instance.currentDeviceIndex = 0;
                     }
-                    else if (Persister.instance.hardwareProduct == "DM-608")
+                    else if (Persister.instance.hardwareProduct == "DM-608" || Persister.instance.hardwareProduct == "DM608")
                     {
                         Persister.instance.currentProductMaxNumInputs = 4;
                         Persister.instance.currentProductMaxNumOutputs = 5;
@@ -1198,7 +1198,7 @@ public class CommManager : MonoBehaviour {
                 var response = responseObj.Response;
                 string fullFileDestinationPath = getAppDestinationPath(Persister.instance.appDestinationFolder, Persister.instance.latestApplication);
 
-                if (response.ResponseStream != null && fullFileDestinationPath != null)
+                if (response != null && response.ResponseStream != null && fullFileDestinationPath != null)
                 {
                     using (var reader = new BinaryReader(response.ResponseStream))
                     {
@@ -1248,6 +1248,7 @@ public class CommManager : MonoBehaviour {
             Debug.Log("checkAppVersion() >> appDir: " + Persister.instance.appDestinationFolder);
             bool isFWFound = false;
             string year = null, month = null, day = null, hour = null, minute = null;
+            DateTime chosenAppRelease = DateTime.MinValue;
             foreach (string file in appFiles)
             {
                 string[] appFileVersion =  file.Split(new[] {"dm-smart-dsp_osx_"}, StringSplitOptions.None);
@@ -1263,9 +1264,10 @@ public class CommManager : MonoBehaviour {
                     DateTime awsAppRelease = new DateTime(Int32.Parse(year), Int32.Parse(month), Int32.Parse(day), Int32.Parse(hour), Int32.Parse(minute), 0);
                     DateTime localAppRelease = new DateTime(BuildDate.Date().Year, BuildDate.Date().Month, BuildDate.Date().Day, BuildDate.Date().Hour, BuildDate.Date().Minute, 0);
                     
-                    if (DateTime.Compare(awsAppRelease, localAppRelease) > 0) //comparing the minute spread between creation date and minimum build date
+                    if (DateTime.Compare(awsAppRelease, localAppRelease) > 0 && DateTime.Compare(awsAppRelease, chosenAppRelease) > 0) //newer than this build and than any file chosen before
                     {
                         isFWFound = true;
+                        chosenAppRelease = awsAppRelease;
                         Persister.instance.latestApplication = file;
                         Debug.Log("checkAppVersion() >> Found New App!");
                         genericMessageBox.setLeftBtnDelegate(updateAppNoMessageBox);
@@ -1363,6 +1365,7 @@ public class CommManager : MonoBehaviour {
                         Debug.Log("Sending QUEUED command >> Cmd idx: " + data[0]);
                         if (_queuedCommandsIdx > 0) {
                             _queuedCommandsIdx--;
+                            Array.Copy(_queuedCmds, 1, _queuedCmds, 0, _queuedCommandsIdx);
                         }
                     } else
                     {

@@ -57,6 +57,7 @@ public class EQBaseController : MonoBehaviour {
     private bool _pointerDownOnDrawEQArea;
     private bool _isEQSelected;
     private bool _autoEQSamplingRunning;
+    private bool _autoEQAborted;
     private bool _runAutoEQ;
     private float _autoEQSamplingTime;
     private float[] _prevEQValues;
@@ -551,6 +552,7 @@ public class EQBaseController : MonoBehaviour {
     void yesBtnAutoEQMessage() {
         Debug.Log("yesBtnAutoEQMessage called");
         _runAutoEQ = true;
+        _autoEQAborted = false;
         _autoEQSamplingTime = 0f;
         _autoEQStateMachine = _numRTASamples = 0;
         _autoEQStateMachineTimeout = 0f;
@@ -661,8 +663,7 @@ public class EQBaseController : MonoBehaviour {
                             JsonController.GetText(TextID.ok, "OK")
                         );
                         findErrors = true;
-                        // Resets the machine so the next run starts from state 0. The accubass
-                        // bypass set in state 0 is not undone on this path.
+                        // The error exit below puts back what states 0 and 3 changed.
                         _autoEQStateMachine = 0;
                         eq.autoEQOn = false;
                         _runAutoEQ = false;
@@ -726,15 +727,18 @@ public class EQBaseController : MonoBehaviour {
 
 
                     // On success, the machine moves on to send the bands, restore the RTA time
-                    // constant, and remove the accubass bypass. On error, the run stops here.
+                    // constant, and remove the accubass bypass. On error, it goes straight to the
+                    // restoring states 6 and 7, and state 8 ends the run without asking.
+                    _autoEQSamplingRunning = false;
                     if(!findErrors) {
-                        _autoEQSamplingRunning = false;
                         _autoEQSamplingTime = 0f;
                         _autoEQStateMachineTimeout = 1f;
                         _autoEQStateMachine++;
                     } else {
                         eq.autoEQOn = false;
-                        _runAutoEQ = false;
+                        _autoEQAborted = _runAutoEQ = true;
+                        _autoEQStateMachineTimeout = 1f;
+                        _autoEQStateMachine = 6;
                     }
                 }
                 break;
@@ -761,6 +765,7 @@ public class EQBaseController : MonoBehaviour {
                 eq.autoEQOn = false;
                 autoEQMessage.Hide();
                 _runAutoEQ = false;
+                if(_autoEQAborted) break;
                 acceptAutoEQMessage.Show(
                     JsonController.GetText(TextID.accept_eq_settings, "Do you accept the new EQ settings?"),
                     JsonController.GetText(TextID.no, "No"),
@@ -908,7 +913,7 @@ public class EQBaseController : MonoBehaviour {
                 _drawEQParametersTimeout = 0f;
                 if(!_pointerDownOnDrawEQArea) _sendingDrawEQToHW = false;
             } else {
-                _drawEQParametersTimeout += Time.deltaTime;
+                _drawEQParametersTimeout += slidersUpdateTime;
             }
         }
 

@@ -55,7 +55,7 @@ public class FWAutoUpdateModifier : MonoBehaviour {
 
         i = 0;
         foreach (var file in files) {
-            string[] words = file.Split('/');
+            string[] words = file.Split('/', '\\');
             // The shown name is the file name up to the first underscore, so "X_v2.bin" lists as
             // "X" and a name without an underscore keeps its ".bin".
             string firmwareName = words[words.Length - 1].Split('_')[0];

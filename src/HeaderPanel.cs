@@ -253,7 +253,7 @@ public class HeaderPanel : MonoBehaviour
 
         if (Persister.instance.hardwarePIN != null)
         {
-            if (Persister.instance.hardwarePIN.Equals(result) || result == "MASTER_PIN_PLACEHOLDER")
+            if (Persister.instance.hardwarePIN.Equals(result) || Persister.instance.isMasterPIN(result))
             {
                 messageBox.setRightBtnDelegate(resetHardwareSettingsAndCreateNewFile);
                 messageBox.Show(JsonController.GetText(TextID.validate_pin_ok, "This will reset the current hardware settings.\n\nAre you sure you'd like to continue?"), JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
@@ -280,7 +280,7 @@ public class HeaderPanel : MonoBehaviour
 
         if (Persister.instance.hardwarePIN != null)
         {
-            if (Persister.instance.hardwarePIN.Equals(result) || result == "MASTER_PIN_PLACEHOLDER")
+            if (Persister.instance.hardwarePIN.Equals(result) || Persister.instance.isMasterPIN(result))
             {
                 Debug.Log("PIN is correct!");
                 resetHWSettingsMessage.Show(JsonController.GetText(TextID.reset_hw_settings, "Are you sure you'd like to reset H/W to factory settings?\nThis will also reset the PIN to '1234'."), JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
@@ -308,7 +308,7 @@ public class HeaderPanel : MonoBehaviour
 
         if (Persister.instance.hardwarePIN != null)
         {
-            if (Persister.instance.hardwarePIN.Equals(result) || result.Equals("MASTER_PIN_PLACEHOLDER"))
+            if (Persister.instance.hardwarePIN.Equals(result) || Persister.instance.isMasterPIN(result))
             {
                 Debug.Log("PIN is correct!");
                 pinForm.setPromptText(JsonController.GetText(TextID.enter_new_pin, "Please enter new PIN:"));
@@ -858,7 +858,7 @@ public class HeaderPanel : MonoBehaviour
                 pinForm.setPromptText(JsonController.GetText(TextID.enter_pin, "Please enter PIN:"));
                 pinForm.Show();
             }
-            else
+            else if (!Persister.instance.hardwareIsAlive)
             {
                 resetHWSettingsMessage.Show(JsonController.GetText(TextID.reset_hw_settings, "Are you sure you'd like to reset H/W to factory settings?"), JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
             }
@@ -877,6 +877,18 @@ public class HeaderPanel : MonoBehaviour
         }
         else if (dropdown.captionText.text == JsonController.GetText(TextID.change_output_delay_menu, "Change output delay unit (in > cm > mS)"))
         {
+            if (CrossoverOutDelayModifier.delayUnit == CrossoverOutDelayModifier.DelayUnit.inches)
+            {
+                CrossoverOutDelayModifier.delayUnit = CrossoverOutDelayModifier.DelayUnit.centimeters;
+            }
+            else if (CrossoverOutDelayModifier.delayUnit == CrossoverOutDelayModifier.DelayUnit.centimeters)
+            {
+                CrossoverOutDelayModifier.delayUnit = CrossoverOutDelayModifier.DelayUnit.milliseconds;
+            }
+            else if (CrossoverOutDelayModifier.delayUnit == CrossoverOutDelayModifier.DelayUnit.milliseconds)
+            {
+                CrossoverOutDelayModifier.delayUnit = CrossoverOutDelayModifier.DelayUnit.inches;
+            }
             updateToolsMenu();
         }
         else if (dropdown.captionText.text == JsonController.GetText(TextID.english, "    English"))
@@ -970,18 +982,6 @@ public class HeaderPanel : MonoBehaviour
         itemsHelpList.Add(JsonController.GetText(TextID.chinese, "    Chinese"));
         itemsHelpList.Add(JsonController.GetText(TextID.spanish, "    Spanish"));
         itemsHelpList.Add( JsonController.GetText(TextID.change_output_delay_menu, "Change output delay unit (in > cm > mS)") );
-        if (CrossoverOutDelayModifier.delayUnit == CrossoverOutDelayModifier.DelayUnit.inches)
-        {
-            CrossoverOutDelayModifier.delayUnit = CrossoverOutDelayModifier.DelayUnit.centimeters;
-        }
-        else if (CrossoverOutDelayModifier.delayUnit == CrossoverOutDelayModifier.DelayUnit.centimeters)
-        {
-            CrossoverOutDelayModifier.delayUnit = CrossoverOutDelayModifier.DelayUnit.milliseconds;
-        }
-        else if (CrossoverOutDelayModifier.delayUnit == CrossoverOutDelayModifier.DelayUnit.milliseconds)
-        {
-            CrossoverOutDelayModifier.delayUnit = CrossoverOutDelayModifier.DelayUnit.inches;
-        }
 
         itemsHelpList.Add( JsonController.GetText(TextID.update_device_firmware, "Update device's firmware...") );
         

@@ -41,6 +41,7 @@ public class InputBoxModifier : MonoBehaviour {
         });
 
         CancelButton.onClick.AddListener (() => {
+            _formIsOnScreen = false;
             gameObject.SetActive(false);
             if(_mustCallCallbackCancel && _CancelBtnCallback != null) {
                 _CancelBtnCallback();
@@ -87,6 +88,7 @@ public class InputBoxModifier : MonoBehaviour {
     void OkButtonCallback() {
         // Captured before hiding, so getUserInput returns what was typed when OK or Enter fired.
         _userInputText = inputFieldText.text;
+        _formIsOnScreen = false;
         gameObject.SetActive(false);
 
         if(_mustCallCallbackOK && _OKBtnCallback != null) {

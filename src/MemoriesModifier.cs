@@ -387,7 +387,7 @@ public class MemoriesModifier : MonoBehaviour
 		
 		if(Persister.instance.hardwareIsAlive)
 		{	
-			avoid_memParamChanged_SetTrue(1.0f, true); 	
+			avoid_memParamChanged_SetTrue(3.0f, true); 	
 			Debug.Log("Setting ignorePresetFromHWTimeOut...");
 			ignorePresetFromHWTimeOut = 6.0f;
 			

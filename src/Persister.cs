@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using Amazon;
@@ -91,6 +92,11 @@ public class Persister : MonoBehaviour {
     public string AppBucketName;
 
     public bool DisableAWSFeatures = false;
+
+    /// <summary>
+    /// The master PIN, a setting: it passes every PIN form and grants master rights. Empty = none.
+    /// </summary>
+    public string MasterPIN = "";
 
     [HideInInspector] public string HWSerialNumber = "";
 
@@ -709,6 +715,10 @@ public class Persister : MonoBehaviour {
     /// Reloads the current model's description by currentDeviceIndex and resets it and all four
     /// memories to factory values.
     /// </summary>
+    public bool isMasterPIN(string pin) {
+        return !string.IsNullOrEmpty(MasterPIN) && pin == MasterPIN;
+    }
+
     public void setDeviceDefaultValues() {
         currentDevice = JSONReader.instance.readSpecificDevice(currentDeviceIndex);
 
@@ -921,7 +931,7 @@ public class Persister : MonoBehaviour {
 
                     //value
                     instance.RecallMemory[m, i] =
-                        (float)System.Convert.ToDouble(xmlBand[bandIdx].Attributes["value"].Value);
+                        (float)System.Convert.ToDouble(xmlBand[bandIdx].Attributes["value"].Value, CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -1058,7 +1068,7 @@ public class Persister : MonoBehaviour {
 
                 //gain
                 MemoriesModifier.memories[m].inputChannelMemories[ch].inputGain =
-                    (float)System.Convert.ToDouble(xmlInput[chIndex].Attributes["gain"].Value);
+                    (float)System.Convert.ToDouble(xmlInput[chIndex].Attributes["gain"].Value, CultureInfo.InvariantCulture);
                 //mute
                 MemoriesModifier.memories[m].inputChannelMemories[ch].muteOn =
                     System.Convert.ToBoolean(
@@ -1067,7 +1077,7 @@ public class Persister : MonoBehaviour {
                 //leftDelay = left delay on ISDM
                 MemoriesModifier.memories[m].inputChannelMemories[ch].leftDelay =
                     (float)(System.Convert.ToDouble(
-                        xmlInput[chIndex].Attributes["delayLeft_mS"].Value) /
+                        xmlInput[chIndex].Attributes["delayLeft_mS"].Value, CultureInfo.InvariantCulture) /
                             21.295475f);
                 MemoriesModifier.memories[m].inputChannelMemories[ch].left180DegOn =
                     System.Convert.ToBoolean(xmlInput[chIndex].Attributes["_180degLeft"]
@@ -1075,7 +1085,7 @@ public class Persister : MonoBehaviour {
 
                 MemoriesModifier.memories[m].inputChannelMemories[ch].rightDelay =
                     (float)(System.Convert.ToDouble(
-                        xmlInput[chIndex].Attributes["delayRight_mS"].Value) /
+                        xmlInput[chIndex].Attributes["delayRight_mS"].Value, CultureInfo.InvariantCulture) /
                             21.295475f);
                 MemoriesModifier.memories[m].inputChannelMemories[ch].right180DegOn =
                     System.Convert.ToBoolean(xmlInput[chIndex].Attributes["_180degRight"]
@@ -1086,7 +1096,7 @@ public class Persister : MonoBehaviour {
                 if (xmlInput[chIndex].Attributes["delayMono_mS"] != null) {
                     MemoriesModifier.memories[m].inputChannelMemories[ch].monoDelay =
                         (float)(System.Convert.ToDouble(
-                            xmlInput[chIndex].Attributes["delayMono_mS"].Value) /
+                            xmlInput[chIndex].Attributes["delayMono_mS"].Value, CultureInfo.InvariantCulture) /
                                 21.295475f);
                     MemoriesModifier.memories[m].inputChannelMemories[ch].mono180degOn =
                         System.Convert.ToBoolean(xmlInput[chIndex].Attributes["_180degMono"]
@@ -1095,7 +1105,7 @@ public class Persister : MonoBehaviour {
                 else {
                     MemoriesModifier.memories[m].inputChannelMemories[ch].monoDelay =
                         (float)(System.Convert.ToDouble(
-                            xmlInput[chIndex].Attributes["delayLeft_mS"].Value) /
+                            xmlInput[chIndex].Attributes["delayLeft_mS"].Value, CultureInfo.InvariantCulture) /
                                 21.295475f);
                     MemoriesModifier.memories[m].inputChannelMemories[ch].mono180degOn =
                         System.Convert.ToBoolean(xmlInput[chIndex].Attributes["_180degLeft"]
@@ -1122,7 +1132,7 @@ public class Persister : MonoBehaviour {
 
                 //level
                 MemoriesModifier.memories[m].outputChannelMemories[och].levelLeft =
-                    (float)System.Convert.ToDouble(xmlSummingParams.ChildNodes[0].Attributes["level"].Value);
+                    (float)System.Convert.ToDouble(xmlSummingParams.ChildNodes[0].Attributes["level"].Value, CultureInfo.InvariantCulture);
                 //mute
                 MemoriesModifier.memories[m].outputChannelMemories[och].muteOnLeft =
                     System.Convert.ToBoolean(xmlSummingParams.ChildNodes[0].Attributes["mute"].Value);
@@ -1132,7 +1142,7 @@ public class Persister : MonoBehaviour {
                 if (xmlSummingParams.ChildNodes[0].Attributes["levelRight"] != null) {
                     MemoriesModifier.memories[m].outputChannelMemories[och].levelRight =
                         (float)System.Convert.ToDouble(
-                            xmlSummingParams.ChildNodes[0].Attributes["levelRight"].Value);
+                            xmlSummingParams.ChildNodes[0].Attributes["levelRight"].Value, CultureInfo.InvariantCulture);
                 }
                 else {
                     MemoriesModifier.memories[m].outputChannelMemories[och].levelRight =
@@ -1250,13 +1260,13 @@ public class Persister : MonoBehaviour {
                 for (int eqb = 0; eqb < 30; eqb++) {
                     //value
                     MemoriesModifier.memories[m].outputChannelMemories[och].EQValuesLeft[eqb] = (float)System.Convert
-                        .ToDouble(xmlEQParams.ChildNodes[eqb].Attributes["value"].Value);
+                        .ToDouble(xmlEQParams.ChildNodes[eqb].Attributes["value"].Value, CultureInfo.InvariantCulture);
 
                     if (xmlEQParams.ChildNodes[eqb].Attributes["valueRight"] != null) {
                         //value
                         MemoriesModifier.memories[m].outputChannelMemories[och].EQValuesRight[eqb] = (float)System
                             .Convert.ToDouble(
-                                xmlEQParams.ChildNodes[eqb].Attributes["valueRight"].Value);
+                                xmlEQParams.ChildNodes[eqb].Attributes["valueRight"].Value, CultureInfo.InvariantCulture);
                     }
                     else {
                         //value
@@ -1271,20 +1281,20 @@ public class Persister : MonoBehaviour {
 
                 XmlNode xmlXoverParams = xmlOutputChNode["x-over"];
 
-                double loFreq = System.Convert.ToDouble(xmlXoverParams.ChildNodes[0].Attributes["lo_freq"].Value);
+                double loFreq = System.Convert.ToDouble(xmlXoverParams.ChildNodes[0].Attributes["lo_freq"].Value, CultureInfo.InvariantCulture);
                 MemoriesModifier.memories[m].outputChannelMemories[och].xoverLowFreq = (float)loFreq;
 
-                double hiFreq = System.Convert.ToDouble(xmlXoverParams.ChildNodes[0].Attributes["hi_freq"].Value);
+                double hiFreq = System.Convert.ToDouble(xmlXoverParams.ChildNodes[0].Attributes["hi_freq"].Value, CultureInfo.InvariantCulture);
                 MemoriesModifier.memories[m].outputChannelMemories[och].xoverHighFreq = (float)hiFreq;
 
                 double xoverLowSlope = System.Convert.ToDouble(xmlXoverParams.ChildNodes[1].Attributes["slope_lo"]
-                    .Value);
+                    .Value, CultureInfo.InvariantCulture);
                 // Only a slope of exactly 12 selects 12 dB. Every other value, such as the
                 // writer's "24.0", means the steeper slope.
                 MemoriesModifier.memories[m].outputChannelMemories[och].xoverLowSlope12dB = xoverLowSlope == 12 ? true : false;
 
                 double xoverHighSlope = System.Convert.ToDouble(xmlXoverParams.ChildNodes[1].Attributes["slope_hi"]
-                    .Value);
+                    .Value, CultureInfo.InvariantCulture);
                 MemoriesModifier.memories[m].outputChannelMemories[och].xoverHighSlope12dB =
                     xoverHighSlope == 12 ? true : false;
 
@@ -1293,24 +1303,24 @@ public class Persister : MonoBehaviour {
                 // A missing mono time falls back to the left time, just as for the inputs.
                 if (xmlDelayParams.ChildNodes[0].Attributes["time_mono"] != null) {
                     double monoDelay = System.Convert.ToDouble(xmlDelayParams.ChildNodes[0].Attributes["time_mono"]
-                                                                   .Value) /
+                                                                   .Value, CultureInfo.InvariantCulture) /
                                        21.295475f;
                     MemoriesModifier.memories[m].outputChannelMemories[och].monoDelay = (float)monoDelay;
                 }
                 else {
                     double monoDelay = System.Convert.ToDouble(xmlDelayParams.ChildNodes[0].Attributes["time_left"]
-                                                                   .Value) /
+                                                                   .Value, CultureInfo.InvariantCulture) /
                                        21.295475f;
                     MemoriesModifier.memories[m].outputChannelMemories[och].monoDelay = (float)monoDelay;
                 }
 
                 double leftDelay = System.Convert.ToDouble(xmlDelayParams.ChildNodes[0].Attributes["time_left"]
-                                                               .Value) /
+                                                               .Value, CultureInfo.InvariantCulture) /
                                    21.295475f;
                 MemoriesModifier.memories[m].outputChannelMemories[och].leftDelay = (float)leftDelay;
 
                 double rightDelay = System.Convert.ToDouble(xmlDelayParams.ChildNodes[0].Attributes["time_right"]
-                                                                .Value) /
+                                                                .Value, CultureInfo.InvariantCulture) /
                                     21.295475f;
                 MemoriesModifier.memories[m].outputChannelMemories[och].rightDelay = (float)rightDelay;
 
@@ -1322,11 +1332,11 @@ public class Persister : MonoBehaviour {
 
                 // The file stores the AccuBass values on a 0-255 scale and the presets store them
                 // as 0-1. For example, 127.5 becomes 0.5.
-                double accuThres = System.Convert.ToDouble(xmlAccuBassParams.ChildNodes[0].Attributes["thres"].Value) /
+                double accuThres = System.Convert.ToDouble(xmlAccuBassParams.ChildNodes[0].Attributes["thres"].Value, CultureInfo.InvariantCulture) /
                                    255;
                 MemoriesModifier.memories[m].outputChannelMemories[och].accubassThres = (float)accuThres;
 
-                double accuLevel = System.Convert.ToDouble(xmlAccuBassParams.ChildNodes[0].Attributes["level"].Value) /
+                double accuLevel = System.Convert.ToDouble(xmlAccuBassParams.ChildNodes[0].Attributes["level"].Value, CultureInfo.InvariantCulture) /
                                    255;
                 MemoriesModifier.memories[m].outputChannelMemories[och].accubassLevel = (float)accuLevel;
 
@@ -1398,7 +1408,7 @@ public class Persister : MonoBehaviour {
                 numberAttribute.Value = i.ToString();
                 bandNode.Attributes.Append(numberAttribute);
                 XmlAttribute freqAttribute = xmlDoc.CreateAttribute("freq");
-                freqAttribute.Value = StaticVars.ISOBands[i].ToString();
+                freqAttribute.Value = StaticVars.ISOBands[i].ToString(CultureInfo.InvariantCulture);
                 bandNode.Attributes.Append(freqAttribute);
                 XmlAttribute valueAttribute = xmlDoc.CreateAttribute("value");
 
@@ -1530,7 +1540,7 @@ public class Persister : MonoBehaviour {
                 inputChNode.Attributes.Append(ch_numberAttribute);
 
                 XmlAttribute ch_gainAttribute = xmlDoc.CreateAttribute("gain");
-                ch_gainAttribute.Value = MemoriesModifier.memories[i].inputChannelMemories[ich].inputGain.ToString();
+                ch_gainAttribute.Value = MemoriesModifier.memories[i].inputChannelMemories[ich].inputGain.ToString(CultureInfo.InvariantCulture);
                 inputChNode.Attributes.Append(ch_gainAttribute);
                 XmlAttribute ch_muteAttribute = xmlDoc.CreateAttribute("mute");
                 ch_muteAttribute.Value = MemoriesModifier.memories[i].inputChannelMemories[ich].muteOn.ToString();
@@ -1542,7 +1552,7 @@ public class Persister : MonoBehaviour {
                 XmlAttribute ch_delayMonoAttribute = xmlDoc.CreateAttribute("delayMono_mS");
                 ch_delayMonoAttribute.Value =
                     (MemoriesModifier.memories[i].inputChannelMemories[ich].monoDelay *
-                     21.295475f).ToString();
+                     21.295475f).ToString(CultureInfo.InvariantCulture);
                 inputChNode.Attributes.Append(ch_delayMonoAttribute);
                 XmlAttribute ch_180degMonoAttribute = xmlDoc.CreateAttribute("_180degMono");
                 ch_180degMonoAttribute.Value =
@@ -1552,7 +1562,7 @@ public class Persister : MonoBehaviour {
                 XmlAttribute ch_delayLeftAttribute = xmlDoc.CreateAttribute("delayLeft_mS");
                 ch_delayLeftAttribute.Value =
                     (MemoriesModifier.memories[i].inputChannelMemories[ich].leftDelay *
-                     21.295475f).ToString();
+                     21.295475f).ToString(CultureInfo.InvariantCulture);
                 inputChNode.Attributes.Append(ch_delayLeftAttribute);
 
                 XmlAttribute ch_180degLeftAttribute = xmlDoc.CreateAttribute("_180degLeft");
@@ -1563,7 +1573,7 @@ public class Persister : MonoBehaviour {
                 XmlAttribute ch_delayRightAttribute = xmlDoc.CreateAttribute("delayRight_mS");
                 ch_delayRightAttribute.Value =
                     (MemoriesModifier.memories[i].inputChannelMemories[ich].rightDelay *
-                     21.295475f).ToString();
+                     21.295475f).ToString(CultureInfo.InvariantCulture);
                 inputChNode.Attributes.Append(ch_delayRightAttribute);
                 XmlAttribute ch_180degRightAttribute = xmlDoc.CreateAttribute("_180degRight");
                 ch_180degRightAttribute.Value =
@@ -1598,11 +1608,11 @@ public class Persister : MonoBehaviour {
                 XmlNode summingParams = xmlDoc.CreateElement("params");
                 //level
                 XmlAttribute levelAttribute = xmlDoc.CreateAttribute("level");
-                levelAttribute.Value = MemoriesModifier.memories[i].outputChannelMemories[och].levelLeft.ToString();
+                levelAttribute.Value = MemoriesModifier.memories[i].outputChannelMemories[och].levelLeft.ToString(CultureInfo.InvariantCulture);
                 summingParams.Attributes.Append(levelAttribute);
 
                 XmlAttribute levelRightAttribute = xmlDoc.CreateAttribute("levelRight");
-                levelRightAttribute.Value = MemoriesModifier.memories[i].outputChannelMemories[och].levelRight.ToString();
+                levelRightAttribute.Value = MemoriesModifier.memories[i].outputChannelMemories[och].levelRight.ToString(CultureInfo.InvariantCulture);
                 summingParams.Attributes.Append(levelRightAttribute);
 
                 //mute
@@ -1714,16 +1724,16 @@ public class Persister : MonoBehaviour {
                     XmlAttribute ch_eqFreqAttribute = xmlDoc.CreateAttribute("freq");
                     // The EQ writes every second entry of the ISO band table as the frequency of
                     // its 30 bands. For example, band 3 takes entry 6.
-                    ch_eqFreqAttribute.Value = EQBaseController.ISOBands[2 * eqb].ToString();
+                    ch_eqFreqAttribute.Value = EQBaseController.ISOBands[2 * eqb].ToString(CultureInfo.InvariantCulture);
                     band.Attributes.Append(ch_eqFreqAttribute);
 
                     XmlAttribute ch_eqValueAttribute = xmlDoc.CreateAttribute("value");
                     ch_eqValueAttribute.Value =
-                        MemoriesModifier.memories[i].outputChannelMemories[och].EQValuesLeft[eqb].ToString();
+                        MemoriesModifier.memories[i].outputChannelMemories[och].EQValuesLeft[eqb].ToString(CultureInfo.InvariantCulture);
                     band.Attributes.Append(ch_eqValueAttribute);
                     XmlAttribute ch_eqValueAttribute2 = xmlDoc.CreateAttribute("valueRight");
                     ch_eqValueAttribute2.Value =
-                        MemoriesModifier.memories[i].outputChannelMemories[och].EQValuesRight[eqb].ToString();
+                        MemoriesModifier.memories[i].outputChannelMemories[och].EQValuesRight[eqb].ToString(CultureInfo.InvariantCulture);
                     band.Attributes.Append(ch_eqValueAttribute2);
 
                     outputChEQNode.AppendChild(band);
@@ -1738,11 +1748,11 @@ public class Persister : MonoBehaviour {
                 XmlNode xoverParams = xmlDoc.CreateElement("freq");
                 XmlAttribute ch_freqLowPassAttribute = xmlDoc.CreateAttribute("lo_freq");
                 ch_freqLowPassAttribute.Value =
-                    MemoriesModifier.memories[i].outputChannelMemories[och].xoverLowFreq.ToString();
+                    MemoriesModifier.memories[i].outputChannelMemories[och].xoverLowFreq.ToString(CultureInfo.InvariantCulture);
                 xoverParams.Attributes.Append(ch_freqLowPassAttribute);
                 XmlAttribute ch_freqHighPassAttribute = xmlDoc.CreateAttribute("hi_freq");
                 ch_freqHighPassAttribute.Value =
-                    MemoriesModifier.memories[i].outputChannelMemories[och].xoverHighFreq.ToString();
+                    MemoriesModifier.memories[i].outputChannelMemories[och].xoverHighFreq.ToString(CultureInfo.InvariantCulture);
                 xoverParams.Attributes.Append(ch_freqHighPassAttribute);
                 outputChXOverNode.AppendChild(xoverParams);
 
@@ -1774,19 +1784,19 @@ public class Persister : MonoBehaviour {
                 XmlAttribute ch_timeMonoAttribute = xmlDoc.CreateAttribute("time_mono");
                 ch_timeMonoAttribute.Value =
                     (MemoriesModifier.memories[i].outputChannelMemories[och].monoDelay *
-                     21.295475f).ToString();
+                     21.295475f).ToString(CultureInfo.InvariantCulture);
                 monoDelay.Attributes.Append(ch_timeMonoAttribute);
 
                 XmlAttribute ch_timeLeftAttribute = xmlDoc.CreateAttribute("time_left");
                 ch_timeLeftAttribute.Value =
                     (MemoriesModifier.memories[i].outputChannelMemories[och].leftDelay *
-                     21.295475f).ToString();
+                     21.295475f).ToString(CultureInfo.InvariantCulture);
                 monoDelay.Attributes.Append(ch_timeLeftAttribute);
 
                 XmlAttribute ch_timeRightAttribute = xmlDoc.CreateAttribute("time_right");
                 ch_timeRightAttribute.Value =
                     (MemoriesModifier.memories[i].outputChannelMemories[och].rightDelay *
-                     21.295475f).ToString();
+                     21.295475f).ToString(CultureInfo.InvariantCulture);
                 monoDelay.Attributes.Append(ch_timeRightAttribute);
 
                 outputChDelayNode.AppendChild(monoDelay);
@@ -1806,11 +1816,11 @@ public class Persister : MonoBehaviour {
                 XmlAttribute Aparamthres = xmlDoc.CreateAttribute("thres");
                 // AccuBass values are scaled back to 0-255. For example, 0.5 becomes 127.5.
                 Aparamthres.Value =
-                    (MemoriesModifier.memories[i].outputChannelMemories[och].accubassThres * 255.0).ToString();
+                    (MemoriesModifier.memories[i].outputChannelMemories[och].accubassThres * 255.0).ToString(CultureInfo.InvariantCulture);
                 accubassparams.Attributes.Append(Aparamthres);
                 XmlAttribute Aparamlevel = xmlDoc.CreateAttribute("level");
                 Aparamlevel.Value =
-                    (MemoriesModifier.memories[i].outputChannelMemories[och].accubassLevel * 255.0).ToString();
+                    (MemoriesModifier.memories[i].outputChannelMemories[och].accubassLevel * 255.0).ToString(CultureInfo.InvariantCulture);
                 accubassparams.Attributes.Append(Aparamlevel);
                 outputChAccuBassNode.AppendChild(accubassparams);
 

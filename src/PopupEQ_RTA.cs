@@ -21,7 +21,7 @@ public class PopupEQ_RTA : MonoBehaviour
         // The popup starts from the caller's current RTA and EQ data, then the callers are
         // disabled so only one pair updates at a time.
         RTA.Initialize(originalRTA.rta, true);
-        EQ.Initialize(originalEQ.channel, originalEQ.eq, callerRTA);
+        EQ.Initialize(originalEQ.channel, originalEQ.eq, RTA);
 
         originalEQ.enabled = originalRTA.enabled = false;
     }

@@ -549,7 +549,7 @@ public class SummingModifier : OutputChannelModifier {
 
         if (Persister.instance.isADSMaestroHWOnline || Persister.instance.isADSMaestroOfflineEditingOn) {
             ADSRoutingLeft.gameObject.SetActive(true);
-            ADSRoutingRight.gameObject.SetActive(true);
+            ADSRoutingRight.gameObject.SetActive(!outputChannel.isChMono);
             inputChannelsCont.gameObject.SetActive(false);
             outputSummingLabel.gameObject.SetActive(false);
         } else {
@@ -580,7 +580,7 @@ public class SummingModifier : OutputChannelModifier {
                 // float.Parse throws on text that is not a number, for example after a "dB" suffix
                 // was appended. The catch below logs the error and skips the remaining fields for
                 // that frame.
-                float levelValue = float.Parse(levelStereoText.text);
+                float levelValue = Mathf.Clamp(float.Parse(levelStereoText.text), -48f, 0f);
                 outputChannel.levelLeft = levelValue;
                 outputChannel.levelRight = levelValue;
                 levelStereoSlider.value = levelValue;
@@ -593,7 +593,7 @@ public class SummingModifier : OutputChannelModifier {
             }
 
             if (levelLeftText.isFocused == false && _levelLeftTextWasFocused) {
-                float levelValue = float.Parse(levelLeftText.text);
+                float levelValue = Mathf.Clamp(float.Parse(levelLeftText.text), -48f, 0f);
                 outputChannel.levelLeft = levelValue;
                 levelLeftSlider.value = levelValue;
                 levelLeftText.text += JsonController.GetText(TextID.db, "dB");
@@ -603,7 +603,7 @@ public class SummingModifier : OutputChannelModifier {
             }
 
             if (levelRightText.isFocused == false && _levelRightTextWasFocused) {
-                float levelValue = float.Parse(levelRightText.text);
+                float levelValue = Mathf.Clamp(float.Parse(levelRightText.text), -48f, 0f);
                 outputChannel.levelRight = levelValue;
                 levelRightSlider.value = levelValue;
                 levelRightText.text += JsonController.GetText(TextID.db, "dB");

@@ -88,15 +88,18 @@ public class ViewSelectorPanel : MonoBehaviour
         outputChannelsCont.enabled = true;
 
         //register button listeneres
+        inputViewBtn.onClick.RemoveAllListeners();
         inputViewBtn.onClick.AddListener(() =>
         {
             OnViewSelected(ActiveView.Input);
         });
+        outputViewBtn.onClick.RemoveAllListeners();
         outputViewBtn.onClick.AddListener(() =>
         {
             OnViewSelected(ActiveView.Output);
         });
 
+        dashboardViewBtn.onClick.RemoveAllListeners();
         dashboardViewBtn.onClick.AddListener(() =>
         {
             OnViewSelected(ActiveView.Dashboard);

@@ -70,11 +70,12 @@ public class AppUpdateBleHelpTests : IDisposable
         Assert.Null(App.Dialog("new version"));
     }
 
-    // The bucket keeps past releases; listed by name, month first, an older one may come after the newest.
+    // The bucket keeps past releases; listed by name, month first, older ones (than this build, than the newest) may
+    // come after the newest.
     [Fact]
     public void YesDownloadsTheNewerReleaseEvenWhenAnOlderIsListedAfterIt()
     {
-        using var app = WithBucket(Newer, Older);
+        using var app = WithBucket(Newer, Older, "dm-smart-dsp_osx_12-31-2080_10-00.dmg");
         app.Answer("There's a new version of the app ready", "Yes").WaitDialog("downloaded successfully");
         string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "WelneVan");
         Assert.StartsWith(root, folder);

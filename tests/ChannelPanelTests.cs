@@ -76,6 +76,10 @@ public class ChannelPanelTests
         using var app = Connected();
         InputField Field() => ChannelButton(Views.inputChannelsCont, 1).GetComponentInChildren<InputField>(true);
         Text Hover() => ChannelButton(Views.inputChannelsCont, 1).GetComponentsInChildren<Text>(true).First(t => t.name == "HoverText");
+        int Made(Button view) { int n = UnityEngine.Object.FindObjectsOfType<MessageBox>(true).Length; Press(view, app); return UnityEngine.Object.FindObjectsOfType<MessageBox>(true).Length - n; }
+        Press(Views.outputViewBtn, app);
+        int before = Made(Views.outputViewBtn);
+        Press(Views.inputViewBtn, app);
 
         Assert.Contains(F(new[] { 0x1D, 0, 1, 'K', 'i', 'c', 'k' }.Concat(new int[20]).ToArray()), Sent(app, () => Host.Type(Field(), "Kick")));
         Assert.Equal("Kick", Dev.inputChannels[1].chName);
@@ -85,6 +89,9 @@ public class ChannelPanelTests
         Assert.DoesNotContain(Sent(app, () => Host.Type(Field(), "")), f => f.StartsWith("29,"));
         Assert.Equal("Kick", Dev.inputChannels[1].chName);
         Assert.True(Hover().gameObject.activeSelf);
+
+        // A rename rebuilds the rows; one click of a view button still fills its panel once (each fill makes the EQ's dialogs).
+        Assert.Equal(before, Made(Views.outputViewBtn));
     }
 
     // 2. input gain and mute
@@ -144,6 +151,8 @@ public class ChannelPanelTests
         Assert.True(OutputChannel.IsInputChannelEnabled(2, ch.inputSummingChannels));
         Assert.Contains(F(5, 0, 127, 127), Sent(app, () => { s.levelStereoSlider.value = -24; Host.Fire(s.levelStereoSlider.gameObject, EventTriggerType.Drag); }));
         Assert.True(ch.levelLeft == -24 && ch.levelRight == -24);
+        Assert.Contains(F(5, 0, 255, 255), Sent(app, () => Host.Type(s.levelStereoText, "10")));
+        Assert.Equal(0, ch.levelLeft);
 
         Assert.Contains(F(38, 0, 1, 1), Sent(app, () => App.Press(s.muteStereoBtn)));
         Assert.True(ch.muteOnLeft && ch.muteOnRight);
@@ -219,6 +228,7 @@ public class ChannelPanelTests
         var c = Views.outputPanel.crossover;
         Dev.outputChannels[0].leftDelay = 0.75f;
         var cycle = new[] { DU.inches, DU.centimeters, DU.milliseconds };
+        Assert.Equal(DU.milliseconds, CrossoverOutDelayModifier.delayUnit); // as declared: only the menu item changes it
         var shown = new[] { "72.0in", "182.9cm", "16.0mS" };
         for (int i = 0; i < 3; i++)
         {

@@ -198,6 +198,7 @@ public class EqRtaTests
         Assert.True(popup.gameObject.activeInHierarchy);
         Assert.Same(channel, popup.EQ.channel);
         Assert.Same(Persister.instance.outputRTA, popup.RTA.rta);
+        Assert.Same(popup.RTA, popup.EQ.outputRTA);
         Assert.Equal(200 / 255f, popup.RTA.bars[4].fillAmount, 3);
         Assert.False(eq.enabled);
         Assert.False(Output.rta.enabled);
@@ -217,6 +218,7 @@ public class EqRtaTests
 
     // ---- the rules these rest on ----
 
+    // The error exit still puts back the RTA time constant and the AccuBass bypass, and a new run waits between its steps.
     [Fact]
     public void AutoEQWithoutSignalStopsWithAnErrorAndKeepsTheBands()
     {
@@ -233,5 +235,12 @@ public class EqRtaTests
         app.Seconds(5);
         Assert.Null(App.Dialog("Do you accept the new EQ settings?"));
         Assert.False(eq.eq.autoEQOn);
+        Assert.Equal(new byte[] { 33, 0 }, LastSent(33));
+        Assert.Equal(0, Unit.settings.accubassBypass[0]);
+
+        Unit.received.Clear();
+        App.Press(eq.autoEQBtn);
+        app.Answer("Would you like to continue?", "Yes").Seconds(0.5f);
+        Assert.Equal(new byte[] { 23, 0, 1 }, Assert.Single(Unit.received));
     }
 }

@@ -1,5 +1,6 @@
 // Issue 9: the memory buttons, the site-file and RTA-file menu and the upload of a loaded site file to the unit.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using FTD2XX_NET;
@@ -129,9 +130,12 @@ public class MemoriesAndFilesTests
         app.Answer("Parameters have changed!", "No");
         Assert.Equal(file.Path, Persister.instance.currentFileName);
 
-        // Save writes the current file again (a name changed since).
+        // Save writes the current file again (a name changed since), here where a comma is the decimal sign; any
+        // place reads it back.
         Persister.instance.memoriesNames[3] = "Last";
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         Menu(app, "    Save");
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         string written = Kept();
         Assert.StartsWith("DM-608 Mic|Mem A -3 False 0 0.5|Mem B -2 True -6 1.5", written);
 

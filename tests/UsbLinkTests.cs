@@ -62,10 +62,13 @@ public class UsbLinkTests
         Assert.Equal("Night", App.Find<MemoriesModifier>().textMem3.text);
     }
 
-    [Fact]
-    public void Connect_DM608UnitMakesTheProductDM608WithItsChannels()
+    // Some units report their model without the hyphen.
+    [Theory]
+    [InlineData("DM-608")]
+    [InlineData("DM608")]
+    public void Connect_DM608UnitMakesTheProductDM608WithItsChannels(string reported)
     {
-        using var app = Connect(model: "DM-608");
+        using var app = Connect(u => u.model = reported, "DM-608");
         Assert.Equal("DM-608", Persister.instance.currentDevice.name);
         Assert.Equal(new[] { "DM-608" }, App.Find<HeaderPanel>().ProductDropdown.options.Select(o => o.text));
         var views = App.Find<ViewSelectorPanel>();
@@ -74,7 +77,7 @@ public class UsbLinkTests
     }
 
     [Fact]
-    public void WrongPin_OkSearchesAgainAndAsksAgain_CancelSaysNotConnected()
+    public void WrongPin_OkSearchesAgainAndAsksAgain_CancelSaysNotConnectedAndOkAsksAgain()
     {
         using var app = new App("DSP_UNIT=DM-810", "DSP_PIN=4321");
         app.ToLevel2();
@@ -83,7 +86,8 @@ public class UsbLinkTests
         app.Until(() => App.Form("H/W detected") != null);
         Assert.Equal(2, app.Log.ToString().Split("USB hardware found!").Length - 1);
         App.Press(App.Form("H/W detected").CancelButton);
-        app.WaitDialog("Hardware has not been connected.");
+        app.Answer("Hardware has not been connected.", "OK");
+        app.Until(() => App.Form("H/W detected") != null);
     }
 
     [Fact]
@@ -185,9 +189,11 @@ public class UsbLinkTests
         using var app = Connect();
         Rename(0, "Bass");
         Rename(1, "Mid");
+        Rename(2, "High");
         Assert.Equal(1, Sent(29));
-        app.Seconds(3);
-        Assert.Equal(new[] { "Bass", "Mid" }, DspUnit.Current.inputNames.Take(2));
-        Assert.Equal(2, Sent(29));
+        app.Seconds(5);
+        Assert.Equal(new[] { "Bass", "Mid", "High" }, DspUnit.Current.inputNames.Take(3));
+        // in the order they were made
+        Assert.Equal(new byte[] { 0, 1, 2 }, DspUnit.Current.received.Where(m => m[0] == 29).Select(m => m[2]));
     }
 }

@@ -27,6 +27,7 @@ namespace UnityEngine.Events
         readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
+        public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke() { foreach (UnityAction call in listeners.ToArray()) call(); }
         internal override IEnumerable<Delegate> Calls() { return listeners; }
         internal override void Add(Delegate call) { listeners.Add((UnityAction)call); }
