@@ -664,10 +664,6 @@ public class EQBaseController : MonoBehaviour {
                         );
                         findErrors = true;
                         // The error exit below puts back what states 0 and 3 changed.
-                        _autoEQStateMachine = 0;
-                        eq.autoEQOn = false;
-                        _runAutoEQ = false;
-                        _autoEQStateMachineTimeout = 1f;
                     }
 
                     // No need to process other eq bands if stop condition has been found.
