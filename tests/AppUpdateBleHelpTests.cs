@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 10: the app update through S3, the BLE scan on Level1, the Help menu and the About panel.
+// The app update through S3, the BLE scan on Level1, the Help menu and the About panel.
 public class AppUpdateBleHelpTests : IDisposable
 {
     const string Newer = "dm-smart-dsp_osx_01-01-2090_10-00.dmg", Older = "dm-smart-dsp_osx_12-31-2000_10-00.dmg";

@@ -1,4 +1,4 @@
-// Issue 7: the input and output channel panels on Level2 with a simulated DM-810 connected.
+// The input and output channel panels on Level2 with a simulated DM-810 connected.
 using System;
 using System.Collections.Generic;
 using System.Linq;

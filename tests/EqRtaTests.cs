@@ -1,4 +1,4 @@
-// Issue 8: the EQ panel, its popup and the RTA views on Level2 with a simulated DM-810.
+// The EQ panel, its popup and the RTA views on Level2 with a simulated DM-810.
 using System;
 using System.Linq;
 using FTD2XX_NET;

@@ -1,4 +1,4 @@
-// Issue 6 (firmware): the version check on connect, the transfer, the auto-update dialog and Tools -> Update.
+// Firmware: the version check on connect, the transfer, the auto-update dialog and Tools -> Update.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 3 (texts and languages) and issue 4 (devices), through the app as the example builds it.
+// Texts and languages, and devices, through the app as the example builds it.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,4 @@
-// Issue 9: the memory buttons, the site-file and RTA-file menu and the upload of a loaded site file to the unit.
+// The memory buttons, the site-file and RTA-file menu and the upload of a loaded site file to the unit.
 using System;
 using System.Globalization;
 using System.IO;
@@ -24,7 +24,7 @@ public class MemoriesAndFilesTests
     // A file path in the temp folder (with a space, as paths typed into the file dialogs may have), deleted at the end.
     sealed class TempFile : IDisposable
     {
-        public readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "issue9 " + Guid.NewGuid().ToString("N"));
+        public readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "site files " + Guid.NewGuid().ToString("N"));
         public void Dispose() => File.Delete(Path);
     }
 

@@ -1,4 +1,4 @@
-// Issue 5 (the USB link and the DSP unit): connecting with the PIN, losing and finding the unit, settings reaching it,
+// The USB link and the DSP unit: connecting with the PIN, losing and finding the unit, settings reaching it,
 // its status frames, the PIN tools and ADS, through the app as the example builds it.
 using System;
 using System.Linq;
