@@ -74,41 +74,41 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 			// single linear scale would.
 			if (this.crossoverSlider.minSlider.value < 0.3f)
 			{
-				float num = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.minSlider.value, 0f, 0.3f, 20f, 100f);
-				this.outputChannel.xoverLowFreq = num;
+				float lowFreq = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.minSlider.value, 0f, 0.3f, 20f, 100f);
+				this.outputChannel.xoverLowFreq = lowFreq;
 				// The value is also written into memory slot 0 for this channel, so the stored
 				// memory follows the live setting.
-				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverLowFreq = num;
+				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverLowFreq = lowFreq;
 			}
 			else if (this.crossoverSlider.minSlider.value >= 0.3f && this.crossoverSlider.minSlider.value < 0.6f)
 			{
-				float num2 = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.minSlider.value, 0.3f, 0.6f, 100f, 1000f);
-				this.outputChannel.xoverLowFreq = num2;
-				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverLowFreq = num2;
+				float lowFreq = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.minSlider.value, 0.3f, 0.6f, 100f, 1000f);
+				this.outputChannel.xoverLowFreq = lowFreq;
+				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverLowFreq = lowFreq;
 			}
 			else
 			{
-				float num3 = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.minSlider.value, 0.6f, 1f, 1000f, 20000f);
-				this.outputChannel.xoverLowFreq = num3;
-				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverLowFreq = num3;
+				float lowFreq = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.minSlider.value, 0.6f, 1f, 1000f, 20000f);
+				this.outputChannel.xoverLowFreq = lowFreq;
+				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverLowFreq = lowFreq;
 			}
 			if (this.crossoverSlider.maxSlider.value < 0.3f)
 			{
-				float num4 = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.maxSlider.value, 0f, 0.3f, 20f, 100f);
-				this.outputChannel.xoverHighFreq = num4;
-				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverHighFreq = num4;
+				float highFreq = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.maxSlider.value, 0f, 0.3f, 20f, 100f);
+				this.outputChannel.xoverHighFreq = highFreq;
+				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverHighFreq = highFreq;
 			}
 			else if (this.crossoverSlider.maxSlider.value >= 0.3f && this.crossoverSlider.maxSlider.value < 0.6f)
 			{
-				float num5 = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.maxSlider.value, 0.3f, 0.6f, 100f, 1000f);
-				this.outputChannel.xoverHighFreq = num5;
-				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverHighFreq = num5;
+				float highFreq = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.maxSlider.value, 0.3f, 0.6f, 100f, 1000f);
+				this.outputChannel.xoverHighFreq = highFreq;
+				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverHighFreq = highFreq;
 			}
 			else
 			{
-				float num6 = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.maxSlider.value, 0.6f, 1f, 1000f, 20000f);
-				this.outputChannel.xoverHighFreq = num6;
-				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverHighFreq = num6;
+				float highFreq = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.maxSlider.value, 0.6f, 1f, 1000f, 20000f);
+				this.outputChannel.xoverHighFreq = highFreq;
+				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverHighFreq = highFreq;
 			}
 		}
 		// A text that does not parse throws from float.Parse. The catch logs it, and the fields
@@ -120,36 +120,36 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 			// is when the typed value is committed.
 			if (!this.lowFreqText.isFocused && this.lowFreqTextWasFocused)
 			{
-				float num7 = float.Parse(this.lowFreqText.text);
+				float lowFreq = float.Parse(this.lowFreqText.text);
 				// The low frequency is first capped at the current high frequency, then clamped to
 				// 20–20000 Hz.
-				if (num7 > this.outputChannel.xoverHighFreq)
+				if (lowFreq > this.outputChannel.xoverHighFreq)
 				{
-					num7 = this.outputChannel.xoverHighFreq;
+					lowFreq = this.outputChannel.xoverHighFreq;
 				}
-				if (num7 < 20f)
+				if (lowFreq < 20f)
 				{
-					num7 = 20f;
+					lowFreq = 20f;
 				}
-				else if (num7 > 20000f)
+				else if (lowFreq > 20000f)
 				{
-					num7 = 20000f;
+					lowFreq = 20000f;
 				}
-				this.outputChannel.xoverLowFreq = num7;
-				if (num7 < 100f)
+				this.outputChannel.xoverLowFreq = lowFreq;
+				if (lowFreq < 100f)
 				{
 					// Inverse of the three-band mapping, so the slider matches the typed value.
 					// Each boundary value gives the same position from either band, for example
 					// 100 Hz gives 0.3.
-					this.crossoverSlider.minSlider.value = Extensions.ExtensionMethods.ScaleInRange(num7, 20f, 100f, 0f, 0.3f);
+					this.crossoverSlider.minSlider.value = Extensions.ExtensionMethods.ScaleInRange(lowFreq, 20f, 100f, 0f, 0.3f);
 				}
-				else if (num7 >= 100f && num7 < 1000f)
+				else if (lowFreq >= 100f && lowFreq < 1000f)
 				{
-					this.crossoverSlider.minSlider.value = Extensions.ExtensionMethods.ScaleInRange(num7, 100f, 1000f, 0.3f, 0.6f);
+					this.crossoverSlider.minSlider.value = Extensions.ExtensionMethods.ScaleInRange(lowFreq, 100f, 1000f, 0.3f, 0.6f);
 				}
 				else
 				{
-					this.crossoverSlider.minSlider.value = Extensions.ExtensionMethods.ScaleInRange(num7, 1000f, 20000f, 0.6f, 1f);
+					this.crossoverSlider.minSlider.value = Extensions.ExtensionMethods.ScaleInRange(lowFreq, 1000f, 20000f, 0.6f, 1f);
 				}
 				// The unit suffix is appended to the raw typed text for display only. The number
 				// has already been taken.
@@ -162,33 +162,33 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 			}
 			if (!this.highFreqText.isFocused && this.highFreqTextWasFocused)
 			{
-				float num8 = float.Parse(this.highFreqText.text);
+				float highFreq = float.Parse(this.highFreqText.text);
 				// The high frequency is raised to at least the low frequency, then clamped to
 				// 20–20000 Hz.
-				if (num8 < this.outputChannel.xoverLowFreq)
+				if (highFreq < this.outputChannel.xoverLowFreq)
 				{
-					num8 = this.outputChannel.xoverLowFreq;
+					highFreq = this.outputChannel.xoverLowFreq;
 				}
-				if (num8 < 20f)
+				if (highFreq < 20f)
 				{
-					num8 = 20f;
+					highFreq = 20f;
 				}
-				else if (num8 > 20000f)
+				else if (highFreq > 20000f)
 				{
-					num8 = 20000f;
+					highFreq = 20000f;
 				}
-				this.outputChannel.xoverHighFreq = num8;
-				if (num8 < 100f)
+				this.outputChannel.xoverHighFreq = highFreq;
+				if (highFreq < 100f)
 				{
-					this.crossoverSlider.maxSlider.value = Extensions.ExtensionMethods.ScaleInRange(num8, 20f, 100f, 0f, 0.3f);
+					this.crossoverSlider.maxSlider.value = Extensions.ExtensionMethods.ScaleInRange(highFreq, 20f, 100f, 0f, 0.3f);
 				}
-				else if (num8 >= 100f && num8 < 1000f)
+				else if (highFreq >= 100f && highFreq < 1000f)
 				{
-					this.crossoverSlider.maxSlider.value = Extensions.ExtensionMethods.ScaleInRange(num8, 100f, 1000f, 0.3f, 0.6f);
+					this.crossoverSlider.maxSlider.value = Extensions.ExtensionMethods.ScaleInRange(highFreq, 100f, 1000f, 0.3f, 0.6f);
 				}
 				else
 				{
-					this.crossoverSlider.maxSlider.value = Extensions.ExtensionMethods.ScaleInRange(num8, 1000f, 20000f, 0.6f, 1f);
+					this.crossoverSlider.maxSlider.value = Extensions.ExtensionMethods.ScaleInRange(highFreq, 1000f, 20000f, 0.6f, 1f);
 				}
 				this.highFreqText.text += "Hz";
 				this.sendXOverHighFreqToDSPs();
@@ -201,10 +201,10 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 			// stored 0–1 delay.
 			if (!this.monoDelayOutputsText.isFocused && this.monoTimeTextWasFocused)
 			{
-				float num9 = this.calculateDelayFromText(ref this.monoDelayOutputsText, ref this.monoDelaySlider);
-				this.outputChannel.monoDelay = num9;
+				float delay = this.calculateDelayFromText(ref this.monoDelayOutputsText, ref this.monoDelaySlider);
+				this.outputChannel.monoDelay = delay;
 				// Mono delay uses the same message as the left delay.
-				CrossoverOutDelayModifier.sendOutputDelayLeftMonoToDSPs(this.outputChannel.chNumber, num9);
+				CrossoverOutDelayModifier.sendOutputDelayLeftMonoToDSPs(this.outputChannel.chNumber, delay);
 			}
 			else if (!this.monoDelayOutputsText.isFocused)
 			{
@@ -221,9 +221,9 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 			}
 			if (!this.leftDelayOutputsText.isFocused && this.leftTimeTextWasFocused)
 			{
-				float num10 = this.calculateDelayFromText(ref this.leftDelayOutputsText, ref this.leftDelaySlider);
-				this.outputChannel.leftDelay = num10;
-				CrossoverOutDelayModifier.sendOutputDelayLeftMonoToDSPs(this.outputChannel.chNumber, num10);
+				float delay = this.calculateDelayFromText(ref this.leftDelayOutputsText, ref this.leftDelaySlider);
+				this.outputChannel.leftDelay = delay;
+				CrossoverOutDelayModifier.sendOutputDelayLeftMonoToDSPs(this.outputChannel.chNumber, delay);
 			}
 			else if (!this.leftDelayOutputsText.isFocused)
 			{
@@ -238,9 +238,9 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 			}
 			if (!this.rightDelayOutputsText.isFocused && this.rightTimeTextWasFocused)
 			{
-				float num11 = this.calculateDelayFromText(ref this.rightDelayOutputsText, ref this.rightDelaySlider);
-				this.outputChannel.rightDelay = num11;
-				CrossoverOutDelayModifier.sendOutputDelayRightToDSPs(this.outputChannel.chNumber, num11);
+				float delay = this.calculateDelayFromText(ref this.rightDelayOutputsText, ref this.rightDelaySlider);
+				this.outputChannel.rightDelay = delay;
+				CrossoverOutDelayModifier.sendOutputDelayRightToDSPs(this.outputChannel.chNumber, delay);
 			}
 			else if (!this.rightDelayOutputsText.isFocused)
 			{
@@ -285,63 +285,63 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 	/// </summary>
 	private float calculateDelayFromText(ref InputField delayOutputsText, ref Slider delaySlider)
 	{
-		float num = -1f;
-		float num2 = float.Parse(delayOutputsText.text);
+		float delay = -1f;
+		float typedValue = float.Parse(delayOutputsText.text);
 		// For inches the stored value is 1 - distance/288, where 288 is the largest distance. For
 		// example, 72 in is stored as 0.75 and puts the slider at 0.25. A negative distance is
 		// stored as 1 and a larger one as 0.
 		if (CrossoverOutDelayModifier.delayUnit == CrossoverOutDelayModifier.DelayUnit.inches)
 		{
-			if (num2 >= 0f && num2 <= 288f)
+			if (typedValue >= 0f && typedValue <= 288f)
 			{
-				num = 1f - float.Parse(delayOutputsText.text) / 288f;
+				delay = 1f - float.Parse(delayOutputsText.text) / 288f;
 			}
-			else if (num2 < 0f)
+			else if (typedValue < 0f)
 			{
-				num = 1f;
+				delay = 1f;
 			}
-			else if (num2 > 288f)
+			else if (typedValue > 288f)
 			{
-				num = 0f;
+				delay = 0f;
 			}
-			delaySlider.value = 1f - num;
+			delaySlider.value = 1f - delay;
 		}
 		else if (CrossoverOutDelayModifier.delayUnit == CrossoverOutDelayModifier.DelayUnit.centimeters)
 		{
 			// The centimetre limit equals 288 × 2.54, so both distance units cover the same range.
-			if (num2 >= 0f && num2 <= 731.51996f)
+			if (typedValue >= 0f && typedValue <= 731.51996f)
 			{
-				num = 1f - float.Parse(delayOutputsText.text) / 731.51996f;
+				delay = 1f - float.Parse(delayOutputsText.text) / 731.51996f;
 			}
-			else if (num2 < 0f)
+			else if (typedValue < 0f)
 			{
-				num = 1f;
+				delay = 1f;
 			}
-			else if (num2 > 731.51996f)
+			else if (typedValue > 731.51996f)
 			{
-				num = 0f;
+				delay = 0f;
 			}
-			delaySlider.value = 1f - num;
+			delaySlider.value = 1f - delay;
 		}
 		else if (CrossoverOutDelayModifier.delayUnit == CrossoverOutDelayModifier.DelayUnit.milliseconds)
 		{
 			// For milliseconds the stored value is time/21.295475, with no inversion. For example,
 			// 10.0 ms is stored as about 0.47.
-			if (num2 >= 0f && num2 <= 21.295475f)
+			if (typedValue >= 0f && typedValue <= 21.295475f)
 			{
-				num = float.Parse(delayOutputsText.text) / 21.295475f;
+				delay = float.Parse(delayOutputsText.text) / 21.295475f;
 			}
-			else if (num2 < 0f)
+			else if (typedValue < 0f)
 			{
-				num = 0f;
+				delay = 0f;
 			}
-			else if (num2 > 21.295475f)
+			else if (typedValue > 21.295475f)
 			{
-				num = 1f;
+				delay = 1f;
 			}
-			delaySlider.value = num;
+			delaySlider.value = delay;
 		}
-		return num;
+		return delay;
 	}
 
 	/// <summary>
@@ -352,10 +352,10 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 	{
 		// The flag is cleared only if this call set it, which keeps an outer update's guard in
 		// place.
-		bool flag = false;
+		bool outerUpdateInProgress = false;
 		if (BaseChannelModifier.updateInProgress)
 		{
-			flag = true;
+			outerUpdateInProgress = true;
 		}
 		else
 		{
@@ -388,7 +388,7 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 			this.crossoverSlider.maxSlider.value = Extensions.ExtensionMethods.ScaleInRange(this.outputChannel.xoverHighFreq, 1000f, 20000f, 0.6f, 1f);
 		}
 		this.updateDelaySliders();
-		if (!flag)
+		if (!outerUpdateInProgress)
 		{
 			BaseChannelModifier.updateInProgress = false;
 		}
@@ -771,25 +771,25 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 	/// </summary>
 	private string GetSliderHertz(float value)
 	{
-		float num = 0f;
-		string text = "";
+		float frequency = 0f;
+		string unit = "";
 		if ((double)value <= 0.3)
 		{
-			num = Extensions.ExtensionMethods.ScaleInRange(value, 0f, 0.3f, 20f, 100f);
-			text = "Hz";
+			frequency = Extensions.ExtensionMethods.ScaleInRange(value, 0f, 0.3f, 20f, 100f);
+			unit = "Hz";
 		}
 		else if ((double)value > 0.3 && (double)value <= 0.6)
 		{
-			num = Extensions.ExtensionMethods.ScaleInRange(value, 0.3f, 0.6f, 100f, 1000f);
-			text = "Hz";
+			frequency = Extensions.ExtensionMethods.ScaleInRange(value, 0.3f, 0.6f, 100f, 1000f);
+			unit = "Hz";
 		}
 		else
 		{
-			num = Extensions.ExtensionMethods.ScaleInRange(value, 0.6f, 1f, 1000f, 20000f);
-			num /= 1000f;
-			text = "KHz";
+			frequency = Extensions.ExtensionMethods.ScaleInRange(value, 0.6f, 1f, 1000f, 20000f);
+			frequency /= 1000f;
+			unit = "KHz";
 		}
-		return num.ToString("0.0") + text;
+		return frequency.ToString("0.0") + unit;
 	}
 
 	private float NormalizeDistDelay(float distDelay)
@@ -807,12 +807,12 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 	/// </summary>
 	private string GetTimeDelay(float value)
 	{
-		float num = value * 21.295475f;
-		if (num < 0f)
+		float milliseconds = value * 21.295475f;
+		if (milliseconds < 0f)
 		{
-			num = 0f;
+			milliseconds = 0f;
 		}
-		return num.ToString("0.0") + "mS";
+		return milliseconds.ToString("0.0") + "mS";
 	}
 
 	/// <summary>
@@ -821,23 +821,23 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 	/// </summary>
 	private string GetDistanceDelay(float value)
 	{
-		float num = 0f;
-		string text = "";
+		float distance = 0f;
+		string unit = "";
 		if (CrossoverOutDelayModifier.delayUnit == CrossoverOutDelayModifier.DelayUnit.inches)
 		{
-			num = (1f - value) * 288f;
-			text = "in";
+			distance = (1f - value) * 288f;
+			unit = "in";
 		}
 		else if (CrossoverOutDelayModifier.delayUnit == CrossoverOutDelayModifier.DelayUnit.centimeters)
 		{
-			num = (1f - value) * 731.51996f;
-			text = "cm";
+			distance = (1f - value) * 731.51996f;
+			unit = "cm";
 		}
-		if (num < 0f)
+		if (distance < 0f)
 		{
-			num = 0f;
+			distance = 0f;
 		}
-		return num.ToString("0.0") + text;
+		return distance.ToString("0.0") + unit;
 	}
 
 	/// <summary>
@@ -846,38 +846,38 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 	/// </summary>
 	public static void sendOutputDelayLeftMonoToDSPs(byte chNumber, float delay)
 	{
-		byte[] array = new byte[2];
-		// BlockCopy keeps the machine's byte order. On little-endian hosts array[0] is the low
+		byte[] delayBytes = new byte[2];
+		// BlockCopy keeps the machine's byte order. On little-endian hosts delayBytes[0] is the low
 		// byte.
 		Buffer.BlockCopy(new ushort[]
 		{
 			(ushort)(65535.0 * delay)
-		}, 0, array, 0, 2);
+		}, 0, delayBytes, 0, 2);
 		byte[] message = new byte[]
 		{
-			2,
+			StaticVars.CMD_APP_DELAY_LEFT,
 			Convert.ToByte(true),
 			chNumber,
-			array[0],
-			array[1]
+			delayBytes[0],
+			delayBytes[1]
 		};
 		CommManager.sendDataToHardware(message);
 	}
 
 	public static void sendOutputDelayRightToDSPs(byte chNumber, float delay)
 	{
-		byte[] array = new byte[2];
+		byte[] delayBytes = new byte[2];
 		Buffer.BlockCopy(new ushort[]
 		{
 			(ushort)(65535.0 * delay)
-		}, 0, array, 0, 2);
+		}, 0, delayBytes, 0, 2);
 		byte[] message = new byte[]
 		{
-			25,
+			StaticVars.CMD_APP_DELAY_RIGHT,
 			Convert.ToByte(true),
 			chNumber,
-			array[0],
-			array[1]
+			delayBytes[0],
+			delayBytes[1]
 		};
 		CommManager.sendDataToHardware(message);
 	}
@@ -887,22 +887,22 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 	/// </summary>
 	public static void sendXOverSlopeToDSPs(byte chNumber, bool xoverLowSlope12dB, bool xoverHighSlope12dB)
 	{
-		byte b = 24;
+		byte lowSlope = 24;
 		if (xoverLowSlope12dB)
 		{
-			b = 12;
+			lowSlope = 12;
 		}
-		byte b2 = 24;
+		byte highSlope = 24;
 		if (xoverHighSlope12dB)
 		{
-			b2 = 12;
+			highSlope = 12;
 		}
 		byte[] message = new byte[]
 		{
-			8,
+			StaticVars.CMD_APP_XOVER_SLOPE,
 			chNumber,
-			b,
-			b2
+			lowSlope,
+			highSlope
 		};
 		CommManager.sendDataToHardware(message);
 	}
@@ -920,14 +920,14 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 	/// </summary>
 	public static void sendXOverLowFreqToDSPs(byte chNumber, int lowFreq)
 	{
-		byte b = (byte)(lowFreq & 255);
-		byte b2 = (byte)(lowFreq >> 8 & 255);
+		byte lowByte = (byte)(lowFreq & 255);
+		byte highByte = (byte)(lowFreq >> 8 & 255);
 		byte[] message = new byte[]
 		{
-			9,
+			StaticVars.CMD_APP_XOVER_FREQ_LOW,
 			chNumber,
-			b2,
-			b
+			highByte,
+			lowByte
 		};
 		CommManager.sendDataToHardware(message);
 	}
@@ -940,14 +940,14 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 
 	public static void sendXOverHighFreqToDSPs(byte chNumber, int highFreq)
 	{
-		byte b = (byte)(highFreq & 255);
-		byte b2 = (byte)(highFreq >> 8 & 255);
+		byte lowByte = (byte)(highFreq & 255);
+		byte highByte = (byte)(highFreq >> 8 & 255);
 		byte[] message = new byte[]
 		{
-			24,
+			StaticVars.CMD_APP_XOVER_FREQ_HIGH,
 			chNumber,
-			b2,
-			b
+			highByte,
+			lowByte
 		};
 		CommManager.sendDataToHardware(message);
 	}
