@@ -292,15 +292,15 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 		// stored as 1 and a larger one as 0.
 		if (CrossoverOutDelayModifier.delayUnit == CrossoverOutDelayModifier.DelayUnit.inches)
 		{
-			if (typedValue >= 0f && typedValue <= 288f)
+			if (typedValue >= 0f && typedValue <= StaticVars.cMaxDelayInches)
 			{
-				delay = 1f - float.Parse(delayOutputsText.text) / 288f;
+				delay = 1f - float.Parse(delayOutputsText.text) / StaticVars.cMaxDelayInches;
 			}
 			else if (typedValue < 0f)
 			{
 				delay = 1f;
 			}
-			else if (typedValue > 288f)
+			else if (typedValue > StaticVars.cMaxDelayInches)
 			{
 				delay = 0f;
 			}
@@ -327,15 +327,15 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 		{
 			// For milliseconds the stored value is time/21.295475, with no inversion. For example,
 			// 10.0 ms is stored as about 0.47.
-			if (typedValue >= 0f && typedValue <= 21.295475f)
+			if (typedValue >= 0f && typedValue <= StaticVars.cMaxDelay_mS)
 			{
-				delay = float.Parse(delayOutputsText.text) / 21.295475f;
+				delay = float.Parse(delayOutputsText.text) / StaticVars.cMaxDelay_mS;
 			}
 			else if (typedValue < 0f)
 			{
 				delay = 0f;
 			}
-			else if (typedValue > 21.295475f)
+			else if (typedValue > StaticVars.cMaxDelay_mS)
 			{
 				delay = 1f;
 			}
@@ -794,12 +794,12 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 
 	private float NormalizeDistDelay(float distDelay)
 	{
-		return distDelay / 288f;
+		return distDelay / StaticVars.cMaxDelayInches;
 	}
 
 	private float NormalizeTimeDelay(float timeDelay)
 	{
-		return timeDelay / 21.295475f;
+		return timeDelay / StaticVars.cMaxDelay_mS;
 	}
 
 	/// <summary>
@@ -807,7 +807,7 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 	/// </summary>
 	private string GetTimeDelay(float value)
 	{
-		float milliseconds = value * 21.295475f;
+		float milliseconds = value * StaticVars.cMaxDelay_mS;
 		if (milliseconds < 0f)
 		{
 			milliseconds = 0f;
@@ -825,7 +825,7 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 		string unit = "";
 		if (CrossoverOutDelayModifier.delayUnit == CrossoverOutDelayModifier.DelayUnit.inches)
 		{
-			distance = (1f - value) * 288f;
+			distance = (1f - value) * StaticVars.cMaxDelayInches;
 			unit = "in";
 		}
 		else if (CrossoverOutDelayModifier.delayUnit == CrossoverOutDelayModifier.DelayUnit.centimeters)

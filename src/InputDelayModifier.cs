@@ -124,9 +124,9 @@ public class InputDelayModifier : InputChannelModifier
                 if (Persister.instance.currentDevice.name == "D-4.800") {
                     // Full slider travel is 15 ms on "D-4.800", otherwise 21.295475 ms; typing 7.5
                     // on "D-4.800" gives 0.5.
-                    delayMonoValue = float.Parse(monoText.text) / 15;
+                    delayMonoValue = float.Parse(monoText.text) / StaticVars.cMaxDelay_mS_D4800;
                 } else {
-                    delayMonoValue = float.Parse(monoText.text) / 21.295475f;
+                    delayMonoValue = float.Parse(monoText.text) / StaticVars.cMaxDelay_mS;
                 }
                 
                 channel.monoDelay = delayMonoValue;
@@ -135,9 +135,9 @@ public class InputDelayModifier : InputChannelModifier
             } else if (!monoText.isFocused) {
                 float monoDelayValue = 0.0f;
                 if (Persister.instance.currentDevice.name == "D-4.800") {
-                    monoDelayValue = monoDelaySlider.value * 15;
+                    monoDelayValue = monoDelaySlider.value * StaticVars.cMaxDelay_mS_D4800;
                 } else {
-                    monoDelayValue = monoDelaySlider.value * 21.295475f;
+                    monoDelayValue = monoDelaySlider.value * StaticVars.cMaxDelay_mS;
                 }
                 monoText.text = monoDelayValue.ToString("0.0") + "mS";
             }
@@ -146,9 +146,9 @@ public class InputDelayModifier : InputChannelModifier
             if (!leftText.isFocused && leftTextWasFocused) {
                 var delayLeftValue = 0.0f;
                 if (Persister.instance.currentDevice.name == "D-4.800") {
-                    delayLeftValue = float.Parse(leftText.text) / 15;
+                    delayLeftValue = float.Parse(leftText.text) / StaticVars.cMaxDelay_mS_D4800;
                 } else {
-                    delayLeftValue = float.Parse(leftText.text) / 21.295475f;
+                    delayLeftValue = float.Parse(leftText.text) / StaticVars.cMaxDelay_mS;
                 }
                 channel.leftDelay = delayLeftValue;
                 leftDelaySlider.value = delayLeftValue;
@@ -156,9 +156,9 @@ public class InputDelayModifier : InputChannelModifier
             } else if (!leftText.isFocused) {
                 float leftDelayValue = 0.0f;
                 if (Persister.instance.currentDevice.name == "D-4.800") {
-                    leftDelayValue = leftDelaySlider.value * 15;
+                    leftDelayValue = leftDelaySlider.value * StaticVars.cMaxDelay_mS_D4800;
                 } else {
-                    leftDelayValue = leftDelaySlider.value * 21.295475f;
+                    leftDelayValue = leftDelaySlider.value * StaticVars.cMaxDelay_mS;
                 }
                 leftText.text = leftDelayValue.ToString("0.0") + "mS"; 
             }
@@ -167,9 +167,9 @@ public class InputDelayModifier : InputChannelModifier
             if (!rightText.isFocused && rightTextWasFocused) {
                 var delayRightValue = 0.0f;
                 if (Persister.instance.currentDevice.name == "D-4.800") {
-                    delayRightValue = float.Parse(rightText.text) / 15;
+                    delayRightValue = float.Parse(rightText.text) / StaticVars.cMaxDelay_mS_D4800;
                 } else {
-                    delayRightValue = float.Parse(rightText.text) / 21.295475f;
+                    delayRightValue = float.Parse(rightText.text) / StaticVars.cMaxDelay_mS;
                 }
                 channel.rightDelay = delayRightValue;
                 rightDelaySlider.value = delayRightValue;
@@ -177,9 +177,9 @@ public class InputDelayModifier : InputChannelModifier
             } else if (!rightText.isFocused) {
                 float rightDelayValue = 0.0f;
                 if (Persister.instance.currentDevice.name == "D-4.800") {
-                    rightDelayValue = rightDelaySlider.value * 15;
+                    rightDelayValue = rightDelaySlider.value * StaticVars.cMaxDelay_mS_D4800;
                 } else {
-                    rightDelayValue = rightDelaySlider.value * 21.295475f;
+                    rightDelayValue = rightDelaySlider.value * StaticVars.cMaxDelay_mS;
                 }
                 rightText.text = rightDelayValue.ToString("0.0") + "mS";
             }

@@ -1078,7 +1078,7 @@ public class Persister : MonoBehaviour {
                 MemoriesModifier.memories[m].inputChannelMemories[ch].leftDelay =
                     (float)(System.Convert.ToDouble(
                         xmlInput[chIndex].Attributes["delayLeft_mS"].Value, CultureInfo.InvariantCulture) /
-                            21.295475f);
+                            StaticVars.cMaxDelay_mS);
                 MemoriesModifier.memories[m].inputChannelMemories[ch].left180DegOn =
                     System.Convert.ToBoolean(xmlInput[chIndex].Attributes["_180degLeft"]
                         .Value);
@@ -1086,7 +1086,7 @@ public class Persister : MonoBehaviour {
                 MemoriesModifier.memories[m].inputChannelMemories[ch].rightDelay =
                     (float)(System.Convert.ToDouble(
                         xmlInput[chIndex].Attributes["delayRight_mS"].Value, CultureInfo.InvariantCulture) /
-                            21.295475f);
+                            StaticVars.cMaxDelay_mS);
                 MemoriesModifier.memories[m].inputChannelMemories[ch].right180DegOn =
                     System.Convert.ToBoolean(xmlInput[chIndex].Attributes["_180degRight"]
                         .Value);
@@ -1097,7 +1097,7 @@ public class Persister : MonoBehaviour {
                     MemoriesModifier.memories[m].inputChannelMemories[ch].monoDelay =
                         (float)(System.Convert.ToDouble(
                             xmlInput[chIndex].Attributes["delayMono_mS"].Value, CultureInfo.InvariantCulture) /
-                                21.295475f);
+                                StaticVars.cMaxDelay_mS);
                     MemoriesModifier.memories[m].inputChannelMemories[ch].mono180degOn =
                         System.Convert.ToBoolean(xmlInput[chIndex].Attributes["_180degMono"]
                             .Value);
@@ -1106,7 +1106,7 @@ public class Persister : MonoBehaviour {
                     MemoriesModifier.memories[m].inputChannelMemories[ch].monoDelay =
                         (float)(System.Convert.ToDouble(
                             xmlInput[chIndex].Attributes["delayLeft_mS"].Value, CultureInfo.InvariantCulture) /
-                                21.295475f);
+                                StaticVars.cMaxDelay_mS);
                     MemoriesModifier.memories[m].inputChannelMemories[ch].mono180degOn =
                         System.Convert.ToBoolean(xmlInput[chIndex].Attributes["_180degLeft"]
                             .Value);
@@ -1304,24 +1304,24 @@ public class Persister : MonoBehaviour {
                 if (xmlDelayParams.ChildNodes[0].Attributes["time_mono"] != null) {
                     double monoDelay = System.Convert.ToDouble(xmlDelayParams.ChildNodes[0].Attributes["time_mono"]
                                                                    .Value, CultureInfo.InvariantCulture) /
-                                       21.295475f;
+                                       StaticVars.cMaxDelay_mS;
                     MemoriesModifier.memories[m].outputChannelMemories[och].monoDelay = (float)monoDelay;
                 }
                 else {
                     double monoDelay = System.Convert.ToDouble(xmlDelayParams.ChildNodes[0].Attributes["time_left"]
                                                                    .Value, CultureInfo.InvariantCulture) /
-                                       21.295475f;
+                                       StaticVars.cMaxDelay_mS;
                     MemoriesModifier.memories[m].outputChannelMemories[och].monoDelay = (float)monoDelay;
                 }
 
                 double leftDelay = System.Convert.ToDouble(xmlDelayParams.ChildNodes[0].Attributes["time_left"]
                                                                .Value, CultureInfo.InvariantCulture) /
-                                   21.295475f;
+                                   StaticVars.cMaxDelay_mS;
                 MemoriesModifier.memories[m].outputChannelMemories[och].leftDelay = (float)leftDelay;
 
                 double rightDelay = System.Convert.ToDouble(xmlDelayParams.ChildNodes[0].Attributes["time_right"]
                                                                 .Value, CultureInfo.InvariantCulture) /
-                                    21.295475f;
+                                    StaticVars.cMaxDelay_mS;
                 MemoriesModifier.memories[m].outputChannelMemories[och].rightDelay = (float)rightDelay;
 
                 #endregion
@@ -1552,7 +1552,7 @@ public class Persister : MonoBehaviour {
                 XmlAttribute ch_delayMonoAttribute = xmlDoc.CreateAttribute("delayMono_mS");
                 ch_delayMonoAttribute.Value =
                     (MemoriesModifier.memories[i].inputChannelMemories[ich].monoDelay *
-                     21.295475f).ToString(CultureInfo.InvariantCulture);
+                     StaticVars.cMaxDelay_mS).ToString(CultureInfo.InvariantCulture);
                 inputChNode.Attributes.Append(ch_delayMonoAttribute);
                 XmlAttribute ch_180degMonoAttribute = xmlDoc.CreateAttribute("_180degMono");
                 ch_180degMonoAttribute.Value =
@@ -1562,7 +1562,7 @@ public class Persister : MonoBehaviour {
                 XmlAttribute ch_delayLeftAttribute = xmlDoc.CreateAttribute("delayLeft_mS");
                 ch_delayLeftAttribute.Value =
                     (MemoriesModifier.memories[i].inputChannelMemories[ich].leftDelay *
-                     21.295475f).ToString(CultureInfo.InvariantCulture);
+                     StaticVars.cMaxDelay_mS).ToString(CultureInfo.InvariantCulture);
                 inputChNode.Attributes.Append(ch_delayLeftAttribute);
 
                 XmlAttribute ch_180degLeftAttribute = xmlDoc.CreateAttribute("_180degLeft");
@@ -1573,7 +1573,7 @@ public class Persister : MonoBehaviour {
                 XmlAttribute ch_delayRightAttribute = xmlDoc.CreateAttribute("delayRight_mS");
                 ch_delayRightAttribute.Value =
                     (MemoriesModifier.memories[i].inputChannelMemories[ich].rightDelay *
-                     21.295475f).ToString(CultureInfo.InvariantCulture);
+                     StaticVars.cMaxDelay_mS).ToString(CultureInfo.InvariantCulture);
                 inputChNode.Attributes.Append(ch_delayRightAttribute);
                 XmlAttribute ch_180degRightAttribute = xmlDoc.CreateAttribute("_180degRight");
                 ch_180degRightAttribute.Value =
@@ -1784,19 +1784,19 @@ public class Persister : MonoBehaviour {
                 XmlAttribute ch_timeMonoAttribute = xmlDoc.CreateAttribute("time_mono");
                 ch_timeMonoAttribute.Value =
                     (MemoriesModifier.memories[i].outputChannelMemories[och].monoDelay *
-                     21.295475f).ToString(CultureInfo.InvariantCulture);
+                     StaticVars.cMaxDelay_mS).ToString(CultureInfo.InvariantCulture);
                 monoDelay.Attributes.Append(ch_timeMonoAttribute);
 
                 XmlAttribute ch_timeLeftAttribute = xmlDoc.CreateAttribute("time_left");
                 ch_timeLeftAttribute.Value =
                     (MemoriesModifier.memories[i].outputChannelMemories[och].leftDelay *
-                     21.295475f).ToString(CultureInfo.InvariantCulture);
+                     StaticVars.cMaxDelay_mS).ToString(CultureInfo.InvariantCulture);
                 monoDelay.Attributes.Append(ch_timeLeftAttribute);
 
                 XmlAttribute ch_timeRightAttribute = xmlDoc.CreateAttribute("time_right");
                 ch_timeRightAttribute.Value =
                     (MemoriesModifier.memories[i].outputChannelMemories[och].rightDelay *
-                     21.295475f).ToString(CultureInfo.InvariantCulture);
+                     StaticVars.cMaxDelay_mS).ToString(CultureInfo.InvariantCulture);
                 monoDelay.Attributes.Append(ch_timeRightAttribute);
 
                 outputChDelayNode.AppendChild(monoDelay);
