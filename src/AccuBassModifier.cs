@@ -76,17 +76,17 @@ public class AccuBassModifier : OutputChannelModifier
 
     // The hardware takes 0..255 where the channel holds 0..1: 0.5 is sent as 127.
     public static void sendAccubassThresholdToDSPs(byte chNumber, float accubassThres) {
-        byte[] data = new[] { (byte)StaticVars.CMD_APP_ACCUBASS_THRES, chNumber, (byte)(255.0 * accubassThres) };
+        byte[] data = new[] { StaticVars.CMD_APP_ACCUBASS_THRES, chNumber, (byte)(255.0 * accubassThres) };
         CommManager.sendDataToHardware(data);
     }
 
     public static void sendAccubassLevelToDSPs(byte chNumber, float accubassLevel) {
-        byte[] data = new[] { (byte)StaticVars.CMD_APP_ACCUBASS_LEVEL, chNumber, (byte)(255.0 * accubassLevel) };
+        byte[] data = new[] { StaticVars.CMD_APP_ACCUBASS_LEVEL, chNumber, (byte)(255.0 * accubassLevel) };
         CommManager.sendDataToHardware(data);
     }
 
     public static void sendAccubassBypassToDSPs(byte chNumber, bool accubassBypassOn) {
-        byte[] data = new[] { (byte)StaticVars.CMD_APP_ACCUBASS_BYPASS, chNumber, Convert.ToByte(accubassBypassOn) };
+        byte[] data = new[] { StaticVars.CMD_APP_ACCUBASS_BYPASS, chNumber, Convert.ToByte(accubassBypassOn) };
         CommManager.sendDataToHardware(data);
     }
 }

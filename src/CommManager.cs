@@ -12,8 +12,8 @@ using System.IO;
 public class CommManager : MonoBehaviour {
 
     [HideInInspector]
-    private static byte[] prevOutputLevelsLeft = new byte[(int)StaticVars.cMaxNumOutputs]; //Storing as answer user's input from 0 to 255 just to save memory.
-    private static byte[] prevOutputLevelsRight = new byte[(int)StaticVars.cMaxNumOutputs];
+    private static byte[] prevOutputLevelsLeft = new byte[StaticVars.cMaxNumOutputs]; //Storing as answer user's input from 0 to 255 just to save memory.
+    private static byte[] prevOutputLevelsRight = new byte[StaticVars.cMaxNumOutputs];
 
     private static CommManager _instance = null;
     
@@ -202,7 +202,7 @@ public class CommManager : MonoBehaviour {
                 //Also doing that for EACH MEMORY no to mess up things when playing around with them.
                 for (int m = 0; m < 4; m++)
                 {
-                    for (int ch = 0; ch < (int)StaticVars.cMaxNumInputs; ch++)
+                    for (int ch = 0; ch < StaticVars.cMaxNumInputs; ch++)
                     {
                         MemoriesModifier.memories[m].inputChannelMemories[ch].inputGain = currentDevice.default_ads_gain_input;
                     }
@@ -521,8 +521,8 @@ public class CommManager : MonoBehaviour {
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     Debug.Log("CMD_MCU_SEND_PIN");
-                    byte[] dataRxBufferUSB1 = new byte[(int)StaticVars.cMaxPINLength];
-                    for (int idx = 0; idx < (int)StaticVars.cMaxPINLength; ++idx)
+                    byte[] dataRxBufferUSB1 = new byte[StaticVars.cMaxPINLength];
+                    for (int idx = 0; idx < StaticVars.cMaxPINLength; ++idx)
                     {
                         if (idx + 1 < _rxData.Count)
                         {
@@ -530,7 +530,7 @@ public class CommManager : MonoBehaviour {
                         }
                     }
                     Persister.instance.hardwarePIN = System.Text.Encoding.ASCII.GetString(dataRxBufferUSB1, 0,
-                                                                             (int)StaticVars.cMaxPINLength);
+                                                                             StaticVars.cMaxPINLength);
                     Persister.instance.hardwarePIN = Persister.instance.hardwarePIN.Replace("\0", string.Empty); //Removes any missing '\0'.
                     Debug.Log("Rx PIN received.");
                     wasLastCmdReceivedSuccessfully = true;

@@ -78,37 +78,37 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 				this.outputChannel.xoverLowFreq = lowFreq;
 				// The value is also written into memory slot 0 for this channel, so the stored
 				// memory follows the live setting.
-				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverLowFreq = lowFreq;
+				MemoriesModifier.memories[0].outputChannelMemories[this.outputChannel.chNumber].xoverLowFreq = lowFreq;
 			}
 			else if (this.crossoverSlider.minSlider.value >= 0.3f && this.crossoverSlider.minSlider.value < 0.6f)
 			{
 				float lowFreq = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.minSlider.value, 0.3f, 0.6f, 100f, 1000f);
 				this.outputChannel.xoverLowFreq = lowFreq;
-				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverLowFreq = lowFreq;
+				MemoriesModifier.memories[0].outputChannelMemories[this.outputChannel.chNumber].xoverLowFreq = lowFreq;
 			}
 			else
 			{
 				float lowFreq = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.minSlider.value, 0.6f, 1f, 1000f, 20000f);
 				this.outputChannel.xoverLowFreq = lowFreq;
-				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverLowFreq = lowFreq;
+				MemoriesModifier.memories[0].outputChannelMemories[this.outputChannel.chNumber].xoverLowFreq = lowFreq;
 			}
 			if (this.crossoverSlider.maxSlider.value < 0.3f)
 			{
 				float highFreq = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.maxSlider.value, 0f, 0.3f, 20f, 100f);
 				this.outputChannel.xoverHighFreq = highFreq;
-				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverHighFreq = highFreq;
+				MemoriesModifier.memories[0].outputChannelMemories[this.outputChannel.chNumber].xoverHighFreq = highFreq;
 			}
 			else if (this.crossoverSlider.maxSlider.value >= 0.3f && this.crossoverSlider.maxSlider.value < 0.6f)
 			{
 				float highFreq = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.maxSlider.value, 0.3f, 0.6f, 100f, 1000f);
 				this.outputChannel.xoverHighFreq = highFreq;
-				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverHighFreq = highFreq;
+				MemoriesModifier.memories[0].outputChannelMemories[this.outputChannel.chNumber].xoverHighFreq = highFreq;
 			}
 			else
 			{
 				float highFreq = Extensions.ExtensionMethods.ScaleInRange(this.crossoverSlider.maxSlider.value, 0.6f, 1f, 1000f, 20000f);
 				this.outputChannel.xoverHighFreq = highFreq;
-				MemoriesModifier.memories[0].outputChannelMemories[(int)this.outputChannel.chNumber].xoverHighFreq = highFreq;
+				MemoriesModifier.memories[0].outputChannelMemories[this.outputChannel.chNumber].xoverHighFreq = highFreq;
 			}
 		}
 		// A text that does not parse throws from float.Parse. The catch logs it, and the fields

@@ -1022,7 +1022,7 @@ public class EQBaseController : MonoBehaviour {
             }
             // The packet is a fixed 33 bytes: the id, the channel, the link state, then the 30
             // band bytes in band order.
-            CommManager.sendDataToHardware(new byte[] { (byte)StaticVars.CMD_APP_EQ_GAIN_ALL_BANDS, chNumber, EQLinkState, iEQValues[0], iEQValues[1], iEQValues[2],
+            CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_EQ_GAIN_ALL_BANDS, chNumber, EQLinkState, iEQValues[0], iEQValues[1], iEQValues[2],
                 iEQValues[3], iEQValues[4], iEQValues[5], iEQValues[6], iEQValues[7], iEQValues[8], iEQValues[9],
                 iEQValues[10], iEQValues[11], iEQValues[12], iEQValues[13], iEQValues[14], iEQValues[15], iEQValues[16], iEQValues[17],
                 iEQValues[18], iEQValues[19], iEQValues[20], iEQValues[21], iEQValues[22], iEQValues[23], iEQValues[24], iEQValues[25],
@@ -1049,7 +1049,7 @@ public class EQBaseController : MonoBehaviour {
             // example, +6 dB gives 18/24*255 = 191.25, so 191.
             byte eqValue = ((byte)((((double)gain + 12d) / 24d) * 255d));
 
-            CommManager.sendDataToHardware(new byte[] { (byte)StaticVars.CMD_APP_EQ_GAIN_ONE_BAND, channel.chNumber, (byte)eqBand, eqValue, linkState });
+            CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_EQ_GAIN_ONE_BAND, channel.chNumber, (byte)eqBand, eqValue, linkState });
         } else Debug.Log("ERROR!!! sendEQBandToDSP() missed!");
     }
 
@@ -1058,7 +1058,7 @@ public class EQBaseController : MonoBehaviour {
     }
 
     public static void sendSetEQFlatToDSP(byte chNumber, byte linkState) {
-        CommManager.sendDataToHardware(new byte[] { (byte)StaticVars.CMD_APP_SET_EQ_FLAT, chNumber, linkState }, true);
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_SET_EQ_FLAT, chNumber, linkState }, true);
     }
 
     void sendEQBypassToDSP() {
@@ -1067,10 +1067,10 @@ public class EQBaseController : MonoBehaviour {
 
     public static void sendEQBypassToDSP(byte chNumber, bool EQBypass) {
         byte tempEQBypass = Convert.ToByte(EQBypass);
-        CommManager.sendDataToHardware(new byte[] { (byte)StaticVars.CMD_APP_EQ_BYPASS, chNumber, tempEQBypass });
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_EQ_BYPASS, chNumber, tempEQBypass });
     }
 
     public static void sendEQTypeToDSP(byte eqType, byte chNumber) {
-        CommManager.sendDataToHardware(new byte[] { (byte)StaticVars.CMD_APP_EQ_TYPE, chNumber, eqType });
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_EQ_TYPE, chNumber, eqType });
     }
 }

@@ -145,7 +145,7 @@ public class SummingModifier : OutputChannelModifier {
         if (!Input.GetKeyDown(KeyCode.RightArrow) && !Input.GetKeyDown(KeyCode.LeftArrow)) {
             // The stereo slider is used only in Stereo mode, and it writes one value to both
             // sides.
-            if (outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateLinked) {
+            if (outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked) {
                 _ignoreLevelFromHWTimeout = 0;
 
                 updateLevelFromACR3 = false;
@@ -164,7 +164,7 @@ public class SummingModifier : OutputChannelModifier {
 
     public void sliderOutputLevelLeftOnDrag() {
         if (!Input.GetKeyDown(KeyCode.RightArrow) && !Input.GetKeyDown(KeyCode.LeftArrow)) {
-            if (outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateEven) {
+            if (outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateEven) {
                 _ignoreLevelFromHWTimeout = 0;
 
                 updateLevelFromACR3 = false;
@@ -177,7 +177,7 @@ public class SummingModifier : OutputChannelModifier {
 
     public void sliderOutputLevelRightOnDrag() {
         if (!Input.GetKeyDown(KeyCode.RightArrow) && !Input.GetKeyDown(KeyCode.LeftArrow)) {
-            if (outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateEven) {
+            if (outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateEven) {
                 _ignoreLevelFromHWTimeout = 0;
 
                 // This handler sets updateLevelFromACR3 to true, while the left and stereo drags
@@ -200,7 +200,7 @@ public class SummingModifier : OutputChannelModifier {
             Debug.Log("sliderOutputLevelLeftOnMove() - RightArrow - called!");
 
             Persister.instance.memParamChanged = true;
-            if (outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateLinked) {
+            if (outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked) {
                 outputChannel.levelLeft += 0.5f;
                 outputChannel.levelRight += 0.5f;
             } else {
@@ -214,7 +214,7 @@ public class SummingModifier : OutputChannelModifier {
             levelStereoSlider.value = outputChannel.levelLeft;
             levelLeftSlider.value = outputChannel.levelLeft;
 
-            if (outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateLinked)
+            if (outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked)
                 sendOutputLevelToDSPs(outputChannel.chNumber, levelStereoSlider.value, levelStereoSlider.value);
             else
                 sendOutputLevelToDSPs(outputChannel.chNumber, levelLeftSlider.value, levelRightSlider.value);
@@ -223,7 +223,7 @@ public class SummingModifier : OutputChannelModifier {
             Debug.Log("sliderOutputLevelLeftOnMove() - LeftArrow - called!");
 
             Persister.instance.memParamChanged = true;
-            if (outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateLinked) {
+            if (outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked) {
                 outputChannel.levelLeft -= 0.5f;
                 outputChannel.levelRight -= 0.5f;
             } else {
@@ -236,7 +236,7 @@ public class SummingModifier : OutputChannelModifier {
             levelStereoSlider.value = outputChannel.levelLeft;
             levelLeftSlider.value = outputChannel.levelLeft;
 
-            if (outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateLinked)
+            if (outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked)
                 sendOutputLevelToDSPs(outputChannel.chNumber, levelStereoSlider.value, levelStereoSlider.value);
             else
                 sendOutputLevelToDSPs(outputChannel.chNumber, levelLeftSlider.value, levelRightSlider.value);
@@ -255,7 +255,7 @@ public class SummingModifier : OutputChannelModifier {
 
             levelRightSlider.value = outputChannel.levelRight;
 
-            if (outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateLinked)
+            if (outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked)
                 sendOutputLevelToDSPs(outputChannel.chNumber, levelStereoSlider.value, levelStereoSlider.value);
             else
                 sendOutputLevelToDSPs(outputChannel.chNumber, levelLeftSlider.value, levelRightSlider.value);
@@ -270,7 +270,7 @@ public class SummingModifier : OutputChannelModifier {
 
             levelRightSlider.value = outputChannel.levelRight;
 
-            if (outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateLinked)
+            if (outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked)
                 sendOutputLevelToDSPs(outputChannel.chNumber, levelStereoSlider.value, levelStereoSlider.value);
             else
                 sendOutputLevelToDSPs(outputChannel.chNumber, levelLeftSlider.value, levelRightSlider.value);
@@ -619,7 +619,7 @@ public class SummingModifier : OutputChannelModifier {
 		_levelLeftTextWasFocused = levelLeftText.isFocused;
 		_levelRightTextWasFocused = levelRightText.isFocused;
 
-        if (outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateEven) {
+        if (outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateEven) {
             muteLeftBtn.image.color = outputChannel.muteOnLeft ? StaticVars.UI_BLUE : Color.black;
             muteRightBtn.image.color = outputChannel.muteOnRight ? StaticVars.UI_BLUE : Color.black;
         } else {
@@ -683,7 +683,7 @@ public class SummingModifier : OutputChannelModifier {
         // do not pull the slider back while the user is moving it.
         if (outputChannel.ACR3LevelOn && updateLevelFromACR3 && _ignoreLevelFromHWTimeout >= 0.5f) {
             updateLevelFromACR3 = false;
-            if (outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateLinked) {
+            if (outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked) {
                 levelStereoSlider.value = outputChannel.levelLeft;
             } else {
                 levelLeftSlider.value = outputChannel.levelLeft;
@@ -693,7 +693,7 @@ public class SummingModifier : OutputChannelModifier {
             updateLevelFromACR3 = false;
             _ignoreLevelFromHWTimeout += Time.deltaTime;
         }
-        if (outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateEven) {
+        if (outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateEven) {
             leftRightLevel.SetActive(true);
             stereoLevel.SetActive(false);
         } else {
@@ -1022,7 +1022,7 @@ public class SummingModifier : OutputChannelModifier {
         } else if (_timeoutLinkEQValues > -0.5f) {
             // Mono and Stereo use the left band set, and LeftRight uses the right one. This
             // matches case 16 of the copy sequence.
-            if (outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateLinked) {
+            if (outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked) {
                 EQBaseController.sendEQAllBandsToDSP(linkingTo, outputChannel.EQValuesLeft, outputChannel.EQLinkState);
             } else {
                 EQBaseController.sendEQAllBandsToDSP(linkingTo, outputChannel.EQValuesRight, outputChannel.EQLinkState);
@@ -1105,13 +1105,13 @@ public class SummingModifier : OutputChannelModifier {
                     // Sends both EQ band sets, the left one tagged Mono and the right one tagged
                     // LeftRight, before case 16 sends the set that matches the current
                     // EQLinkState. That final step leaves the linked channel in the active state.
-                    EQBaseController.sendEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.EQValuesLeft, (byte)StaticVars.cEQLinkStateOdd);
+                    EQBaseController.sendEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.EQValuesLeft, StaticVars.cEQLinkStateOdd);
                     break;
                 case 15: // eqRight
-                    EQBaseController.sendEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.EQValuesRight, (byte)StaticVars.cEQLinkStateEven);
+                    EQBaseController.sendEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.EQValuesRight, StaticVars.cEQLinkStateEven);
                     break;
                 case 16: // eqCurrentState
-                    if (outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == (byte)StaticVars.cEQLinkStateLinked) {
+                    if (outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked) {
                         EQBaseController.sendEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.EQValuesLeft, outputChannel.EQLinkState);
                     } else {
                         EQBaseController.sendEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.EQValuesRight, outputChannel.EQLinkState);
@@ -1167,21 +1167,21 @@ public class SummingModifier : OutputChannelModifier {
     #endregion
     #region Messages To Hardware
     public static void sendOutputMuteToDSP(byte chNumber, bool muteLeft, bool muteRight) {
-        byte[] data = new[] { (byte)StaticVars.CMD_APP_OUTPUT_MUTE, (byte)chNumber, System.Convert.ToByte(muteLeft), System.Convert.ToByte(muteRight) };
+        byte[] data = new[] { StaticVars.CMD_APP_OUTPUT_MUTE, chNumber, System.Convert.ToByte(muteLeft), System.Convert.ToByte(muteRight) };
         CommManager.sendDataToHardware(data);
     }
     public static void sendACR3LevelToHardware(byte chNumber, bool ACR3Level) {
-        byte[] data = new[] { (byte)StaticVars.CMD_APP_ACR3_LEVEL, chNumber, System.Convert.ToByte(ACR3Level) };
+        byte[] data = new[] { StaticVars.CMD_APP_ACR3_LEVEL, chNumber, System.Convert.ToByte(ACR3Level) };
         CommManager.sendDataToHardware(data);
     }
     public static void sendOutputMonoToDSPs(byte chNumber, bool isChMono) {
-        byte[] data = new[] { (byte)StaticVars.CMD_APP_OUTPUT_MONO, chNumber, System.Convert.ToByte(isChMono)};
+        byte[] data = new[] { StaticVars.CMD_APP_OUTPUT_MONO, chNumber, System.Convert.ToByte(isChMono)};
         CommManager.sendDataToHardware(data);
     }
     public static void sendOutput180degToDSP(byte chNumber, bool _180degLeft, bool _180degRight) {
         // The polarity message carries a fixed byte of 1 before the channel number, so its layout
         // differs from the other output messages.
-        byte[] data = new[] { (byte)StaticVars.CMD_APP_180_DEG, (byte)1, chNumber, System.Convert.ToByte(_180degLeft), System.Convert.ToByte(_180degRight) };
+        byte[] data = new[] { StaticVars.CMD_APP_180_DEG, (byte)1, chNumber, System.Convert.ToByte(_180degLeft), System.Convert.ToByte(_180degRight) };
         CommManager.sendDataToHardware(data);
     }
     private void sendOutputLevelToDSPs() {
@@ -1191,7 +1191,7 @@ public class SummingModifier : OutputChannelModifier {
         // Maps a level in dB from -48..0 onto a byte 0..255, so -48 dB sends 0, -24 dB sends 127
         // and 0 dB sends 255. Values outside -48..0 are not clamped here, so callers must keep
         // levels in that range before sending.
-        byte[] data = new[] { (byte)StaticVars.CMD_APP_OUTPUT_LEVEL, chNumber, (byte)(255.0 * ((levelLeft - (-48f)) / 48f)), (byte)(255.0 * ((levelRight - (-48f)) / 48f)) };
+        byte[] data = new[] { StaticVars.CMD_APP_OUTPUT_LEVEL, chNumber, (byte)(255.0 * ((levelLeft - (-48f)) / 48f)), (byte)(255.0 * ((levelRight - (-48f)) / 48f)) };
         CommManager.sendDataToHardware(data);
     }
     /// <summary>
@@ -1207,18 +1207,18 @@ public class SummingModifier : OutputChannelModifier {
                 values[i] = 0;
             }
         }
-        byte[] data = new[] { (byte)StaticVars.CMD_APP_INPUT_SUMMING, chNumber, values[0], values[1], values[2], values[3], values[4] };
+        byte[] data = new[] { StaticVars.CMD_APP_INPUT_SUMMING, chNumber, values[0], values[1], values[2], values[3], values[4] };
         CommManager.sendDataToHardware(data);
     }
     /// <summary>
     /// linkIndex is the pair index (0..2), not a channel number.
     /// </summary>
     public static void sendChLinkToHardware(byte linkIndex, bool linkState) {
-        byte[] data = new[] { (byte)StaticVars.CMD_APP_SET_CH_LINKING, linkIndex, System.Convert.ToByte(linkState) };
+        byte[] data = new[] { StaticVars.CMD_APP_SET_CH_LINKING, linkIndex, System.Convert.ToByte(linkState) };
         CommManager.sendDataToHardware(data);
     }
     private void sendADSOutputRoutingToHardware(byte outCh, byte outputRoutingCode, bool isRightCh) {
-        byte[] data = new[] { (byte)StaticVars.CMD_APP_SET_ADS_OUTPUT_ROUTING, outCh, System.Convert.ToByte(isRightCh), outputRoutingCode };
+        byte[] data = new[] { StaticVars.CMD_APP_SET_ADS_OUTPUT_ROUTING, outCh, System.Convert.ToByte(isRightCh), outputRoutingCode };
         CommManager.sendDataToHardware(data);
     }
     #endregion

@@ -235,12 +235,12 @@ public class ViewSelectorPanel : MonoBehaviour
         {
             // The name is also stored in the current preset's memory, indexed by the channel
             // number rather than the button index.
-            MemoriesModifier.memories[MemoriesModifier.currentPreset].inputChannelMemories[(int)ch.chNumber].chName = ch.chName;
+            MemoriesModifier.memories[MemoriesModifier.currentPreset].inputChannelMemories[ch.chNumber].chName = ch.chName;
             sendChNameToMCU(ch.chName, false, ch.chNumber);
         }
         else
         {
-            MemoriesModifier.memories[MemoriesModifier.currentPreset].outputChannelMemories[(int)ch.chNumber].chName = ch.chName;
+            MemoriesModifier.memories[MemoriesModifier.currentPreset].outputChannelMemories[ch.chNumber].chName = ch.chName;
             sendChNameToMCU(ch.chName, true, ch.chNumber);
         }
 
