@@ -1047,18 +1047,18 @@ public class HeaderPanel : MonoBehaviour
         {
             Persister.instance.hardwarePIN = "1234";
         }
-        CommManager.sendDataToHardware(new byte[] { 0x0F, Convert.ToByte(mustResetPIN) });
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_RESET_HW_SETTINGS, Convert.ToByte(mustResetPIN) });
     }
 
     private void setAutoconnectcAudioStreamer(bool value)
     {
-        CommManager.sendDataToHardware(new byte[] { 0x30, Convert.ToByte(value) });
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_SET_AUTOCONNECT, Convert.ToByte(value) });
     }
 
     private void sendPINToHardware(byte[] PIN)
     {
         byte[] buff = new byte[25];
-        buff[0] = 0x10;
+        buff[0] = StaticVars.CMD_APP_SET_PIN;
         for (int i = 0; i < 24; ++i)
         {
             if (i < PIN.Length)
@@ -1076,7 +1076,7 @@ public class HeaderPanel : MonoBehaviour
     private void sendBluetoothDeviceNameToHardware(byte[] bluetoothDeviceName)
     {
         byte[] buff = new byte[8];
-        buff[0] = 0x2D;
+        buff[0] = StaticVars.CMD_APP_SET_BT_MODULE_NAME;
         for (int i = 0; i < 7; ++i)
         {
             if (i < bluetoothDeviceName.Length)

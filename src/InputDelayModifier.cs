@@ -292,7 +292,7 @@ public class InputDelayModifier : InputChannelModifier
 
     static public void sendInput180degToDSP(byte chNumber, bool _180degLeft, bool _180degRight) {
         // Polarity frame: command 3, a zero byte, channel, then one 0/1 byte per side.
-        CommManager.sendDataToHardware(new byte[] { 3, Convert.ToByte(false), chNumber, Convert.ToByte(_180degLeft),
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_180_DEG, Convert.ToByte(false), chNumber, Convert.ToByte(_180degLeft),
             Convert.ToByte(_180degRight) });
 
     }
@@ -317,7 +317,7 @@ public class InputDelayModifier : InputChannelModifier
 
 
 
-        CommManager.sendDataToHardware(new byte[] { 2, Convert.ToByte(false),
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_DELAY_LEFT, Convert.ToByte(false),
             chNumber, newDelayValueBytes[0], newDelayValueBytes[1] });
     }
 
@@ -334,7 +334,7 @@ public class InputDelayModifier : InputChannelModifier
         Buffer.BlockCopy(newDelayValue, 0, newDelayValueBytes, 0, 2);
 
         // Same layout as the left delay frame, but command 25.
-        CommManager.sendDataToHardware(new byte[] { 25, Convert.ToByte(false),
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_DELAY_RIGHT, Convert.ToByte(false),
             chNumber ,newDelayValueBytes[0], newDelayValueBytes[1] });
     }
 

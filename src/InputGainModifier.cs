@@ -152,9 +152,8 @@ public class InputGainModifier : InputChannelModifier
         var newGain = (byte)(255d * ((inputGain + 20) / 32));
 
         Debug.Log("Gain value=" + newGain);
-        byte functionID = 1;
         // Gain frame has no zero byte after the command, unlike the delay and polarity frames.
-        CommManager.sendDataToHardware(new byte[] { functionID, chNumber ,newGain });
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_INPUT_GAIN, chNumber ,newGain });
     }
 
 
@@ -165,12 +164,12 @@ public class InputGainModifier : InputChannelModifier
 
     static public void getInputGainsFromHW() {
         // A one-byte request; any reply is handled outside this class.
-        CommManager.sendDataToHardware(new byte[] { 130 });
+        CommManager.sendDataToHardware(new byte[] { StaticVars.GET_APP_INPUT_GAIN });
     }
 
 
     static public void sendInputMuteToDSP(byte chNumber, bool mute) {      
-        CommManager.sendDataToHardware(new byte[] { 36,chNumber, Convert.ToByte(mute) });       
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_INPUT_MUTE,chNumber, Convert.ToByte(mute) });       
     }
 
 

@@ -563,24 +563,24 @@ public class MemoriesModifier : MonoBehaviour
 	/// </summary>
 	public static void sendPresetNumberToHW(byte preset, bool mustRecallPreset)
 	{
-		CommManager.sendDataToHardware(new byte[]{(byte)13,
+		CommManager.sendDataToHardware(new byte[]{StaticVars.CMD_APP_CHANGE_PRESET,
 			preset, 
 			Convert.ToByte(mustRecallPreset)}, true); 
 	}
 	public static void sendRecallPresetToHW()
 	{
-		CommManager.sendDataToHardware(new byte[]{(byte)19}, true);
+		CommManager.sendDataToHardware(new byte[]{StaticVars.CMD_APP_RECALL_PRESET_FROM_EEPROM}, true);
 	}
 	
 	
 	public static void sendStoreCurrentParamsIntoMemoryToHW(byte memory)
 	{
-		CommManager.sendDataToHardware(new byte[]{(byte)18, memory}, true);
+		CommManager.sendDataToHardware(new byte[]{StaticVars.CMD_APP_STORE_CURRENT_PARAMS_INTO_CURRENT_PRESET, memory}, true);
 	}
 	
 	public static void sendStoreAllPresetsToHW()
 	{
-		CommManager.sendDataToHardware(new byte[]{(byte)14}, true);
+		CommManager.sendDataToHardware(new byte[]{StaticVars.CMD_APP_STORES_ALL_PRESETS_INTO_EEPROM}, true);
 	}
 	
 	/// <summary>
@@ -592,7 +592,7 @@ public class MemoriesModifier : MonoBehaviour
 	{	
 		byte[] message = new byte[26]; 
 		
-		message[0] = 30;
+		message[0] = StaticVars.CMD_APP_SET_MEMORY_NAME;
 		message[1] = memoryIdx;
 		
 		byte[] b = System.Text.Encoding.ASCII.GetBytes(memoryName); 

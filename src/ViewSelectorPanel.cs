@@ -427,13 +427,13 @@ public class ViewSelectorPanel : MonoBehaviour
     /// </summary>
     private void sendRTAInputChToDSPs(byte inCh)
     {
-        byte[] bytes = { 0x1B, inCh };
+        byte[] bytes = { StaticVars.CMD_APP_SET_RTA_INPUT, inCh };
         CommManager.sendDataToHardware(bytes);
     }
 
     private void sendRTAOutputChToDSPs(byte outCh)
     {
-        byte[] bytes = { 0x1C, outCh };
+        byte[] bytes = { StaticVars.CMD_APP_SET_RTA_OUTPUT, outCh };
         CommManager.sendDataToHardware(bytes);
     }
 
@@ -445,7 +445,7 @@ public class ViewSelectorPanel : MonoBehaviour
     public static void sendChNameToMCU(string chName, bool isOutput, byte chIdx)
     {
         byte[] bytes = new byte[27];
-        bytes[0] = 0x1D; //chName command
+        bytes[0] = StaticVars.CMD_APP_SET_CH_NAME;
         bytes[1] = Convert.ToByte(isOutput); //bool value as byte | 0x00 = input.; 0x01 = output
         bytes[2] = chIdx; //channel index
         byte[] chNameBytes = Encoding.ASCII.GetBytes(chName);
