@@ -200,7 +200,7 @@ public class CommManager : MonoBehaviour {
                     chIdx++;
                 }
                 //Also doing that for EACH MEMORY no to mess up things when playing around with them.
-                for (int m = 0; m < 4; m++)
+                for (int m = 0; m < StaticVars.cMaxNumPresets; m++)
                 {
                     for (int ch = 0; ch < StaticVars.cMaxNumInputs; ch++)
                     {
@@ -234,7 +234,7 @@ public class CommManager : MonoBehaviour {
                     pleaseWaitMessage.Hide();
                     break;
                 case States.WaitingForHWAlive:
-                    if (rxOneByte == 0x80) //Yes, hardware is alive (we saw a byte in our mailbox)
+                    if (rxOneByte == StaticVars.RESP_APP_HW_IS_ALIVE) //Yes, hardware is alive (we saw a byte in our mailbox)
                     {
                         Persister.instance.hardwareIsAlive = true;                        
                         //Hardware is alive but pin was not entered yet, let's get it!
@@ -339,7 +339,7 @@ public class CommManager : MonoBehaviour {
 
                     if (Persister.instance.txInProgress && !wasLastCmdReceivedSuccessfully && waitingForReplyFromHW && !BaseChannelModifier.updateInProgress)
                     {
-                        if ((sendingCmdTimeout > 1.0f) && (_commRetries < 5))
+                        if ((sendingCmdTimeout > 1.0f) && (_commRetries < StaticVars.cMaxCommRetries))
                         {
                             Debug.Log("COMM TIMEOUT! Resending cmd...");
                             Persister.instance.txInProgress = false;
@@ -347,7 +347,7 @@ public class CommManager : MonoBehaviour {
                             sendingCmdTimeout = 0;
                             _commRetries++;
                         }
-                        else if (_commRetries == 5)
+                        else if (_commRetries == StaticVars.cMaxCommRetries)
                         {
                             Debug.Log("ERROR!!! >> Cmd was not received!");
                             Persister.instance.txInProgress = false;
@@ -454,7 +454,7 @@ public class CommManager : MonoBehaviour {
     public static void getPINFromHW()
     {
         byte[] data = new byte[1];
-        data[0] = 0x11; //flag
+        data[0] = StaticVars.CMD_APP_GET_PIN;
         sendDataToHardware(data);
     }
 
@@ -462,7 +462,7 @@ public class CommManager : MonoBehaviour {
     {
         int dataLength = Persister.instance.HWSerialNumber.Length;
         byte[] data = new byte[dataLength + 2];
-        data[0] = 0x2E; //flag
+        data[0] = StaticVars.CMD_APP_SET_SERIAL_NUMBER;
         data[1] = (byte)dataLength; // + 1 byte for this length!
 
         byte[] serialNumberData = System.Text.Encoding.ASCII.GetBytes(Persister.instance.HWSerialNumber);
@@ -476,14 +476,14 @@ public class CommManager : MonoBehaviour {
     public static void sendAppIsOnlineToHW()
     {
         byte[] data = new byte[1];
-        data[0] = 0x28; //flag
+        data[0] = StaticVars.CMD_APP_MAC_APP_IS_ONLINE;
         sendDataToHardware(data, true);
     }
 
     static void getPresetsDataFromHW()
     {
         byte[] data = new byte[1];
-        data[0] = 0xA0; //flag
+        data[0] = StaticVars.GET_APP_PRESETS_DATA;
         sendDataToHardware(data);
     }
     
@@ -493,19 +493,19 @@ public class CommManager : MonoBehaviour {
         {
             switch (_rxData[0])
             {
-                case (byte)(StaticVars.CMD_MCU_RECEIVED_SUCCESS):
+                case StaticVars.CMD_MCU_RECEIVED_SUCCESS:
                     Debug.Log("CMD_MCU_RECEIVED_SUCCESS");
                     wasLastCmdReceivedSuccessfully = true;
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     break;
-                case (byte)(StaticVars.CMD_MCU_RESET_HW_SETTINGS_SUCCESS):
+                case StaticVars.CMD_MCU_RESET_HW_SETTINGS_SUCCESS:
                     Debug.Log("CMD_MCU_RESET_HW_SETTINGS_SUCCESS");
                     Persister.instance.setDeviceDefaultValues();
                     //Changing global RTA values as well
                     Persister.instance.inputRTAScale = 2;
                     Persister.instance.outputRTAScale = 2;
-                    for (int m = 0; m < 4; m++) {
+                    for (int m = 0; m < StaticVars.cMaxNumPresets; m++) {
                         MemoriesModifier.storePreset(m);
                     }
                     ViewSelectorPanel.mustUpdateSelectedDevice = true;
@@ -514,10 +514,10 @@ public class CommManager : MonoBehaviour {
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     break;
-                case (byte)(StaticVars.CMD_MCU_INPUT_GAINS):
+                case StaticVars.CMD_MCU_INPUT_GAINS:
                     Debug.Log("CMD_MCU_INPUT_GAINS");
                     break;
-                case (byte)(StaticVars.CMD_MCU_SEND_PIN):
+                case StaticVars.CMD_MCU_SEND_PIN:
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     Debug.Log("CMD_MCU_SEND_PIN");
@@ -535,7 +535,7 @@ public class CommManager : MonoBehaviour {
                     Debug.Log("Rx PIN received.");
                     wasLastCmdReceivedSuccessfully = true;
                     break;
-                case (byte)(StaticVars.CMD_MCU_SEND_ONE_BYTE):
+                case StaticVars.CMD_MCU_SEND_ONE_BYTE:
                     rxOneByte = _rxData[1];
                     Debug.Log("Received one byte: " + rxOneByte);
                     wasLastCmdReceivedSuccessfully = true;
@@ -543,12 +543,12 @@ public class CommManager : MonoBehaviour {
                     waitingForReplyFromHW = false;
                     _oneByteIsInTheMailBox = true;
                     //Is previous firmware upagrade currently corrupted?
-                    if ((rxOneByte == 0xA1) && (!_runFirmwareAutoUpdate)){
+                    if ((rxOneByte == StaticVars.RESP_APP_MUST_UPDATE_FIRMWARE) && (!_runFirmwareAutoUpdate)){
                         Debug.Log("Run firmware auto-update, after previous wrong update");
                         _runFirmwareAutoUpdate = true;
                     }
                     break;
-                case (byte)(StaticVars.CMD_MCU_SEND_TWO_BYTES):
+                case StaticVars.CMD_MCU_SEND_TWO_BYTES:
                     rxTwoBytes[0] = _rxData[1];
                     rxTwoBytes[1] = _rxData[2];
                     Debug.Log("Received two bytes: " + rxTwoBytes[0] + ", " + rxTwoBytes[1]);
@@ -556,20 +556,20 @@ public class CommManager : MonoBehaviour {
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     break;
-                case (byte)(StaticVars.CMD_MCU_DATA):
+                case StaticVars.CMD_MCU_DATA:
                     if (USB_FTDI.instance.isConnected() && Persister.instance.hardwareIsAlive)
                     {
                         commMainTimeout = 0; //Just to avoid auto-disconnection
                         try {
-                            for (int rtaIdx = 0; rtaIdx < 30; rtaIdx++)
+                            for (int rtaIdx = 0; rtaIdx < StaticVars.cMaxNumRTABands; rtaIdx++)
                             {
                                 Persister.instance.inputRTA.rtaData[rtaIdx] = _rxData[rtaIdx + 1];
                             }
-                            for (int rtaIdx = 0; rtaIdx < 30; rtaIdx++)
+                            for (int rtaIdx = 0; rtaIdx < StaticVars.cMaxNumRTABands; rtaIdx++)
                             {
                                 Persister.instance.outputRTA.rtaData[rtaIdx] = _rxData[rtaIdx + 30 + 1];
                             }
-                            byte idx = (30 * 2) + 1; //Compensating for input and output lengths!
+                            byte idx = (StaticVars.cMaxNumRTABands * 2) + 1; //Compensating for input and output lengths!
                             Persister.instance.isADSMaestroHWOnline = Convert.ToBoolean(_rxData[idx++]);
 
                             byte _presetFromHW = _rxData[idx++];
@@ -591,12 +591,12 @@ public class CommManager : MonoBehaviour {
                                 byte _newLevelLeft = _rxData[idx++];
                                 if (prevOutputLevelsLeft[idxOutCh] != _newLevelLeft)
                                 {
-                                    float remoteLevel = ((((float)_newLevelLeft - 255.0f) / 255.0f) * 48.0f);
+                                    float remoteLevel = (((_newLevelLeft - 255.0f) / 255.0f) * StaticVars.cOutputLevelRange);
                                     if (Math.Abs(Persister.instance.currentDevice.outputChannels[idxOutCh].levelLeft - remoteLevel) > 0.19)
                                     {
                                         Debug.Log("Ch: " + idxOutCh + ", received level: " + _newLevelLeft);
                                         Persister.instance.currentDevice.outputChannels[idxOutCh].levelLeft = remoteLevel;
-                                        if ((Persister.instance.currentDevice.outputChannels[idxOutCh].EQLinkState == 1) &&
+                                        if ((Persister.instance.currentDevice.outputChannels[idxOutCh].EQLinkState == StaticVars.cEQLinkStateLinked) &&
                                             (Math.Abs(Persister.instance.currentDevice.outputChannels[idxOutCh].levelRight - remoteLevel) > 0.19))
                                         {
                                             Persister.instance.currentDevice.outputChannels[idxOutCh].levelRight = remoteLevel;
@@ -609,12 +609,12 @@ public class CommManager : MonoBehaviour {
                                 byte _newLevelRight = _rxData[idx++];
                                 if (prevOutputLevelsRight[idxOutCh] != _newLevelRight)
                                 {
-                                    float remoteLevel = ((((float)_newLevelRight - 255.0f) / 255.0f) * 48.0f);
+                                    float remoteLevel = (((_newLevelRight - 255.0f) / 255.0f) * StaticVars.cOutputLevelRange);
                                     if (Math.Abs(Persister.instance.currentDevice.outputChannels[idxOutCh].levelRight - remoteLevel) > 0.19)
                                     {
                                         Debug.Log("Ch: " + idxOutCh + ", received level: " + _newLevelRight);
-                                        if ((Persister.instance.currentDevice.outputChannels[idxOutCh].EQLinkState == 2) ||
-                                            (Persister.instance.currentDevice.outputChannels[idxOutCh].EQLinkState == 0))
+                                        if ((Persister.instance.currentDevice.outputChannels[idxOutCh].EQLinkState == StaticVars.cEQLinkStateEven) ||
+                                            (Persister.instance.currentDevice.outputChannels[idxOutCh].EQLinkState == StaticVars.cEQLinkStateOdd))
                                         {
                                             Persister.instance.currentDevice.outputChannels[idxOutCh].levelRight = remoteLevel;
                                         }
@@ -643,7 +643,7 @@ public class CommManager : MonoBehaviour {
                         }
                     }
                     break;
-                case (byte)(StaticVars.CMD_MCU_SEND_CH_NAME):
+                case StaticVars.CMD_MCU_SEND_CH_NAME:
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     int partialDataLength = _rxData.Count - 2;
@@ -656,7 +656,7 @@ public class CommManager : MonoBehaviour {
                     if (_inChNameIdx < Persister.instance.currentProductMaxNumInputs)
                     {
                         Persister.instance.currentDevice.inputChannels[_inChNameIdx].chName = chName;
-                        for (int m = 0; m < 4; m++){ //Resetting names for all memories!
+                        for (int m = 0; m < StaticVars.cMaxNumPresets; m++){ //Resetting names for all memories!
                             MemoriesModifier.memories[m].inputChannelMemories[_inChNameIdx].chName = chName;
                         }
                         _inChNameIdx++;
@@ -672,7 +672,7 @@ public class CommManager : MonoBehaviour {
                     else if (_outChNameIdx < Persister.instance.currentProductMaxNumOutputs)
                     {
                         Persister.instance.currentDevice.outputChannels[_outChNameIdx].chName = chName;
-                        for (int m = 0; m < 4; m++){ //Resetting names for all memories!
+                        for (int m = 0; m < StaticVars.cMaxNumPresets; m++){ //Resetting names for all memories!
                             MemoriesModifier.memories[m].outputChannelMemories[_outChNameIdx].chName = chName;
                         }
                         _outChNameIdx++;
@@ -689,7 +689,7 @@ public class CommManager : MonoBehaviour {
                     }
                     wasLastCmdReceivedSuccessfully = true;
                     break;
-                case (byte)(StaticVars.CMD_MCU_SEND_PRESET_NAME):
+                case StaticVars.CMD_MCU_SEND_PRESET_NAME:
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     int partialDataLength2 = _rxData.Count - 2;
@@ -699,12 +699,12 @@ public class CommManager : MonoBehaviour {
                         dataRxBufferUSB3[idx] = _rxData[idx + 1];
                     }
                     
-                    if (_memoryNameIdx < 4)
+                    if (_memoryNameIdx < StaticVars.cMaxNumPresets)
                     {
                         string memoryName = System.Text.Encoding.ASCII.GetString(dataRxBufferUSB3, 0, partialDataLength2);
                         Persister.instance.memoriesNames[_memoryNameIdx] = memoryName;
                         _memoryNameIdx++;
-                        if (_memoryNameIdx < 4)
+                        if (_memoryNameIdx < StaticVars.cMaxNumPresets)
                         {
                             getPresetName(_memoryNameIdx);
                         } else
@@ -717,7 +717,7 @@ public class CommManager : MonoBehaviour {
                     }
                     wasLastCmdReceivedSuccessfully = true;
                     break;
-                case (byte)(StaticVars.CMD_MCU_SEND_FW_VERSION):
+                case StaticVars.CMD_MCU_SEND_FW_VERSION:
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     int partialDataLength3 = _rxData.Count - 2;
@@ -744,31 +744,31 @@ public class CommManager : MonoBehaviour {
                     {
                         Persister.instance.currentProductMaxNumInputs = 5;
                         Persister.instance.currentProductMaxNumOutputs = 6;
-                        Persister.instance.currentDeviceIndex = 0;
+                        Persister.instance.currentDeviceIndex = StaticVars.cDM810;
                     }
                     else if (Persister.instance.hardwareProduct == "DM-608" || Persister.instance.hardwareProduct == "DM608")
                     {
                         Persister.instance.currentProductMaxNumInputs = 4;
                         Persister.instance.currentProductMaxNumOutputs = 5;
-                        Persister.instance.currentDeviceIndex = 1;
+                        Persister.instance.currentDeviceIndex = StaticVars.cDM608;
                     } else if (Persister.instance.hardwareProduct == "D4.800" || Persister.instance.hardwareProduct == "D4-800" || Persister.instance.hardwareProduct == "D-4.800") //Same as D-4.800 (value used into the bin file, this fix if the user didn't update device directly)
                     {
                         Persister.instance.hardwareProduct = "D-4.800";
                         Persister.instance.currentProductMaxNumInputs = 3;
                         Persister.instance.currentProductMaxNumOutputs = 3;
-                        Persister.instance.currentDeviceIndex = 3;
+                        Persister.instance.currentDeviceIndex = StaticVars.cD4_800;
                     } else if (Persister.instance.hardwareProduct == "D6-1200" || Persister.instance.hardwareProduct == "D-6.1200") //Same as D-6.1200 (value used into the bin file, this fix if the user didn't update device directly)
                     {
                         Persister.instance.hardwareProduct = "D-6.1200";
                         Persister.instance.currentProductMaxNumInputs = 4;
                         Persister.instance.currentProductMaxNumOutputs = 4;
-                        Persister.instance.currentDeviceIndex = 2;
+                        Persister.instance.currentDeviceIndex = StaticVars.cD6_1200;
                     } else if (Persister.instance.hardwareProduct == "D5-1300" || Persister.instance.hardwareProduct == "D-5.1300") //Same as D-5.1300 (value used into the bin file, this fix if the user didn't update device directly)
                     {
                         Persister.instance.hardwareProduct = "D-5.1300";
                         Persister.instance.currentProductMaxNumInputs = 4;
                         Persister.instance.currentProductMaxNumOutputs = 4;
-                        Persister.instance.currentDeviceIndex = 4;
+                        Persister.instance.currentDeviceIndex = StaticVars.cD5_1300;
                     }
 
                     HeaderPanel.ChangeProduct(Persister.instance.currentDeviceIndex); //This function already refreshes the device.
@@ -783,13 +783,13 @@ public class CommManager : MonoBehaviour {
                     }
                     wasLastCmdReceivedSuccessfully = true;
                     break;
-                case (byte)(StaticVars.CMD_MCU_PRESETS_DATA):
+                case StaticVars.CMD_MCU_PRESETS_DATA:
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     Debug.Log("CMD_MCU_PRESETS_DATA");
 
                     int idxPresetData = 1;
-                    for (int m = 0; m < 4; m++)
+                    for (int m = 0; m < StaticVars.cMaxNumPresets; m++)
                     {
                         //Let's copy everything to every memory to check for the save button status
                         for (int idxInCh = 0; idxInCh < Persister.instance.currentProductMaxNumInputs; idxInCh++)
@@ -826,9 +826,9 @@ public class CommManager : MonoBehaviour {
                         for (int idxOutCh = 0; idxOutCh < Persister.instance.currentProductMaxNumOutputs; idxOutCh++)
                         {
                             MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].levelLeft = 
-                                                  (float)(48.0f * ((_rxData[idxPresetData++] / 255.0f) - 1.0));
+                                                  (float)(StaticVars.cOutputLevelRange * ((_rxData[idxPresetData++] / 255.0f) - 1.0));
                             MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].levelRight = 
-                                                  (float)(48.0f * ((_rxData[idxPresetData++] / 255.0f) - 1.0));
+                                                  (float)(StaticVars.cOutputLevelRange * ((_rxData[idxPresetData++] / 255.0f) - 1.0));
                             MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].muteOnLeft = Convert.ToBoolean(_rxData[idxPresetData++]);
                             MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].muteOnRight = Convert.ToBoolean(_rxData[idxPresetData++]);
                             byte curIndex = Persister.instance.currentDeviceIndex;
@@ -885,13 +885,13 @@ public class CommManager : MonoBehaviour {
                             idxPresetData += 4;
                             MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].accubassThres = _rxData[idxPresetData++] / 255.0f; //We need (0...1) in JSON, but 0...255 in HW
                             MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].accubassLevel = _rxData[idxPresetData++] / 255.0f; //We need (0...1) in JSON, but 0...255 in HW
-                            for (int eqIdx = 0; eqIdx < 30; eqIdx++)
+                            for (int eqIdx = 0; eqIdx < StaticVars.cMaxNumEQBands; eqIdx++)
                             {
                                 MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].EQValuesLeft[eqIdx] =
                                     (float)(Math.Round( (0.09411765f * _rxData[idxPresetData++] - 12.0f),
                                                          1, MidpointRounding.AwayFromZero));
                             }
-                            for (int eqIdx = 0; eqIdx < 30; eqIdx++)
+                            for (int eqIdx = 0; eqIdx < StaticVars.cMaxNumEQBands; eqIdx++)
                             {
                                 MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].EQValuesRight[eqIdx] =
                                     (float)(Math.Round( (0.09411765f * _rxData[idxPresetData++] - 12.0f),
@@ -913,18 +913,18 @@ public class CommManager : MonoBehaviour {
                     
                     wasLastCmdReceivedSuccessfully = true;
                     break;
-                case (byte)(StaticVars.CMD_MCU_RECEIVED_UNKNOWN_CMD):
+                case StaticVars.CMD_MCU_RECEIVED_UNKNOWN_CMD:
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     Debug.Log("CMD_MCU_RECEIVED_UNKNOWN_CMD");
                     break;
-                case (byte)(StaticVars.CMD_MCU_LINKING_AND_BYPASSES):
+                case StaticVars.CMD_MCU_LINKING_AND_BYPASSES:
                     Debug.Log("CMD_MCU_LINKING_AND_BYPASSES");
                     int idx25 = 1;
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
 
-                    for (int m = 0; m < 4; m++)
+                    for (int m = 0; m < StaticVars.cMaxNumPresets; m++)
                     {
                         for (int ch = 0; ch < Persister.instance.currentProductMaxNumOutputs; ch++)
                         {
@@ -971,54 +971,54 @@ public class CommManager : MonoBehaviour {
         //Must match the same ADS definition in ADSController.h
         switch (outputRoutingCode)
         {
-            case 0:
-                return (byte)0;
-            case 40:
-                return (byte)1;
-            case 48:
-                return (byte)2;
-            case 43:
-                return (byte)3;
-            case 51:
-                return (byte)4;
-            case 41:
-                return (byte)5;
-            case 49:
-                return (byte)6;
-            case 42:
-                return (byte)7;
-            case 50:
-                return (byte)8;
-            case 44:
-                return (byte)9;
-            case 52:
-                return (byte)10;
-            case 72:
-                return (byte)11;
-            case 80:
-                return (byte)12;
-            case 75:
-                return (byte)13;
-            case 83:
-                return (byte)14;
-            case 76:
-                return (byte)15;
-            case 84:
-                return (byte)16;
-            case 96:
-                return (byte)17;
-            case 99:
-                return (byte)18;
-            case 100:
-                return (byte)19;
-            case 128:
-                return (byte)20;
-            case 136:
-                return (byte)21;
-            case 144:
-                return (byte)22;
+            case StaticVars.ADS_OUTPUT_ROUTING_CHANNEL_NOT_USED:
+                return 0;
+            case StaticVars.ADS_OUTPUT_ROUTING_FRONT_LEFT_FULL_RANGE:
+                return 1;
+            case StaticVars.ADS_OUTPUT_ROUTING_FRONT_RIGHT_FULL_RANGE:
+                return 2;
+            case StaticVars.ADS_OUTPUT_ROUTING_FRONT_LEFT_TWEETER:
+                return 3;
+            case StaticVars.ADS_OUTPUT_ROUTING_FRONT_RIGHT_TWEETER:
+                return 4;
+            case StaticVars.ADS_OUTPUT_ROUTING_FRONT_LEFT_MID:
+                return 5;
+            case StaticVars.ADS_OUTPUT_ROUTING_FRONT_RIGHT_MID:
+                return 6;
+            case StaticVars.ADS_OUTPUT_ROUTING_FRONT_LEFT_MID_HI:
+                return 7;
+            case StaticVars.ADS_OUTPUT_ROUTING_FRONT_RIGHT_MID_HI:
+                return 8;
+            case StaticVars.ADS_OUTPUT_ROUTING_FRONT_LEFT_WOOFER:
+                return 9;
+            case StaticVars.ADS_OUTPUT_ROUTING_FRONT_RIGHT_WOOFER:
+                return 10;
+            case StaticVars.ADS_OUTPUT_ROUTING_REAR_LEFT_FULL_RANGE:
+                return 11;
+            case StaticVars.ADS_OUTPUT_ROUTING_REAR_RIGHT_FULL_RANGE:
+                return 12;
+            case StaticVars.ADS_OUTPUT_ROUTING_REAR_LEFT_TWEETER:
+                return 13;
+            case StaticVars.ADS_OUTPUT_ROUTING_REAR_RIGHT_TWEETER:
+                return 14;
+            case StaticVars.ADS_OUTPUT_ROUTING_REAR_LEFT_WOOFER:
+                return 15;
+            case StaticVars.ADS_OUTPUT_ROUTING_REAR_RIGHT_WOOFER:
+                return 16;
+            case StaticVars.ADS_OUTPUT_ROUTING_CENTER_FULL_RANGE:
+                return 17;
+            case StaticVars.ADS_OUTPUT_ROUTING_CENTER_TWEETER:
+                return 18;
+            case StaticVars.ADS_OUTPUT_ROUTING_CENTER_WOOFER:
+                return 19;
+            case StaticVars.ADS_OUTPUT_ROUTING_SUBWOOFER:
+                return 20;
+            case StaticVars.ADS_OUTPUT_ROUTING_LEFT_SUBWOOFER:
+                return 21;
+            case StaticVars.ADS_OUTPUT_ROUTING_RIGHT_SUBWOOFER:
+                return 22;
         }
-        return (byte)0;
+        return 0;
     }
 
     static bool checkFirmwareVersion() {
@@ -1440,7 +1440,7 @@ public class CommManager : MonoBehaviour {
     static void getChName(byte ch, bool isOutput)
     {
         byte[] data = new byte[3];
-        data[0] = (byte)(StaticVars.GET_APP_CH_NAME);
+        data[0] = StaticVars.GET_APP_CH_NAME;
         data[1] = Convert.ToByte(isOutput);
         data[2] = ch;
         sendDataToHardware(data);
@@ -1449,7 +1449,7 @@ public class CommManager : MonoBehaviour {
     static void getPresetName(byte preset)
     {
         byte[] data = new byte[2];
-        data[0] = (byte)(StaticVars.GET_APP_PRESET_NAME);
+        data[0] = StaticVars.GET_APP_PRESET_NAME;
         data[1] = preset;
         sendDataToHardware(data);
     }
@@ -1457,35 +1457,35 @@ public class CommManager : MonoBehaviour {
     public static void sendResetHardwareCmd()
     {
         byte[] data = new byte[1];
-        data[0] = 0x00; //Reset cmd!
+        data[0] = StaticVars.CMD_APP_RESET_CONNECTION;
         sendDataToHardware(data);
     }
 
     void getFirmwareVersionFromMCU()
     {
         byte[] data = new byte[1];
-        data[0] = (byte)(StaticVars.GET_APP_FIRMWARE_VERSION);
+        data[0] = StaticVars.GET_APP_FIRMWARE_VERSION;
         sendDataToHardware(data);
     }
 
     static void getChLinkingAndBypassesFromHW()
     {
         byte[] data = new byte[1];
-        data[0] = (byte)(StaticVars.GET_APP_CH_LINKING_BYPASSES);
+        data[0] = StaticVars.GET_APP_CH_LINKING_BYPASSES;
         sendDataToHardware(data);
     }
 
     static void getEQTypeFromDSPs()
     {
         byte[] data = new byte[1];
-        data[0] = (byte)(StaticVars.GET_APP_EQ_TYPE);
+        data[0] = StaticVars.GET_APP_EQ_TYPE;
         sendDataToHardware(data);
     }
 
     void setADSDefaultInputGain(bool value)
     {
         byte[] data = new byte[2];
-        data[0] = 0x31; //flag
+        data[0] = StaticVars.CMD_APP_SET_ADS_DEFAULT_GAIN;
         data[1] = Convert.ToByte(value);
         sendDataToHardware(data);
     }
