@@ -39,7 +39,7 @@ public class CommManager : MonoBehaviour {
     [HideInInspector]
     public static float sendingCmdTimeout = 0.0f;
     public static float waitingForHardwareReplyTimeout = 0.0f;
-    public static int siteFiteLoadedProgress = -1;
+    public static int siteFileLoadedProgress = -1;
     public static bool waitingForReplyFromHW = false;
     public static bool mustCheckCommTimeOut = false;
     public static bool mustReconnectHardware = true;
@@ -319,9 +319,9 @@ public class CommManager : MonoBehaviour {
 
                     checkConnectionTimeOut();
 
-                    if (siteFiteLoadedProgress > 0) { //Loaded progress bar
+                    if (siteFileLoadedProgress > 0) { //Loaded progress bar
                         pleaseWaitMessage.Show(JsonController.GetText(TextID.dont_close_app, "Please wait and don't close the app...")
-                                               + "\n\n" + siteFiteLoadedProgress + "% " + JsonController.GetText(TextID.loaded, "loaded"), "", "");
+                                               + "\n\n" + siteFileLoadedProgress + "% " + JsonController.GetText(TextID.loaded, "loaded"), "", "");
                     }
                     else if (waitingForReplyFromHW && (waitingForHardwareReplyTimeout < 5.0f)) { //Waiting for response from HW (can be a long one!)
                         waitingForHardwareReplyTimeout += Time.deltaTime;
@@ -521,15 +521,15 @@ public class CommManager : MonoBehaviour {
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
                     Debug.Log("CMD_MCU_SEND_PIN");
-                    byte[] dataRxBufferUSB1 = new byte[StaticVars.cMaxPINLength];
+                    byte[] pinBytes = new byte[StaticVars.cMaxPINLength];
                     for (int idx = 0; idx < StaticVars.cMaxPINLength; ++idx)
                     {
                         if (idx + 1 < _rxData.Count)
                         {
-                            dataRxBufferUSB1[idx] = _rxData[idx + 1];
+                            pinBytes[idx] = _rxData[idx + 1];
                         }
                     }
-                    Persister.instance.hardwarePIN = System.Text.Encoding.ASCII.GetString(dataRxBufferUSB1, 0,
+                    Persister.instance.hardwarePIN = System.Text.Encoding.ASCII.GetString(pinBytes, 0,
                                                                              StaticVars.cMaxPINLength);
                     Persister.instance.hardwarePIN = Persister.instance.hardwarePIN.Replace("\0", string.Empty); //Removes any missing '\0'.
                     Debug.Log("Rx PIN received.");
@@ -646,13 +646,13 @@ public class CommManager : MonoBehaviour {
                 case StaticVars.CMD_MCU_SEND_CH_NAME:
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
-                    int partialDataLength = _rxData.Count - 2;
-                    byte[] dataRxBufferUSB2 = new byte[partialDataLength];
-                    for (int idx = 0; idx < partialDataLength; ++idx)
+                    int chNameLength = _rxData.Count - 2;
+                    byte[] chNameBytes = new byte[chNameLength];
+                    for (int idx = 0; idx < chNameLength; ++idx)
                     {
-                        dataRxBufferUSB2[idx] = _rxData[idx + 1];
+                        chNameBytes[idx] = _rxData[idx + 1];
                     }
-                    string chName = System.Text.Encoding.ASCII.GetString(dataRxBufferUSB2, 0, partialDataLength);
+                    string chName = System.Text.Encoding.ASCII.GetString(chNameBytes, 0, chNameLength);
                     if (_inChNameIdx < Persister.instance.currentProductMaxNumInputs)
                     {
                         Persister.instance.currentDevice.inputChannels[_inChNameIdx].chName = chName;
@@ -692,16 +692,16 @@ public class CommManager : MonoBehaviour {
                 case StaticVars.CMD_MCU_SEND_PRESET_NAME:
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
-                    int partialDataLength2 = _rxData.Count - 2;
-                    byte[] dataRxBufferUSB3 = new byte[partialDataLength2];
-                    for (int idx = 0; idx < partialDataLength2; ++idx)
+                    int presetNameLength = _rxData.Count - 2;
+                    byte[] presetNameBytes = new byte[presetNameLength];
+                    for (int idx = 0; idx < presetNameLength; ++idx)
                     {
-                        dataRxBufferUSB3[idx] = _rxData[idx + 1];
+                        presetNameBytes[idx] = _rxData[idx + 1];
                     }
                     
                     if (_memoryNameIdx < StaticVars.cMaxNumPresets)
                     {
-                        string memoryName = System.Text.Encoding.ASCII.GetString(dataRxBufferUSB3, 0, partialDataLength2);
+                        string memoryName = System.Text.Encoding.ASCII.GetString(presetNameBytes, 0, presetNameLength);
                         Persister.instance.memoriesNames[_memoryNameIdx] = memoryName;
                         _memoryNameIdx++;
                         if (_memoryNameIdx < StaticVars.cMaxNumPresets)
@@ -720,16 +720,16 @@ public class CommManager : MonoBehaviour {
                 case StaticVars.CMD_MCU_SEND_FW_VERSION:
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
-                    int partialDataLength3 = _rxData.Count - 2;
-                    byte[] dataRxBufferUSB5 = new byte[partialDataLength3];
-                    for (int idx = 0; idx < partialDataLength3; ++idx)
+                    int fwVersionLength = _rxData.Count - 2;
+                    byte[] fwVersionBytes = new byte[fwVersionLength];
+                    for (int idx = 0; idx < fwVersionLength; ++idx)
                     {
-                        dataRxBufferUSB5[idx] = _rxData[idx + 1];
+                        fwVersionBytes[idx] = _rxData[idx + 1];
                     }
 
                     //Check firmware version, if not the same as the app is expecting, ask for an update!
                     //====================================================
-                    string fwVersion = System.Text.Encoding.ASCII.GetString(dataRxBufferUSB5, 0, partialDataLength3);
+                    string fwVersion = System.Text.Encoding.ASCII.GetString(fwVersionBytes, 0, fwVersionLength);
                     string[] allProductAndVersion = fwVersion.Remove(fwVersion.Length - 1).Split(new[] { "/" }, StringSplitOptions.None);
                     if (allProductAndVersion.Length == 1) //IF THE PRODUCT IS NOT RECEIVED FROM THE BOARD
                     {
@@ -920,7 +920,7 @@ public class CommManager : MonoBehaviour {
                     break;
                 case StaticVars.CMD_MCU_LINKING_AND_BYPASSES:
                     Debug.Log("CMD_MCU_LINKING_AND_BYPASSES");
-                    int idx25 = 1;
+                    int idxLinkData = 1;
                     Persister.instance.txInProgress = false;
                     waitingForReplyFromHW = false;
 
@@ -929,25 +929,25 @@ public class CommManager : MonoBehaviour {
                         for (int ch = 0; ch < Persister.instance.currentProductMaxNumOutputs; ch++)
                         {
                             MemoriesModifier.memories[m].outputChannelMemories[ch].accubassBypassOn =
-                                                                        Convert.ToBoolean(_rxData[idx25++]);
+                                                                        Convert.ToBoolean(_rxData[idxLinkData++]);
                         }
                         for (int ch = 0; ch < Persister.instance.currentProductMaxNumOutputs; ch++)
                         {
                             MemoriesModifier.memories[m].outputChannelMemories[ch].EQBypass =
-                                                                        Convert.ToBoolean(_rxData[idx25++]);
+                                                                        Convert.ToBoolean(_rxData[idxLinkData++]);
                         }
                         if (Persister.instance.hardwareProduct == "DM-608")
                         {
-                            MemoriesModifier.memories[m].chLinking.link34_56 = Convert.ToBoolean(_rxData[idx25++]);
-                            MemoriesModifier.memories[m].chLinking.link7_8 = Convert.ToBoolean(_rxData[idx25++]);
+                            MemoriesModifier.memories[m].chLinking.link34_56 = Convert.ToBoolean(_rxData[idxLinkData++]);
+                            MemoriesModifier.memories[m].chLinking.link7_8 = Convert.ToBoolean(_rxData[idxLinkData++]);
                         } else if ((Persister.instance.hardwareProduct == "D-6.1200") || (Persister.instance.hardwareProduct == "D-5.1300")) {
-                            MemoriesModifier.memories[m].chLinking.link12_34 = Convert.ToBoolean(_rxData[idx25++]);
-                            MemoriesModifier.memories[m].chLinking.link56_78 = Convert.ToBoolean(_rxData[idx25++]);
+                            MemoriesModifier.memories[m].chLinking.link12_34 = Convert.ToBoolean(_rxData[idxLinkData++]);
+                            MemoriesModifier.memories[m].chLinking.link56_78 = Convert.ToBoolean(_rxData[idxLinkData++]);
                         } else
                         {
-                            MemoriesModifier.memories[m].chLinking.link12_34 = Convert.ToBoolean(_rxData[idx25++]);
-                            MemoriesModifier.memories[m].chLinking.link56_78 = Convert.ToBoolean(_rxData[idx25++]);
-                            MemoriesModifier.memories[m].chLinking.link9_10 = Convert.ToBoolean(_rxData[idx25++]);
+                            MemoriesModifier.memories[m].chLinking.link12_34 = Convert.ToBoolean(_rxData[idxLinkData++]);
+                            MemoriesModifier.memories[m].chLinking.link56_78 = Convert.ToBoolean(_rxData[idxLinkData++]);
+                            MemoriesModifier.memories[m].chLinking.link9_10 = Convert.ToBoolean(_rxData[idxLinkData++]);
                         }
                     }
 
@@ -1151,12 +1151,12 @@ public class CommManager : MonoBehaviour {
     static void GetAWSAppList()
     {
         Debug.Log("Fetching all the objects from " + Persister.instance.AppBucketName);
-        ListObjectsRequest getAWSAppList = new ListObjectsRequest();
-        getAWSAppList.BucketName = Persister.instance.AppBucketName;
+        ListObjectsRequest listRequest = new ListObjectsRequest();
+        listRequest.BucketName = Persister.instance.AppBucketName;
 
         pleaseWaitMessage.Show(JsonController.GetText(TextID.please_wait_aws_connection, "Please wait while the connection with the server is established..."), "", "");
         currentState = States.WaitingForAWSService;
-        AWSClient.ListObjectsAsync(getAWSAppList, (responseObject) =>
+        AWSClient.ListObjectsAsync(listRequest, (responseObject) =>
         {
             pleaseWaitMessage.Hide();
             if (responseObject.Exception == null)
@@ -1246,7 +1246,7 @@ public class CommManager : MonoBehaviour {
         {
             Persister.instance.appDestinationFolder = Path.Combine((Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments)), "WelneVan");
             Debug.Log("checkAppVersion() >> appDir: " + Persister.instance.appDestinationFolder);
-            bool isFWFound = false;
+            bool isNewAppFound = false;
             string year = null, month = null, day = null, hour = null, minute = null;
             DateTime chosenAppRelease = DateTime.MinValue;
             foreach (string file in appFiles)
@@ -1266,7 +1266,7 @@ public class CommManager : MonoBehaviour {
                     
                     if (DateTime.Compare(awsAppRelease, localAppRelease) > 0 && DateTime.Compare(awsAppRelease, chosenAppRelease) > 0) //newer than this build and than any file chosen before
                     {
-                        isFWFound = true;
+                        isNewAppFound = true;
                         chosenAppRelease = awsAppRelease;
                         Persister.instance.latestApplication = file;
                         Debug.Log("checkAppVersion() >> Found New App!");
@@ -1282,7 +1282,7 @@ public class CommManager : MonoBehaviour {
                     }
                 }
             }
-            if (!isFWFound)
+            if (!isNewAppFound)
             {
                 Debug.Log("checkAppVersion() >> App file not found!");
                 currentState = States.WaitingForHWAlive; //Let's continue checking if there's any other app to be processed.

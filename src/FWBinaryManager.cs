@@ -45,7 +45,7 @@ public class FWBinaryManager : MonoBehaviour {
                 Array.Copy(_image, _imageIdx, piece, 0, pieceLength);
                 USB_FTDI.instance.sendDataToHardware(piece);
                 _imageIdx += pieceLength;
-                CommManager.siteFiteLoadedProgress = (int)(100L * _imageIdx / _image.Length);
+                CommManager.siteFileLoadedProgress = (int)(100L * _imageIdx / _image.Length);
                 if (_imageIdx >= _image.Length)
                 {
                     state = UpdateState.reconnect;
@@ -53,7 +53,7 @@ public class FWBinaryManager : MonoBehaviour {
                 break;
             case UpdateState.reconnect:
                 Debug.Log("Firmware loaded, reconnecting...");
-                CommManager.siteFiteLoadedProgress = -1;
+                CommManager.siteFileLoadedProgress = -1;
                 CommManager.firmwareUpgradeMode = false;
                 CommManager.rxOneByte = 0x00;
                 USB_FTDI.instance.closeHWConnection();

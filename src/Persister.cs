@@ -615,7 +615,7 @@ public class Persister : MonoBehaviour {
                     // + 12.5 = 37 %. The division by 6.0 fixes the output count at six for this
                     // figure.
                     double progressStep = 25.0;
-                    CommManager.siteFiteLoadedProgress =
+                    CommManager.siteFileLoadedProgress =
                         (int)(progressStep * _memoryFileIdx + progressStep * (_outputChFileIdx / 6.0));
 
                     // Only after the last input and output of a memory have been sent is the
@@ -681,7 +681,7 @@ public class Persister : MonoBehaviour {
                     // before the upload started. Resetting every index here lets the next file
                     // upload start again from step 0.
                     CommManager.setCheckCommTimeout(true);
-                    CommManager.siteFiteLoadedProgress = -1;
+                    CommManager.siteFileLoadedProgress = -1;
                     timeoutSendingParamsToHW = -1;
                     sendingLoadedFileToHW = false;
                     _loadedParamIdx = -1;
@@ -1364,7 +1364,7 @@ public class Persister : MonoBehaviour {
             CommManager.sendResetHardwareCmd();
             instance.timeoutSendingParamsToHW = 1;
             instance.sendingLoadedFileToHW = true;
-            CommManager.siteFiteLoadedProgress = 0;
+            CommManager.siteFileLoadedProgress = 0;
         }
         else {
             ViewSelectorPanel.mustUpdateSelectedDevice = true;
