@@ -77,7 +77,7 @@ public static class Scenes
         var memories = Make<MemoriesModifier>(null);
         var memoryButtons = new[] { memories.memory1Btn, memories.memory2Btn, memories.memory3Btn, memories.memory4Btn };
         var memoryTexts = new[] { memories.textMem1, memories.textMem2, memories.textMem3, memories.textMem4 };
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < StaticVars.cMaxNumPresets; i++)
         {
             int slot = i;
             Trigger(memoryButtons[i].gameObject, EventTriggerType.PointerDown, () => memories.OnPointerDown(slot));
@@ -104,7 +104,7 @@ public static class Scenes
         eq.LinesContainer = lines.transform;
         eq.popupPanel = popup;
         eq.outputRTA = rta;
-        for (int band = 0; band < 30; band++)
+        for (int band = 0; band < StaticVars.cMaxNumEQBands; band++)
         {
             var holder = new GameObject("Band" + band);
             holder.transform.SetParent(sliders.transform, false);

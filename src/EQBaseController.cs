@@ -182,8 +182,8 @@ public class EQBaseController : MonoBehaviour {
     private void Awake() {
         // The buffers hold one entry per band, 30 in all.
         if(_outputRTAAverage == null) {
-            _outputRTAAverage = new float[30];
-            _prevEQValues = new float[30];
+            _outputRTAAverage = new float[StaticVars.cMaxNumRTABands];
+            _prevEQValues = new float[StaticVars.cMaxNumEQBands];
         }
 
         lineRend = LinesContainer.gameObject.GetComponent<UnityEngine.UI.Extensions.UILineRenderer>();
@@ -456,7 +456,7 @@ public class EQBaseController : MonoBehaviour {
         if(channel != null) {
             // Assumes at least 30 sliders exist; the slider list size comes from the children of
             // SlidersContainer.
-            for(int i = 0; i < 30; i++) {
+            for(int i = 0; i < StaticVars.cMaxNumEQBands; i++) {
                 sliders[i].value = 0;
 
                 if(channel.EQLinkState == 0) {
@@ -481,7 +481,7 @@ public class EQBaseController : MonoBehaviour {
         autoEQMessage.setLeftBtnDelegate(noBtnAutoEQMessage);
 
         // Restore the previous values
-        for(int i = 0; i < 30; i++) {
+        for(int i = 0; i < StaticVars.cMaxNumEQBands; i++) {
             channel.EQValuesLeft[i] = _prevEQValues[i];
             channel.EQValuesRight[i] = _prevEQValues[i];
         }
@@ -497,12 +497,12 @@ public class EQBaseController : MonoBehaviour {
     void yesBtnEnquireLinkedEQMessage() {
         Persister.instance.memParamChanged = true;
         if(channel.EQLinkState == 0) {
-            for(int i = 0; i < 30; i++)
+            for(int i = 0; i < StaticVars.cMaxNumEQBands; i++)
                 channel.EQValuesRight[i] = channel.EQValuesLeft[i];
 
             channel.muteOnRight = channel.muteOnLeft;
         } else if(channel.EQLinkState == 2) {
-            for(int i = 0; i < 30; i++)
+            for(int i = 0; i < StaticVars.cMaxNumEQBands; i++)
                 channel.EQValuesLeft[i] = channel.EQValuesRight[i];
 
             channel.muteOnLeft = channel.muteOnRight;
@@ -669,7 +669,7 @@ public class EQBaseController : MonoBehaviour {
                     // No need to process other eq bands if stop condition has been found.
                     if(!findErrors) {
                         // Calculate each EQ band
-                        for(int i = 0; i < 30; i++) {
+                        for(int i = 0; i < StaticVars.cMaxNumEQBands; i++) {
                             // Calculate rta distribution per EQ band:
                             float currentAveragePolarity = 0;
                             //Avoid NaN for apply the narrow filter
@@ -1015,8 +1015,8 @@ public class EQBaseController : MonoBehaviour {
         if(!BaseChannelModifier.updateInProgress) {
             Debug.Log("sendEQAllBandsToDSP() called!");
             Persister.instance.memParamChanged = true;
-            byte[] iEQValues = new byte[30];
-            for(byte i = 0; i < 30; i++) {
+            byte[] iEQValues = new byte[StaticVars.cMaxNumEQBands];
+            for(byte i = 0; i < StaticVars.cMaxNumEQBands; i++) {
                 // Map -12..+12 dB to 0..255
                 iEQValues[i] = ((byte)((((double)EQValues[i] + 12d) / 24d) * 255d));
             }

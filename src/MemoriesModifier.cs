@@ -124,7 +124,7 @@ public class MemoriesModifier : MonoBehaviour
 					
 					// Only indices 0-3 are recalled; a larger value from the hardware still
 					// becomes currentPreset but leaves settings and button colours untouched.
-					if(MemoriesModifier.currentPreset < 4)
+					if(MemoriesModifier.currentPreset < StaticVars.cMaxNumPresets)
 					{
 						MemoriesModifier.recallPreset(MemoriesModifier.currentPreset);	
 						ViewSelectorPanel.mustUpdateSelectedDevice = true;
@@ -452,7 +452,7 @@ public class MemoriesModifier : MonoBehaviour
 			
 			// Exactly 30 EQ bands per side are copied; EQValuesLeft/Right on both channel and
 			// memory must hold at least 30 entries.
-			for(int n = 0; n < 30; n++)
+			for(int n = 0; n < StaticVars.cMaxNumEQBands; n++)
 			{
 				memories[presetIdx].outputChannelMemories[ii].EQValuesLeft[n] = outputChan.EQValuesLeft[n]; 
 				memories[presetIdx].outputChannelMemories[ii].EQValuesRight[n] = outputChan.EQValuesRight[n]; 
@@ -462,7 +462,7 @@ public class MemoriesModifier : MonoBehaviour
 			
 			// Routing and crossover frequencies are copied into every slot, not only presetIdx, so
 			// storing any preset changes these four fields in all presets.
-			for(int n = 0; n < 4; n++)
+			for(int n = 0; n < StaticVars.cMaxNumPresets; n++)
 			{
 				memories[n].outputChannelMemories[ii].ADSOutputRoutingLeft = outputChan.ADSOutputRoutingLeft; 
 				memories[n].outputChannelMemories[ii].ADSOutputRoutingRight = outputChan.ADSOutputRoutingRight; 
@@ -529,7 +529,7 @@ public class MemoriesModifier : MonoBehaviour
 				outputChan.EQBypass = memories[presetIdx].outputChannelMemories[iii].EQBypass;
 				outputChan.EQLinkState = memories[presetIdx].outputChannelMemories[iii].EQLinkState;
 				
-				for(int n = 0; n < 30; n++)
+				for(int n = 0; n < StaticVars.cMaxNumEQBands; n++)
 				{
 					outputChan.EQValuesLeft[n] = memories[presetIdx].outputChannelMemories[iii].EQValuesLeft[n]; 
 					outputChan.EQValuesRight[n] = memories[presetIdx].outputChannelMemories[iii].EQValuesRight[n]; 

@@ -28,18 +28,18 @@ public class Memory {
 			chLinking = new ChLinking();
 		}
 
-		for (int i = 0; i < 5; i++) {
+		for (int i = 0; i < StaticVars.cMaxNumInputs; i++) {
 			InputChannel ch = new InputChannel();
 			ch.resetValues();
 			inputChannelMemories.Add(ch);
 		}
 
-		for (int i = 0; i < 6; i++) 
+		for (int i = 0; i < StaticVars.cMaxNumOutputs; i++) 
 		{
 			OutputChannel ch = new OutputChannel();
 			// The 30 EQ entries must exist before resetValues, which writes indices 0–29 and would
 			// throw on empty lists.
-			for (int j = 0; j < 30; j++) 
+			for (int j = 0; j < StaticVars.cMaxNumEQBands; j++) 
 			{
 				ch.EQValuesLeft.Add(0.0f);
 				ch.EQValuesRight.Add(0.0f);

@@ -98,7 +98,7 @@ public class OutputChannel : Channel{
 		xoverLowFreq = 25.0f;
 		xoverHighFreq = 20000.0f;
 		EQBypass = false;
-		for (int i = 0; i < 30; i++)
+		for (int i = 0; i < StaticVars.cMaxNumEQBands; i++)
 		{
 			EQValuesLeft[i] = 0.0f;
 			EQValuesRight[i] = 0.0f;

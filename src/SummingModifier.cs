@@ -60,8 +60,8 @@ public class SummingModifier : OutputChannelModifier {
     float _timeoutLinkXOverHighFreq = -1;
     float _timeoutLinkXOverLowSlope = -1; 
     float _timeoutLinkXOverHighSlope = -1; 
-    float[] _prevLinkedChXOverLowFreq = new float[6];
-    float[] _prevLinkedChXOverHighFreq = new float[6];
+    float[] _prevLinkedChXOverLowFreq = new float[StaticVars.cMaxNumOutputs];
+    float[] _prevLinkedChXOverHighFreq = new float[StaticVars.cMaxNumOutputs];
 
     float _timeoutLinkEQValues = -1; 
     float _timeoutLinkEQBypass = -1; 
@@ -1000,7 +1000,7 @@ public class SummingModifier : OutputChannelModifier {
     /// band set is sent once editing stops.
     /// </summary>
     private void updateEQLinking(byte linkingTo) {
-        for (int i = 0; i < 30; i++) {
+        for (int i = 0; i < StaticVars.cMaxNumEQBands; i++) {
             // Per band, only the left or the right value is copied in a frame. A band differing on
             // both sides finishes on the next frame.
             if (Persister.instance.currentDevice.outputChannels[linkingTo].EQValuesLeft[i] != outputChannel.EQValuesLeft[i]) {
