@@ -227,19 +227,19 @@ public class EQBaseController : MonoBehaviour {
             bands10Btn.onClick.AddListener(delegate {
                 // eqType is static, so it is shared by every panel: 1 is 10 bands, 2 is 14 bands,
                 // and 0 is 30 bands.
-                EQObject.eqType = 1;
+                EQObject.eqType = (int)EQObject.EQType._10Bands;
                 UpdateBands();
                 sendEQTypeToDSP((byte)EQObject.eqType, channel.chNumber);
             });
 
             bands14Btn.onClick.AddListener(delegate {
-                EQObject.eqType = 2;
+                EQObject.eqType = (int)EQObject.EQType._14Bands;
                 UpdateBands();
                 sendEQTypeToDSP((byte)EQObject.eqType, channel.chNumber);
             });
 
             bands30Btn.onClick.AddListener(delegate {
-                EQObject.eqType = 0;
+                EQObject.eqType = (int)EQObject.EQType._30Bands;
                 UpdateBands();
                 sendEQTypeToDSP((byte)EQObject.eqType, channel.chNumber);
             });
@@ -247,7 +247,7 @@ public class EQBaseController : MonoBehaviour {
 
         if(oddEQBtn != null) {
             oddEQBtn.onClick.AddListener(delegate {
-                channel.EQLinkState = 0;
+                channel.EQLinkState = StaticVars.cEQLinkStateOdd;
                 Persister.instance.memParamChanged = true;
                 UpdateEQSliders();
                 sendEQBandToDSP(0);
@@ -255,7 +255,7 @@ public class EQBaseController : MonoBehaviour {
 
             linkEQBtn.onClick.AddListener(delegate {
                 // Odd EQ chosen already
-                if(channel.EQLinkState == 0) {
+                if(channel.EQLinkState == StaticVars.cEQLinkStateOdd) {
                     enquireLinkedEQMessage.Show(
                         JsonController.GetText(TextID.copy_settings_odd_channel, "Would you like to copy settings from the odd channel? Also the lowest odd/even output level will be assigned to the stereo level."),
                         JsonController.GetText(TextID.no, "No"),
@@ -263,7 +263,7 @@ public class EQBaseController : MonoBehaviour {
                     );
                 }
                 // Even EQ chosen already
-                else if(channel.EQLinkState == 2) {
+                else if(channel.EQLinkState == StaticVars.cEQLinkStateEven) {
                     enquireLinkedEQMessage.Show(
                         JsonController.GetText(TextID.copy_settings_even_channel, "Would you like to copy settings from the even channel? Also the lowest odd/even output level will be assigned to the stereo level."),
                         JsonController.GetText(TextID.no, "No"),
@@ -273,7 +273,7 @@ public class EQBaseController : MonoBehaviour {
             });
 
             evenEQBtn.onClick.AddListener(delegate {
-                channel.EQLinkState = 2;
+                channel.EQLinkState = StaticVars.cEQLinkStateEven;
                 Persister.instance.memParamChanged = true;
                 UpdateEQSliders();
                 sendEQBandToDSP(0);
@@ -301,30 +301,30 @@ public class EQBaseController : MonoBehaviour {
             float value = 0;
             if(Input.GetKeyDown(KeyCode.UpArrow)) {
                 int bandIdx = eq.lastSliderUsedIdx;
-                if(channel.EQLinkState == 0 || channel.EQLinkState == 1) {
+                if(channel.EQLinkState == StaticVars.cEQLinkStateOdd || channel.EQLinkState == StaticVars.cEQLinkStateLinked) {
                     value = channel.EQValuesLeft[bandIdx];
                     value += 0.5f;
-                    if(value > 12) value = 12;
+                    if(value > StaticVars.cMaxEQGain) value = StaticVars.cMaxEQGain;
                     channel.EQValuesLeft[bandIdx] = value;
                 } else {
                     value = channel.EQValuesRight[bandIdx];
                     value += 0.5f;
-                    if(value > 12) value = 12;
+                    if(value > StaticVars.cMaxEQGain) value = StaticVars.cMaxEQGain;
                     channel.EQValuesRight[bandIdx] = value;
                 }
 
                 sliders[bandIdx].value = value;
             } else if(Input.GetKeyDown(KeyCode.DownArrow)) {
                 int bandIdx = eq.lastSliderUsedIdx;
-                if(channel.EQLinkState == 0 || channel.EQLinkState == 1) {
+                if(channel.EQLinkState == StaticVars.cEQLinkStateOdd || channel.EQLinkState == StaticVars.cEQLinkStateLinked) {
                     value = channel.EQValuesLeft[bandIdx];
                     value -= 0.5f;
-                    if(value < -12) value = -12;
+                    if(value < StaticVars.cMinEQGain) value = StaticVars.cMinEQGain;
                     channel.EQValuesLeft[bandIdx] = value;
                 } else {
                     value = channel.EQValuesRight[bandIdx];
                     value -= 0.5f;
-                    if(value < -12) value = -12;
+                    if(value < StaticVars.cMinEQGain) value = StaticVars.cMinEQGain;
                     channel.EQValuesRight[bandIdx] = value;
                 }
 
@@ -367,7 +367,7 @@ public class EQBaseController : MonoBehaviour {
             // In 10- and 14-band modes, visible sliders start at band 1. The index stepping below
             // mirrors IsBandEnabled: steps of 3 in 10-band mode, and in 14-band mode steps of 1 up
             // to band 7 and then steps of 3.
-            if(EQObject.eqType == 1 || EQObject.eqType == 2) bandIdx = 1;
+            if(EQObject.eqType == (int)EQObject.EQType._10Bands || EQObject.eqType == (int)EQObject.EQType._14Bands) bandIdx = 1;
 
             // GetComponentsInChildren skips inactive sliders, so this loop walks only the visible
             // bands.
@@ -378,9 +378,9 @@ public class EQBaseController : MonoBehaviour {
                 if(xPointerPos > sliderXMinPos && xPointerPos < sliderXMaxPos)
                     if(IsBandEnabled(bandIdx, EQObject.eqType)) sliders[bandIdx].value = 12f * yPointerPos;
 
-                if(EQObject.eqType == 1) {
+                if(EQObject.eqType == (int)EQObject.EQType._10Bands) {
                     bandIdx += 3;
-                } else if(EQObject.eqType == 2) {
+                } else if(EQObject.eqType == (int)EQObject.EQType._14Bands) {
                     if(bandIdx < 7) {
                         bandIdx++;
                     } else {
@@ -417,9 +417,9 @@ public class EQBaseController : MonoBehaviour {
         bypassBtn.image.color = (channel.EQBypass) ? StaticVars.UI_BLUE : Color.black;
         
         if(bands10Btn != null) {
-            bands10Btn.image.color = (EQObject.eqType == 1) ? StaticVars.UI_BLUE : Color.black;
-            bands14Btn.image.color = (EQObject.eqType == 2) ? StaticVars.UI_BLUE : Color.black;
-            bands30Btn.image.color = (EQObject.eqType == 0) ? StaticVars.UI_BLUE : Color.black;
+            bands10Btn.image.color = (EQObject.eqType == (int)EQObject.EQType._10Bands) ? StaticVars.UI_BLUE : Color.black;
+            bands14Btn.image.color = (EQObject.eqType == (int)EQObject.EQType._14Bands) ? StaticVars.UI_BLUE : Color.black;
+            bands30Btn.image.color = (EQObject.eqType == (int)EQObject.EQType._30Bands) ? StaticVars.UI_BLUE : Color.black;
         }
 
         if(oddEQBtn != null) {
@@ -431,9 +431,9 @@ public class EQBaseController : MonoBehaviour {
                 oddEQBtn.GetComponentInChildren<Text>().text = (2 * channel.chNumber + 1).ToString();
                 linkEQBtn.GetComponentInChildren<Text>().text = (2 * channel.chNumber + 1).ToString() + "-" + (2 * channel.chNumber + 2).ToString();
                 evenEQBtn.GetComponentInChildren<Text>().text = (2 * channel.chNumber + 2).ToString();
-                oddEQBtn.image.color = (channel.EQLinkState == 0) ? StaticVars.UI_BLUE : Color.black;
-                linkEQBtn.image.color = (channel.EQLinkState == 1) ? StaticVars.UI_BLUE : Color.black;
-                evenEQBtn.image.color = (channel.EQLinkState == 2) ? StaticVars.UI_BLUE : Color.black;
+                oddEQBtn.image.color = (channel.EQLinkState == StaticVars.cEQLinkStateOdd) ? StaticVars.UI_BLUE : Color.black;
+                linkEQBtn.image.color = (channel.EQLinkState == StaticVars.cEQLinkStateLinked) ? StaticVars.UI_BLUE : Color.black;
+                evenEQBtn.image.color = (channel.EQLinkState == StaticVars.cEQLinkStateEven) ? StaticVars.UI_BLUE : Color.black;
             } else {
                 oddEQBtn.gameObject.SetActive(false);
                 linkEQBtn.gameObject.SetActive(false);
@@ -459,11 +459,11 @@ public class EQBaseController : MonoBehaviour {
             for(int i = 0; i < StaticVars.cMaxNumEQBands; i++) {
                 sliders[i].value = 0;
 
-                if(channel.EQLinkState == 0) {
+                if(channel.EQLinkState == StaticVars.cEQLinkStateOdd) {
                     channel.EQValuesLeft[i] = 0;
-                } else if(channel.EQLinkState == 2) {
+                } else if(channel.EQLinkState == StaticVars.cEQLinkStateEven) {
                     channel.EQValuesRight[i] = 0;
-                } else if(channel.EQLinkState == 1) {
+                } else if(channel.EQLinkState == StaticVars.cEQLinkStateLinked) {
                     channel.EQValuesLeft[i] = 0;
                     channel.EQValuesRight[i] = 0;
                 }
@@ -496,12 +496,12 @@ public class EQBaseController : MonoBehaviour {
     /// </summary>
     void yesBtnEnquireLinkedEQMessage() {
         Persister.instance.memParamChanged = true;
-        if(channel.EQLinkState == 0) {
+        if(channel.EQLinkState == StaticVars.cEQLinkStateOdd) {
             for(int i = 0; i < StaticVars.cMaxNumEQBands; i++)
                 channel.EQValuesRight[i] = channel.EQValuesLeft[i];
 
             channel.muteOnRight = channel.muteOnLeft;
-        } else if(channel.EQLinkState == 2) {
+        } else if(channel.EQLinkState == StaticVars.cEQLinkStateEven) {
             for(int i = 0; i < StaticVars.cMaxNumEQBands; i++)
                 channel.EQValuesLeft[i] = channel.EQValuesRight[i];
 
@@ -512,7 +512,7 @@ public class EQBaseController : MonoBehaviour {
         else if(channel.levelRight < channel.levelLeft) channel.levelLeft = channel.levelRight;
         SummingModifier.updateLevelSliders = true;
 
-        channel.EQLinkState = 1;
+        channel.EQLinkState = StaticVars.cEQLinkStateLinked;
         UpdateEQSliders();
         StartCoroutine("sendEQLinkedDataToDSPs");
     }
@@ -522,8 +522,8 @@ public class EQBaseController : MonoBehaviour {
     /// loop pass. These are not retries of the same packet.
     /// </summary>
     private IEnumerator sendEQLinkedDataToDSPs() {
-        int sendAttemps = 3;
-        for(byte i = 0; i < sendAttemps; i++) {
+        int packetCount = 3;
+        for(byte i = 0; i < packetCount; i++) {
             Debug.Log("sendEQLinkedDataToDSPs called! #" + i + ", time" + Time.time);
             switch(i) {
                 case 0:
@@ -537,7 +537,7 @@ public class EQBaseController : MonoBehaviour {
                 case 2:
                     // Link state 1 is passed directly because the channel was just linked, and the
                     // left values are now equal to the right ones.
-                    sendEQAllBandsToDSP(channel.chNumber, channel.EQValuesLeft, 1);
+                    sendEQAllBandsToDSP(channel.chNumber, channel.EQValuesLeft, StaticVars.cEQLinkStateLinked);
                     break;
             }
             yield return new WaitForSeconds(0.200f);
@@ -601,15 +601,15 @@ public class EQBaseController : MonoBehaviour {
                 break;
             case 1:
                 // Change EQ to 30 bands
-                sendEQTypeToDSP(0, channel.chNumber);
-                EQObject.eqType = 0;
+                sendEQTypeToDSP((byte)EQObject.EQType._30Bands, channel.chNumber);
+                EQObject.eqType = (int)EQObject.EQType._30Bands;
                 UpdateBands();
                 _autoEQStateMachineTimeout = 2f;
                 _autoEQStateMachine++;
                 break;
             case 2:
                 // Change EQ to Linked mode
-                channel.EQLinkState = 1;
+                channel.EQLinkState = StaticVars.cEQLinkStateLinked;
                 sendEQAllBandsToDSP();
                 _autoEQStateMachineTimeout = 2f;
                 _autoEQStateMachine++;
@@ -632,11 +632,11 @@ public class EQBaseController : MonoBehaviour {
                 }
 
                 if(_autoEQSamplingTime > 2f) { //2s
-                    bool findErrors = false;
+                    bool errorFound = false;
 
                     // Calculate average from outputRTA
                     double averageOutputRTA = 0;
-                    int ISOBandsSVFsDisplayedCount = 0;
+                    int bandsInXoverRangeCount = 0;
                     for(int i = 0; i < 30; i++) {
                         _outputRTAAverage[i] /= _numRTASamples;
                         // The 59-entry ISOBands table appears to be indexed at twice the EQ band,
@@ -648,13 +648,13 @@ public class EQBaseController : MonoBehaviour {
                         // pulling the average down.
                         if(ISOBands[rtaIdx] >= channel.xoverLowFreq && ISOBands[rtaIdx] <= channel.xoverHighFreq) {
                             averageOutputRTA += _outputRTAAverage[i];
-                            ISOBandsSVFsDisplayedCount++;
+                            bandsInXoverRangeCount++;
                         }
                     }
                     // If no frequencies were included in the range (i.e. when using a RTA controller and not
                     // having a identical set of frequencies) avoid dividing by 0 a raise an error.
-                    if(ISOBandsSVFsDisplayedCount != 0) {
-                        averageOutputRTA /= ISOBandsSVFsDisplayedCount;
+                    if(bandsInXoverRangeCount != 0) {
+                        averageOutputRTA /= bandsInXoverRangeCount;
                     } else {
                         autoEQMessage.Hide();
                         errorAutoEQMessage.Show(
@@ -662,16 +662,16 @@ public class EQBaseController : MonoBehaviour {
                             "",
                             JsonController.GetText(TextID.ok, "OK")
                         );
-                        findErrors = true;
+                        errorFound = true;
                         // The error exit below puts back what states 0 and 3 changed.
                     }
 
                     // No need to process other eq bands if stop condition has been found.
-                    if(!findErrors) {
+                    if(!errorFound) {
                         // Calculate each EQ band
                         for(int i = 0; i < StaticVars.cMaxNumEQBands; i++) {
                             // Calculate rta distribution per EQ band:
-                            float currentAveragePolarity = 0;
+                            float bandCorrectionDb = 0;
                             //Avoid NaN for apply the narrow filter
                             if(averageOutputRTA != 0) {
                                 if(_outputRTAAverage[i] != 0) {
@@ -679,9 +679,9 @@ public class EQBaseController : MonoBehaviour {
                                     // a band at half the average level gets 20*log10(2), about +6
                                     // dB of boost, and a band at twice the average gets about -6
                                     // dB.
-                                    currentAveragePolarity = 20 * (float)Math.Log10(averageOutputRTA / _outputRTAAverage[i]);
+                                    bandCorrectionDb = 20 * (float)Math.Log10(averageOutputRTA / _outputRTAAverage[i]);
                                 } else
-                                    currentAveragePolarity = 0;
+                                    bandCorrectionDb = 0;
                             } else {
                                 autoEQMessage.Hide();
                                 errorAutoEQMessage.Show(
@@ -690,11 +690,11 @@ public class EQBaseController : MonoBehaviour {
                                     JsonController.GetText(TextID.ok, "OK")
                                 );
 
-                                findErrors = true;
+                                errorFound = true;
                             }
 
                             // No need to process other eq bands if stop condition has been found.
-                            if(!findErrors) {
+                            if(!errorFound) {
                                 // Calculate EQ atenuation
                                 int rtaIdx = 2 * i;
                                 // This is stricter than the averaging range: the centre must sit
@@ -702,17 +702,17 @@ public class EQBaseController : MonoBehaviour {
                                 // example, with a 100 Hz low crossover the band starts at 140 Hz
                                 // or above, so bands near the edges keep their previous gain.
                                 if(ISOBands[rtaIdx] / compensationFactor >= channel.xoverLowFreq && compensationFactor * ISOBands[rtaIdx] <= channel.xoverHighFreq) {
-                                    channel.EQValuesLeft[i] += currentAveragePolarity;
-                                    channel.EQValuesRight[i] += currentAveragePolarity;
+                                    channel.EQValuesLeft[i] += bandCorrectionDb;
+                                    channel.EQValuesRight[i] += bandCorrectionDb;
                                 } else Debug.Log("Out of freq. >> " + ISOBands[rtaIdx]);
 
                                 // Avoid over/under range values
-                                if(channel.EQValuesLeft[i] > 12) {
-                                    channel.EQValuesLeft[i] = 12;
-                                    channel.EQValuesRight[i] = 12;
-                                } else if(channel.EQValuesLeft[i] < -12) {
-                                    channel.EQValuesLeft[i] = -12;
-                                    channel.EQValuesRight[i] = -12;
+                                if(channel.EQValuesLeft[i] > StaticVars.cMaxEQGain) {
+                                    channel.EQValuesLeft[i] = StaticVars.cMaxEQGain;
+                                    channel.EQValuesRight[i] = StaticVars.cMaxEQGain;
+                                } else if(channel.EQValuesLeft[i] < StaticVars.cMinEQGain) {
+                                    channel.EQValuesLeft[i] = StaticVars.cMinEQGain;
+                                    channel.EQValuesRight[i] = StaticVars.cMinEQGain;
                                 }
 
                                 MemoriesModifier.avoid_memParamChanged_SetTrue(0.75f, false);
@@ -726,7 +726,7 @@ public class EQBaseController : MonoBehaviour {
                     // constant, and remove the accubass bypass. On error, it goes straight to the
                     // restoring states 6 and 7, and state 8 ends the run without asking.
                     _autoEQSamplingRunning = false;
-                    if(!findErrors) {
+                    if(!errorFound) {
                         _autoEQSamplingTime = 0f;
                         _autoEQStateMachineTimeout = 1f;
                         _autoEQStateMachine++;
@@ -782,9 +782,9 @@ public class EQBaseController : MonoBehaviour {
     }
 
     public void sliderEQOnDeselect() {
-        bool kL = Input.GetKeyDown(KeyCode.LeftArrow);
-        bool kR = Input.GetKeyDown(KeyCode.RightArrow);
-        if(!kL && !kR) {
+        bool leftArrowDown = Input.GetKeyDown(KeyCode.LeftArrow);
+        bool rightArrowDown = Input.GetKeyDown(KeyCode.RightArrow);
+        if(!leftArrowDown && !rightArrowDown) {
             _isEQSelected = false;
             dB_Text.gameObject.SetActive(false);
         }
@@ -809,9 +809,6 @@ public class EQBaseController : MonoBehaviour {
     void ResizeSlidersHandlers() {
         var handlerCount = 0;
 
-        //EQ cache for optimization
-        EQBaseController _eqCache = this;
-
         foreach(Transform sliderContainer in SlidersContainer) {
             Slider s = sliderContainer.GetComponentInChildren<Slider>();
             if(s != null) {
@@ -824,9 +821,9 @@ public class EQBaseController : MonoBehaviour {
                     float handlerWidth = s.handleRect.rect.width;
                     float handlerHeight = s.handleRect.rect.height;
                     float widthRatio = handlerWidth / handlerHeight;
-                    Vector3 lsc = s.handleRect.localScale;
-                    lsc.y = lsc.x * widthRatio;
-                    originalHandleScale = lsc;
+                    Vector3 handleScale = s.handleRect.localScale;
+                    handleScale.y = handleScale.x * widthRatio;
+                    originalHandleScale = handleScale;
                 }
                 s.handleRect.localScale = originalHandleScale;
 
@@ -835,7 +832,7 @@ public class EQBaseController : MonoBehaviour {
                 // idx is copied into a local variable so each closure captures its own band index,
                 // not the shared counter.
                 s.onValueChanged.AddListener(delegate(float f) {
-                    _eqCache.SliderChanged(idx);
+                    SliderChanged(idx);
                 });
 
                 handlerCount++;
@@ -856,7 +853,7 @@ public class EQBaseController : MonoBehaviour {
     void UpdateEQSliders() {
         // Awake the values according to the eq parameter in Mark3
         for(int i = 0; i < sliders.Count; i++) {
-            if(channel.EQLinkState == 0 || channel.EQLinkState == 1) {
+            if(channel.EQLinkState == StaticVars.cEQLinkStateOdd || channel.EQLinkState == StaticVars.cEQLinkStateLinked) {
                 sliders[i].value = channel.EQValuesLeft[i];
             } else {
                 sliders[i].value = channel.EQValuesRight[i];
@@ -872,11 +869,11 @@ public class EQBaseController : MonoBehaviour {
         // Update the equalizer values
         for(int i = 0; i < sliders.Count; i++) {
 
-            if(channel.EQLinkState == 0) {
+            if(channel.EQLinkState == StaticVars.cEQLinkStateOdd) {
                 channel.EQValuesLeft[i] = sliders[i].value;
-            } else if(channel.EQLinkState == 2) {
+            } else if(channel.EQLinkState == StaticVars.cEQLinkStateEven) {
                 channel.EQValuesRight[i] = sliders[i].value;
-            } else if(channel.EQLinkState == 1) {
+            } else if(channel.EQLinkState == StaticVars.cEQLinkStateLinked) {
                 float v = sliders[i].value;
                 channel.EQValuesLeft[i] = v;
                 channel.EQValuesRight[i] = v;
@@ -938,12 +935,12 @@ public class EQBaseController : MonoBehaviour {
     }
 
     /// <summary>
-    /// The bandState argument is not used; the current EQObject.eqType decides. Type 1 keeps bands
+    /// The eqType argument is not used; the current EQObject.eqType decides. Type 1 keeps bands
     /// 1,4,...,28, and type 2 keeps bands 1 to 7 plus 10,13,...,28.
     /// </summary>
-    bool IsBandEnabled(int bandId, int bandState) {
+    bool IsBandEnabled(int bandId, int eqType) {
         switch(EQObject.eqType) {
-            case 1: // 10 band EQ 
+            case (int)EQObject.EQType._10Bands: // 10 band EQ 
                 switch(bandId) {
                     case 1:
                     case 4:
@@ -958,7 +955,7 @@ public class EQBaseController : MonoBehaviour {
                     return true;
                 }
                 return false;
-            case 2: // 14 band EQ
+            case (int)EQObject.EQType._14Bands: // 14 band EQ
 
                 if((bandId >= 1 && bandId <= 7) || bandId == 10 || bandId == 13 || bandId == 16 || bandId == 19 || bandId == 22 || bandId == 25 || bandId == 28) return true;
                 return false;
@@ -983,25 +980,25 @@ public class EQBaseController : MonoBehaviour {
         // Only active sliders become control points, so the curve follows the visible bands.
         List<Vector3> curvedPoints = Interpolate.NewCatmullRom(pointList.ToArray(), curveSegments, false).ToList();
 
-        Vector2[] curveVevtors = new Vector2[curvedPoints.Count];
+        Vector2[] curveVectors = new Vector2[curvedPoints.Count];
 
         for(int i = 0; i < curvedPoints.Count; i++) {
-            curveVevtors[i] = new Vector2(curvedPoints[i].x, curvedPoints[i].y);
+            curveVectors[i] = new Vector2(curvedPoints[i].x, curvedPoints[i].y);
         }
 
 
         // The renderer is toggled off and on around the point change, presumably so it rebuilds
         // its mesh.
         lineRend.enabled = false;
-        lineRend.Points = curveVevtors;
+        lineRend.Points = curveVectors;
         lineRend.color = channel.EQBypass ? StaticVars.UI_GRAY : Color.gray;
         lineRend.enabled = true;
     }
 
     public void sendEQAllBandsToDSP() {
-        if(channel.EQLinkState == 0 || channel.EQLinkState == 1) {
+        if(channel.EQLinkState == StaticVars.cEQLinkStateOdd || channel.EQLinkState == StaticVars.cEQLinkStateLinked) {
             sendEQAllBandsToDSP(channel.chNumber, channel.EQValuesLeft, channel.EQLinkState);
-        } else if(channel.EQLinkState == 2) {
+        } else if(channel.EQLinkState == StaticVars.cEQLinkStateEven) {
             sendEQAllBandsToDSP(channel.chNumber, channel.EQValuesRight, channel.EQLinkState);
         }
     }
@@ -1015,18 +1012,18 @@ public class EQBaseController : MonoBehaviour {
         if(!BaseChannelModifier.updateInProgress) {
             Debug.Log("sendEQAllBandsToDSP() called!");
             Persister.instance.memParamChanged = true;
-            byte[] iEQValues = new byte[StaticVars.cMaxNumEQBands];
+            byte[] eqBytes = new byte[StaticVars.cMaxNumEQBands];
             for(byte i = 0; i < StaticVars.cMaxNumEQBands; i++) {
                 // Map -12..+12 dB to 0..255
-                iEQValues[i] = ((byte)((((double)EQValues[i] + 12d) / 24d) * 255d));
+                eqBytes[i] = ((byte)((((double)EQValues[i] + 12d) / 24d) * 255d));
             }
             // The packet is a fixed 33 bytes: the id, the channel, the link state, then the 30
             // band bytes in band order.
-            CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_EQ_GAIN_ALL_BANDS, chNumber, EQLinkState, iEQValues[0], iEQValues[1], iEQValues[2],
-                iEQValues[3], iEQValues[4], iEQValues[5], iEQValues[6], iEQValues[7], iEQValues[8], iEQValues[9],
-                iEQValues[10], iEQValues[11], iEQValues[12], iEQValues[13], iEQValues[14], iEQValues[15], iEQValues[16], iEQValues[17],
-                iEQValues[18], iEQValues[19], iEQValues[20], iEQValues[21], iEQValues[22], iEQValues[23], iEQValues[24], iEQValues[25],
-                iEQValues[26], iEQValues[27], iEQValues[28], iEQValues[29] });
+            CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_EQ_GAIN_ALL_BANDS, chNumber, EQLinkState, eqBytes[0], eqBytes[1], eqBytes[2],
+                eqBytes[3], eqBytes[4], eqBytes[5], eqBytes[6], eqBytes[7], eqBytes[8], eqBytes[9],
+                eqBytes[10], eqBytes[11], eqBytes[12], eqBytes[13], eqBytes[14], eqBytes[15], eqBytes[16], eqBytes[17],
+                eqBytes[18], eqBytes[19], eqBytes[20], eqBytes[21], eqBytes[22], eqBytes[23], eqBytes[24], eqBytes[25],
+                eqBytes[26], eqBytes[27], eqBytes[28], eqBytes[29] });
         } else Debug.Log("ERROR!!! sendEQAllBandsToDSP() missed!");
     }
 
@@ -1040,9 +1037,9 @@ public class EQBaseController : MonoBehaviour {
             Persister.instance.memParamChanged = true;
             byte linkState = channel.EQLinkState;
             float gain = 0.0f;
-            if(channel.EQLinkState == 0 || channel.EQLinkState == 1) {
+            if(channel.EQLinkState == StaticVars.cEQLinkStateOdd || channel.EQLinkState == StaticVars.cEQLinkStateLinked) {
                 gain = channel.EQValuesLeft[eqBand];
-            } else if(channel.EQLinkState == 2) {
+            } else if(channel.EQLinkState == StaticVars.cEQLinkStateEven) {
                 gain = channel.EQValuesRight[eqBand];
             }
             // Uses the same truncating -12..+12 dB to 0..255 mapping as the all-bands packet. For
@@ -1066,8 +1063,7 @@ public class EQBaseController : MonoBehaviour {
     }
 
     public static void sendEQBypassToDSP(byte chNumber, bool EQBypass) {
-        byte tempEQBypass = Convert.ToByte(EQBypass);
-        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_EQ_BYPASS, chNumber, tempEQBypass });
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_EQ_BYPASS, chNumber, Convert.ToByte(EQBypass) });
     }
 
     public static void sendEQTypeToDSP(byte eqType, byte chNumber) {
