@@ -58,10 +58,10 @@ public class AccuBassModifier : OutputChannelModifier
 
     protected override void GetDefaultValues() {
 
-        bool loadInProgressAlreadyTrue = false;
+        bool updateAlreadyInProgress = false;
 
         if (updateInProgress) {
-            loadInProgressAlreadyTrue = true;
+            updateAlreadyInProgress = true;
         } else {
             updateInProgress = true;
         }
@@ -69,7 +69,7 @@ public class AccuBassModifier : OutputChannelModifier
         thresholdSlider.value = outputChannel.accubassThres;
         levelSlider.value = outputChannel.accubassLevel;
 
-        if (!loadInProgressAlreadyTrue) {
+        if (!updateAlreadyInProgress) {
             updateInProgress = false;
         }
     }

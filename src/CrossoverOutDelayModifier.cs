@@ -352,10 +352,10 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 	{
 		// The flag is cleared only if this call set it, which keeps an outer update's guard in
 		// place.
-		bool outerUpdateInProgress = false;
+		bool updateAlreadyInProgress = false;
 		if (BaseChannelModifier.updateInProgress)
 		{
-			outerUpdateInProgress = true;
+			updateAlreadyInProgress = true;
 		}
 		else
 		{
@@ -388,7 +388,7 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 			this.crossoverSlider.maxSlider.value = Extensions.ExtensionMethods.ScaleInRange(this.outputChannel.xoverHighFreq, 1000f, 20000f, 0.6f, 1f);
 		}
 		this.updateDelaySliders();
-		if (!outerUpdateInProgress)
+		if (!updateAlreadyInProgress)
 		{
 			BaseChannelModifier.updateInProgress = false;
 		}

@@ -200,12 +200,12 @@ public class InputDelayModifier : InputChannelModifier
 
     protected override void GetDefaultValues() {
 
-        bool loadInProgressAlreadyTrue = false;
+        bool updateAlreadyInProgress = false;
 
         // Suppresses the change handlers while sliders are set from the model; if the flag was
         // already set by a caller, it is left for that caller to clear.
         if (updateInProgress) {           
-            loadInProgressAlreadyTrue = true;
+            updateAlreadyInProgress = true;
         } else {
             updateInProgress = true;
         }
@@ -215,7 +215,7 @@ public class InputDelayModifier : InputChannelModifier
         leftDelaySlider.value = channel.leftDelay;
         rightDelaySlider.value = channel.rightDelay;
 
-        if (!loadInProgressAlreadyTrue) {
+        if (!updateAlreadyInProgress) {
             updateInProgress = false;
         }
     }

@@ -102,17 +102,17 @@ public class InputGainModifier : InputChannelModifier
 
     protected override void GetDefaultValues() {
 
-        bool loadInProgressAlreadyTrue = false;
+        bool updateAlreadyInProgress = false;
 
         if (updateInProgress) {
-            loadInProgressAlreadyTrue = true;
+            updateAlreadyInProgress = true;
         } else {
             updateInProgress = true;
         }
 
         inputGainSlider.value = channel.inputGain;      
 
-        if (!loadInProgressAlreadyTrue) {
+        if (!updateAlreadyInProgress) {
             updateInProgress = false;
         }
     }

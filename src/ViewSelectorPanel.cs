@@ -148,13 +148,13 @@ public class ViewSelectorPanel : MonoBehaviour
     {
         for (int i = 0; i < channels.Count; i++)
         {
-            GameObject obj = Instantiate(channelPref);
-            Channel echannel = channels[i] as Channel;
-            obj.transform.SetParent(container);
-            obj.transform.localScale = Vector3.one;
+            GameObject channelObj = Instantiate(channelPref);
+            Channel channel = channels[i] as Channel;
+            channelObj.transform.SetParent(container);
+            channelObj.transform.localScale = Vector3.one;
 
             //setup button click event
-            Button btn = obj.GetComponent<Button>();
+            Button btn = channelObj.GetComponent<Button>();
             // Copy of the loop index so each lambda captures its own value.
             int index = i;
             btn.onClick.AddListener(() =>
@@ -165,8 +165,8 @@ public class ViewSelectorPanel : MonoBehaviour
                 OnChannelSelected(btn, index, view);
             });
 
-            byte j = 0;
-            Text[] texts = obj.GetComponentsInChildren<Text>();
+            byte textIdx = 0;
+            Text[] texts = channelObj.GetComponentsInChildren<Text>();
             foreach (Text text in texts)
             {
                 if (text.name == "HoverText")
@@ -176,14 +176,14 @@ public class ViewSelectorPanel : MonoBehaviour
                     // input field on change text delegate
                     inputField.onEndEdit.AddListener((data) =>
                     {
-                        OnValueChangedChName(index, view, echannel, btn, text);
+                        OnValueChangedChName(index, view, channel, btn, text);
                     });
 
                     //on click delegate for hover text
-                    EventTrigger trigger = texts[j].GetComponentInChildren<EventTrigger>();
+                    EventTrigger trigger = texts[textIdx].GetComponentInChildren<EventTrigger>();
                     EventTrigger.Entry entry = new EventTrigger.Entry();
                     entry.eventID = EventTriggerType.PointerClick;
-                    entry.callback.AddListener((data) => { testDelegate((PointerEventData)data, (byte)index, text, inputField); });
+                    entry.callback.AddListener((data) => { OnHoverTextClicked((PointerEventData)data, (byte)index, text, inputField); });
                     trigger.triggers.Add(entry);
 
                     //initialize hover text with the corresponding information
@@ -198,10 +198,10 @@ public class ViewSelectorPanel : MonoBehaviour
                 }
                 else if (text.name == "Label")
                 {
-                    text.text = echannel.chTitle;
+                    text.text = channel.chTitle;
                 }
 
-                j++;
+                textIdx++;
             }
         }
     }
@@ -209,7 +209,7 @@ public class ViewSelectorPanel : MonoBehaviour
     /// <summary>
     /// Clicking the hover text hides it and focuses the rename field underneath.
     /// </summary>
-    private void testDelegate(PointerEventData data, byte index, Text hoverText, InputField inputField)
+    private void OnHoverTextClicked(PointerEventData data, byte index, Text hoverText, InputField inputField)
     {
         hoverText.gameObject.SetActive(false);
         inputField.ActivateInputField();
@@ -333,8 +333,8 @@ public class ViewSelectorPanel : MonoBehaviour
         //unselect previous channel btn
         foreach (Transform child in (channelView == ActiveView.Input) ? inputChannelsCont.transform : outputChannelsCont.transform)
         {
-            Button tbtn = child.GetComponent<Button>();
-            tbtn.image.color = (btn == tbtn) ? StaticVars.UI_GRAY : StaticVars.UI_DARK;
+            Button childBtn = child.GetComponent<Button>();
+            childBtn.image.color = (btn == childBtn) ? StaticVars.UI_GRAY : StaticVars.UI_DARK;
         }
 
         if (channelView == ActiveView.Input)
@@ -398,10 +398,10 @@ public class ViewSelectorPanel : MonoBehaviour
     /// </summary>
     private void OnDeviceSelected(Device device)
     {
-        var mustBlockUpdates = false;
+        var updateAlreadyInProgress = false;
         if (BaseChannelModifier.updateInProgress)
         {
-            mustBlockUpdates = true;
+            updateAlreadyInProgress = true;
         }
         else
         {
@@ -415,7 +415,7 @@ public class ViewSelectorPanel : MonoBehaviour
         currentView = ActiveView.None;
         OnViewSelected(view);
 
-        if (!mustBlockUpdates)
+        if (!updateAlreadyInProgress)
         {
             BaseChannelModifier.updateInProgress = false;
         }
@@ -449,7 +449,7 @@ public class ViewSelectorPanel : MonoBehaviour
         bytes[1] = Convert.ToByte(isOutput); //bool value as byte | 0x00 = input.; 0x01 = output
         bytes[2] = chIdx; //channel index
         byte[] chNameBytes = Encoding.ASCII.GetBytes(chName);
-        for (int i = 0; i < 24; i++)
+        for (int i = 0; i < StaticVars.cChNameMaxLength; i++)
         {
             if (i < chNameBytes.Length)
             {
