@@ -208,8 +208,8 @@ public class SummingModifier : OutputChannelModifier {
             }
 
             // Both sides are clamped, since in Stereo mode both were changed.
-            if (outputChannel.levelLeft > 0) outputChannel.levelLeft = 0;
-            if (outputChannel.levelRight > 0) outputChannel.levelRight = 0;
+            if (outputChannel.levelLeft > StaticVars.cMaxOutputLevel) outputChannel.levelLeft = StaticVars.cMaxOutputLevel;
+            if (outputChannel.levelRight > StaticVars.cMaxOutputLevel) outputChannel.levelRight = StaticVars.cMaxOutputLevel;
 
             levelStereoSlider.value = outputChannel.levelLeft;
             levelLeftSlider.value = outputChannel.levelLeft;
@@ -230,8 +230,8 @@ public class SummingModifier : OutputChannelModifier {
                 outputChannel.levelLeft -= 0.5f;
             }
 
-            if (outputChannel.levelLeft < -48f) outputChannel.levelLeft = -48f;
-            if (outputChannel.levelRight < -48f) outputChannel.levelRight = -48f;
+            if (outputChannel.levelLeft < StaticVars.cMinOutputLevel) outputChannel.levelLeft = StaticVars.cMinOutputLevel;
+            if (outputChannel.levelRight < StaticVars.cMinOutputLevel) outputChannel.levelRight = StaticVars.cMinOutputLevel;
 
             levelStereoSlider.value = outputChannel.levelLeft;
             levelLeftSlider.value = outputChannel.levelLeft;
@@ -251,7 +251,7 @@ public class SummingModifier : OutputChannelModifier {
             Persister.instance.memParamChanged = true;
             outputChannel.levelRight += 0.5f;
 
-            if (outputChannel.levelRight > 0) outputChannel.levelRight = 0;
+            if (outputChannel.levelRight > StaticVars.cMaxOutputLevel) outputChannel.levelRight = StaticVars.cMaxOutputLevel;
 
             levelRightSlider.value = outputChannel.levelRight;
 
@@ -266,7 +266,7 @@ public class SummingModifier : OutputChannelModifier {
             Persister.instance.memParamChanged = true;
             outputChannel.levelRight -= 0.5f;
 
-            if (outputChannel.levelRight < -48f) outputChannel.levelRight = -48f;
+            if (outputChannel.levelRight < StaticVars.cMinOutputLevel) outputChannel.levelRight = StaticVars.cMinOutputLevel;
 
             levelRightSlider.value = outputChannel.levelRight;
 
@@ -284,73 +284,73 @@ public class SummingModifier : OutputChannelModifier {
     /// </summary>
     private void enquireChLinking() {
         Persister.instance.memParamChanged = true;
-        var linkIndex = outputChannel.linkTo;
+        var linkTo = outputChannel.linkTo;
         if (Persister.instance.currentDevice.name == "DM-608") {
             
-            if (linkIndex == 1 ||
-                linkIndex == 2) {
+            if (linkTo == 1 ||
+                linkTo == 2) {
                 if (!MemoriesModifier.currentChLinking.link34_56) {
-                    if (linkIndex == 1) {
+                    if (linkTo == 1) {
                         linkChMessageBox.Show(JsonController.GetText(TextID.override_channel_1, "This will overwrite ch ") + "3-4" + JsonController.GetText(TextID.override_channel_2, " settings.\nAre you sure?"), JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
-                    } else if (linkIndex == 2) {
+                    } else if (linkTo == 2) {
                         linkChMessageBox.Show(JsonController.GetText(TextID.override_channel_1, "This will overwrite ch ") + "5-6" + JsonController.GetText(TextID.override_channel_2, " settings.\nAre you sure?"), JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
                     }
                 } else {
                     MemoriesModifier.currentChLinking.link34_56 = false;
-                    sendChLinkToHardware(0, false);
+                    sendChLinkToHardware(StaticVars.cLink34_56Index, false);
                 }
             
-            } else if (linkIndex == 3 ||
-                       linkIndex == 4) {
+            } else if (linkTo == 3 ||
+                       linkTo == 4) {
                 if (!MemoriesModifier.currentChLinking.link7_8) {
-                    if (linkIndex == 3) {
+                    if (linkTo == 3) {
                         linkChMessageBox.Show(JsonController.GetText(TextID.override_channel_1, "This will overwrite ch ") + "7" + JsonController.GetText(TextID.override_channel_2, " settings.\nAre you sure?"), JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
-                    } else if (linkIndex == 4) {
+                    } else if (linkTo == 4) {
                         linkChMessageBox.Show(JsonController.GetText(TextID.override_channel_1, "This will overwrite ch ") + "8" + JsonController.GetText(TextID.override_channel_2, " settings.\nAre you sure?"), JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
                     }
                 } else {
                     MemoriesModifier.currentChLinking.link7_8 = false;
-                    sendChLinkToHardware(1, false);
+                    sendChLinkToHardware(StaticVars.cLink7_8Index, false);
                 }
             }
         } else {
-            if (linkIndex == 0 ||
-                linkIndex == 1) {
+            if (linkTo == 0 ||
+                linkTo == 1) {
                 if (!MemoriesModifier.currentChLinking.link12_34) {
-                    if (linkIndex == 0) {
+                    if (linkTo == 0) {
                         linkChMessageBox.Show(JsonController.GetText(TextID.override_channel_1, "This will overwrite ch ") + "1-2" + JsonController.GetText(TextID.override_channel_2, " settings.\nAre you sure?"), JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
-                    } else if (linkIndex == 1) {
+                    } else if (linkTo == 1) {
                         linkChMessageBox.Show(JsonController.GetText(TextID.override_channel_1, "This will overwrite ch ") + "3-4" + JsonController.GetText(TextID.override_channel_2, " settings.\nAre you sure?"), JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
                     }
                 } else {
                     MemoriesModifier.currentChLinking.link12_34 = false;
-                    sendChLinkToHardware(0, false);
+                    sendChLinkToHardware(StaticVars.cLink12_34Index, false);
                 }
             
-            } else if (linkIndex == 2 ||
-                       linkIndex == 3) {
+            } else if (linkTo == 2 ||
+                       linkTo == 3) {
                 if (!MemoriesModifier.currentChLinking.link56_78) {
-                    if (linkIndex == 2) {
+                    if (linkTo == 2) {
                         linkChMessageBox.Show(JsonController.GetText(TextID.override_channel_1, "This will overwrite ch ") + "5-6" + JsonController.GetText(TextID.override_channel_2, " settings.\nAre you sure?"), JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
-                    } else if (linkIndex == 3) {
+                    } else if (linkTo == 3) {
                         linkChMessageBox.Show(JsonController.GetText(TextID.override_channel_1, "This will overwrite ch ") + "7-8" + JsonController.GetText(TextID.override_channel_2, " settings.\nAre you sure?"), JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
                     }
                 } else {
                     MemoriesModifier.currentChLinking.link56_78 = false;
-                    sendChLinkToHardware(1, false);
+                    sendChLinkToHardware(StaticVars.cLink56_78Index, false);
                 }
             
-            } else if (linkIndex == 4 ||
-                       linkIndex == 5) {
+            } else if (linkTo == 4 ||
+                       linkTo == 5) {
         		if (!MemoriesModifier.currentChLinking.link9_10) {
-                    if (linkIndex == 4) {
+                    if (linkTo == 4) {
                         linkChMessageBox.Show(JsonController.GetText(TextID.override_channel_1, "This will overwrite ch ") + "9" + JsonController.GetText(TextID.override_channel_2, " settings.\nAre you sure?"), JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
-                    } else if (linkIndex == 5) {
+                    } else if (linkTo == 5) {
                         linkChMessageBox.Show(JsonController.GetText(TextID.override_channel_1, "This will overwrite ch ") + "10" + JsonController.GetText(TextID.override_channel_2, " settings.\nAre you sure?"), JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
                     }
                 } else {
                     MemoriesModifier.currentChLinking.link9_10 = false;
-                    sendChLinkToHardware(2, false);
+                    sendChLinkToHardware(StaticVars.cLink9_10Index, false);
                 }
             }
         }
@@ -379,34 +379,34 @@ public class SummingModifier : OutputChannelModifier {
     }
 
     private void changeLinkState(bool linkState) {
-        var linkIndex = outputChannel.linkTo;
+        var linkTo = outputChannel.linkTo;
         if (Persister.instance.currentDevice.name == "DM-608") {
             
-            if (linkIndex == 1 ||
-                linkIndex == 2) {
+            if (linkTo == 1 ||
+                linkTo == 2) {
                 MemoriesModifier.currentChLinking.link34_56 = linkState;
-                sendChLinkToHardware(0, linkState);
+                sendChLinkToHardware(StaticVars.cLink34_56Index, linkState);
             
-            } else if (linkIndex == 3 ||
-                       linkIndex == 4) {
+            } else if (linkTo == 3 ||
+                       linkTo == 4) {
                 MemoriesModifier.currentChLinking.link7_8 = linkState;
-                sendChLinkToHardware(1, linkState);
+                sendChLinkToHardware(StaticVars.cLink7_8Index, linkState);
             }
         } else {
-            if (linkIndex == 0 ||
-                linkIndex == 1) {
+            if (linkTo == 0 ||
+                linkTo == 1) {
                 MemoriesModifier.currentChLinking.link12_34 = linkState;
-                sendChLinkToHardware(0, linkState);
+                sendChLinkToHardware(StaticVars.cLink12_34Index, linkState);
             
-            } else if (linkIndex == 2 ||
-                       linkIndex == 3) {
+            } else if (linkTo == 2 ||
+                       linkTo == 3) {
                 MemoriesModifier.currentChLinking.link56_78 = linkState;
-                sendChLinkToHardware(1, linkState);
+                sendChLinkToHardware(StaticVars.cLink56_78Index, linkState);
             
-            } else if (linkIndex == 4 ||
-                       linkIndex == 5) {
+            } else if (linkTo == 4 ||
+                       linkTo == 5) {
                 MemoriesModifier.currentChLinking.link9_10 = linkState;
-                sendChLinkToHardware(2, linkState);
+                sendChLinkToHardware(StaticVars.cLink9_10Index, linkState);
             }
         }
     }
@@ -580,7 +580,7 @@ public class SummingModifier : OutputChannelModifier {
                 // float.Parse throws on text that is not a number, for example after a "dB" suffix
                 // was appended. The catch below logs the error and skips the remaining fields for
                 // that frame.
-                float levelValue = Mathf.Clamp(float.Parse(levelStereoText.text), -48f, 0f);
+                float levelValue = Mathf.Clamp(float.Parse(levelStereoText.text), StaticVars.cMinOutputLevel, StaticVars.cMaxOutputLevel);
                 outputChannel.levelLeft = levelValue;
                 outputChannel.levelRight = levelValue;
                 levelStereoSlider.value = levelValue;
@@ -593,7 +593,7 @@ public class SummingModifier : OutputChannelModifier {
             }
 
             if (levelLeftText.isFocused == false && _levelLeftTextWasFocused) {
-                float levelValue = Mathf.Clamp(float.Parse(levelLeftText.text), -48f, 0f);
+                float levelValue = Mathf.Clamp(float.Parse(levelLeftText.text), StaticVars.cMinOutputLevel, StaticVars.cMaxOutputLevel);
                 outputChannel.levelLeft = levelValue;
                 levelLeftSlider.value = levelValue;
                 levelLeftText.text += JsonController.GetText(TextID.db, "dB");
@@ -603,7 +603,7 @@ public class SummingModifier : OutputChannelModifier {
             }
 
             if (levelRightText.isFocused == false && _levelRightTextWasFocused) {
-                float levelValue = Mathf.Clamp(float.Parse(levelRightText.text), -48f, 0f);
+                float levelValue = Mathf.Clamp(float.Parse(levelRightText.text), StaticVars.cMinOutputLevel, StaticVars.cMaxOutputLevel);
                 outputChannel.levelRight = levelValue;
                 levelRightSlider.value = levelValue;
                 levelRightText.text += JsonController.GetText(TextID.db, "dB");
@@ -643,35 +643,35 @@ public class SummingModifier : OutputChannelModifier {
         // links 34_56 and 7_8, with linkTo 1..4 mapping to link indices 0 and 1. Other devices use
         // 12_34, 56_78 and 9_10, with linkTo 0..5 mapping to indices 0, 1 and 2. enquireChLinking
         // and changeLinkState must use the same mapping.
-        int linkIndex = outputChannel.linkTo;
+        int linkTo = outputChannel.linkTo;
         if (Persister.instance.currentDevice.name == "DM-608") {
-            if (linkIndex == 1 ||
-                linkIndex == 2) {
+            if (linkTo == 1 ||
+                linkTo == 2) {
                 var linkState = MemoriesModifier.currentChLinking.link34_56;
                 linkBtn.image.color = linkState ? StaticVars.UI_BLUE : Color.black;
                 if (linkState) updateLinkedCh();
             }
-            else if (linkIndex == 3 ||
-                     linkIndex == 4) {
+            else if (linkTo == 3 ||
+                     linkTo == 4) {
                 var linkState = MemoriesModifier.currentChLinking.link7_8;
                 linkBtn.image.color = linkState ? StaticVars.UI_BLUE : Color.black;
                 if (linkState) updateLinkedCh();
             }
         } else {
-            if (linkIndex == 0 ||
-                linkIndex == 1) {
+            if (linkTo == 0 ||
+                linkTo == 1) {
                 var linkState = MemoriesModifier.currentChLinking.link12_34;
                 linkBtn.image.color = linkState ? StaticVars.UI_BLUE : Color.black;
                 if (linkState) updateLinkedCh();
             }
-            else if (linkIndex == 2 ||
-                     linkIndex == 3) {
+            else if (linkTo == 2 ||
+                     linkTo == 3) {
                 var linkState = MemoriesModifier.currentChLinking.link56_78;
                 linkBtn.image.color = linkState ? StaticVars.UI_BLUE : Color.black;
                 if (linkState) updateLinkedCh();
             }
-            else if (linkIndex == 4 ||
-                     linkIndex == 5) {
+            else if (linkTo == 4 ||
+                     linkTo == 5) {
                 var linkState = MemoriesModifier.currentChLinking.link9_10;
                 linkBtn.image.color = linkState ? StaticVars.UI_BLUE : Color.black;
                 if (linkState) updateLinkedCh();
@@ -921,8 +921,8 @@ public class SummingModifier : OutputChannelModifier {
         } else if (_timeoutLinkXOverLowFreq > 0) {
             _timeoutLinkXOverLowFreq -= Time.deltaTime;
         } else if (_timeoutLinkXOverLowFreq > -0.5f) {
-            var val = (int)Persister.instance.currentDevice.outputChannels[linkingTo].xoverLowFreq;
-            CrossoverOutDelayModifier.sendXOverLowFreqToDSPs(linkingTo, val);
+            var lowFreq = (int)Persister.instance.currentDevice.outputChannels[linkingTo].xoverLowFreq;
+            CrossoverOutDelayModifier.sendXOverLowFreqToDSPs(linkingTo, lowFreq);
             _timeoutLinkXOverLowFreq = -1f;
         }
 
@@ -932,8 +932,8 @@ public class SummingModifier : OutputChannelModifier {
         } else if (_timeoutLinkXOverHighFreq > 0) {
             _timeoutLinkXOverHighFreq -= Time.deltaTime;
         } else if (_timeoutLinkXOverHighFreq > -0.5f) {
-            var val = (int)Persister.instance.currentDevice.outputChannels[linkingTo].xoverHighFreq;
-            CrossoverOutDelayModifier.sendXOverHighFreqToDSPs(linkingTo, val);
+            var highFreq = (int)Persister.instance.currentDevice.outputChannels[linkingTo].xoverHighFreq;
+            CrossoverOutDelayModifier.sendXOverHighFreqToDSPs(linkingTo, highFreq);
             _timeoutLinkXOverHighFreq = -1f;
         }
 
@@ -971,7 +971,7 @@ public class SummingModifier : OutputChannelModifier {
         // cut, and it is capped at 20000 Hz.
         if (outputChannel.xoverHighFreq > (Persister.instance.currentDevice.outputChannels[linkingTo].xoverHighFreq / 2f)) {
             Persister.instance.currentDevice.outputChannels[linkingTo].xoverHighFreq = 2f * outputChannel.xoverHighFreq;
-            if (Persister.instance.currentDevice.outputChannels[linkingTo].xoverHighFreq > 20000f) Persister.instance.currentDevice.outputChannels[linkingTo].xoverHighFreq = 20000f;
+            if (Persister.instance.currentDevice.outputChannels[linkingTo].xoverHighFreq > StaticVars.cXOverMaxFreq) Persister.instance.currentDevice.outputChannels[linkingTo].xoverHighFreq = StaticVars.cXOverMaxFreq;
         }
         // keep on same side
         if (outputChannel.xoverHighFreq > 17000f) Persister.instance.currentDevice.outputChannels[linkingTo].xoverLowFreq = 17000f;
@@ -988,7 +988,7 @@ public class SummingModifier : OutputChannelModifier {
 
         if (outputChannel.xoverLowFreq < (2f * Persister.instance.currentDevice.outputChannels[linkingTo].xoverLowFreq)) {
             Persister.instance.currentDevice.outputChannels[linkingTo].xoverLowFreq = outputChannel.xoverLowFreq / 2f;
-            if (Persister.instance.currentDevice.outputChannels[linkingTo].xoverLowFreq < 20f) Persister.instance.currentDevice.outputChannels[linkingTo].xoverLowFreq = 20f;
+            if (Persister.instance.currentDevice.outputChannels[linkingTo].xoverLowFreq < StaticVars.cXOverMinFreq) Persister.instance.currentDevice.outputChannels[linkingTo].xoverLowFreq = StaticVars.cXOverMinFreq;
         }
         // keep on same side
         if (outputChannel.xoverLowFreq < 100f) Persister.instance.currentDevice.outputChannels[linkingTo].xoverHighFreq = 100f;
@@ -1090,13 +1090,13 @@ public class SummingModifier : OutputChannelModifier {
                     break;
                 case 11: // xoverLowFreq
                     var linkTo = (byte)outputChannel.linkTo;
-                    var val = (int)Persister.instance.currentDevice.outputChannels[linkTo].xoverLowFreq;
-                    CrossoverOutDelayModifier.sendXOverLowFreqToDSPs(linkTo, val);
+                    var freq = (int)Persister.instance.currentDevice.outputChannels[linkTo].xoverLowFreq;
+                    CrossoverOutDelayModifier.sendXOverLowFreqToDSPs(linkTo, freq);
                     break;
                 case 12: // xoverHighFreq
                     linkTo = (byte)outputChannel.linkTo;
-                    val = (int)Persister.instance.currentDevice.outputChannels[linkTo].xoverHighFreq;
-                    CrossoverOutDelayModifier.sendXOverHighFreqToDSPs(linkTo, val);
+                    freq = (int)Persister.instance.currentDevice.outputChannels[linkTo].xoverHighFreq;
+                    CrossoverOutDelayModifier.sendXOverHighFreqToDSPs(linkTo, freq);
                     break;
                 case 13: // xoverSlope
                     CrossoverOutDelayModifier.sendXOverSlopeToDSPs((byte)outputChannel.linkTo, outputChannel.xoverLowSlope12dB, outputChannel.xoverHighSlope12dB);
@@ -1134,34 +1134,34 @@ public class SummingModifier : OutputChannelModifier {
     /// </summary>
     private byte getADSOutputRoutingCode(byte outputIndex) {
         switch (outputIndex) {
-            case 0: return 0x00; // channel not used
-            case 1: return 0x28; // Front Left Full Range
-            case 2: return 0x30; // Front Right Full Range
-            case 3: return 0x2B; // Front Left tweeter
-            case 4: return 0x33; // Front Right tweeter
-            case 5: return 0x29; // Front Left Mid
-            case 6: return 0x31; // Front Right Mid
-            case 7: return 0x2A; // Front Left Mid - hi
-            case 8: return 0x32; // Front Right Mid - hi
-            case 9: return 0x2C; // Front Left Woofer
-            case 10: return 0x34; // Front Right Woofer
+            case 0: return StaticVars.ADS_OUTPUT_ROUTING_CHANNEL_NOT_USED;
+            case 1: return StaticVars.ADS_OUTPUT_ROUTING_FRONT_LEFT_FULL_RANGE;
+            case 2: return StaticVars.ADS_OUTPUT_ROUTING_FRONT_RIGHT_FULL_RANGE;
+            case 3: return StaticVars.ADS_OUTPUT_ROUTING_FRONT_LEFT_TWEETER;
+            case 4: return StaticVars.ADS_OUTPUT_ROUTING_FRONT_RIGHT_TWEETER;
+            case 5: return StaticVars.ADS_OUTPUT_ROUTING_FRONT_LEFT_MID;
+            case 6: return StaticVars.ADS_OUTPUT_ROUTING_FRONT_RIGHT_MID;
+            case 7: return StaticVars.ADS_OUTPUT_ROUTING_FRONT_LEFT_MID_HI;
+            case 8: return StaticVars.ADS_OUTPUT_ROUTING_FRONT_RIGHT_MID_HI;
+            case 9: return StaticVars.ADS_OUTPUT_ROUTING_FRONT_LEFT_WOOFER;
+            case 10: return StaticVars.ADS_OUTPUT_ROUTING_FRONT_RIGHT_WOOFER;
 
-            case 11: return 0x48; // Rear Left Full Range 
-            case 12: return 0x50; // Rear Right Full Range 
-            case 13: return 0x4B; // Rear Left tweeter
-            case 14: return 0x53; // Rear Right tweeter
-            case 15: return 0x4C; // Rear Left Woofer
-            case 16: return 0x54; // Rear Right Woofer
+            case 11: return StaticVars.ADS_OUTPUT_ROUTING_REAR_LEFT_FULL_RANGE;
+            case 12: return StaticVars.ADS_OUTPUT_ROUTING_REAR_RIGHT_FULL_RANGE;
+            case 13: return StaticVars.ADS_OUTPUT_ROUTING_REAR_LEFT_TWEETER;
+            case 14: return StaticVars.ADS_OUTPUT_ROUTING_REAR_RIGHT_TWEETER;
+            case 15: return StaticVars.ADS_OUTPUT_ROUTING_REAR_LEFT_WOOFER;
+            case 16: return StaticVars.ADS_OUTPUT_ROUTING_REAR_RIGHT_WOOFER;
 
-            case 17: return 0x60; // Center Full Range 
-            case 18: return 0x63; // Center tweeter
-            case 19: return 0x64; // Center Woofer
+            case 17: return StaticVars.ADS_OUTPUT_ROUTING_CENTER_FULL_RANGE;
+            case 18: return StaticVars.ADS_OUTPUT_ROUTING_CENTER_TWEETER;
+            case 19: return StaticVars.ADS_OUTPUT_ROUTING_CENTER_WOOFER;
 
-            case 20: return 0x80; // Sub
-            case 21: return 0x88; // Sub Left
-            case 22: return 0x90; // Sub Right
+            case 20: return StaticVars.ADS_OUTPUT_ROUTING_SUBWOOFER;
+            case 21: return StaticVars.ADS_OUTPUT_ROUTING_LEFT_SUBWOOFER;
+            case 22: return StaticVars.ADS_OUTPUT_ROUTING_RIGHT_SUBWOOFER;
             
-            default: return 255;
+            default: return StaticVars.ADS_OUTPUT_ROUTING_INVALID_UNKNOWN;
         }
     }
     #endregion
@@ -1191,7 +1191,7 @@ public class SummingModifier : OutputChannelModifier {
         // Maps a level in dB from -48..0 onto a byte 0..255, so -48 dB sends 0, -24 dB sends 127
         // and 0 dB sends 255. Values outside -48..0 are not clamped here, so callers must keep
         // levels in that range before sending.
-        byte[] data = new[] { StaticVars.CMD_APP_OUTPUT_LEVEL, chNumber, (byte)(255.0 * ((levelLeft - (-48f)) / 48f)), (byte)(255.0 * ((levelRight - (-48f)) / 48f)) };
+        byte[] data = new[] { StaticVars.CMD_APP_OUTPUT_LEVEL, chNumber, (byte)(255.0 * ((levelLeft - StaticVars.cMinOutputLevel) / StaticVars.cOutputLevelRange)), (byte)(255.0 * ((levelRight - StaticVars.cMinOutputLevel) / StaticVars.cOutputLevelRange)) };
         CommManager.sendDataToHardware(data);
     }
     /// <summary>
