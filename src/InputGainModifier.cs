@@ -125,13 +125,13 @@ public class InputGainModifier : InputChannelModifier
         if (Input.GetKeyDown(KeyCode.RightArrow)) {
             channel.inputGain += 0.5f;
             // Arrow steps are 0.5 dB within -20..+12 dB.
-            if (channel.inputGain > 12) {
-                channel.inputGain = 12;
+            if (channel.inputGain > StaticVars.cMaxInputGain) {
+                channel.inputGain = StaticVars.cMaxInputGain;
             }
         } else if (Input.GetKeyDown(KeyCode.LeftArrow)) {
             channel.inputGain -= 0.5f;
-            if (channel.inputGain < -20) {
-                channel.inputGain = -20;
+            if (channel.inputGain < StaticVars.cMinInputGain) {
+                channel.inputGain = StaticVars.cMinInputGain;
             }
         }
         inputGainSlider.value = channel.inputGain;
@@ -149,7 +149,7 @@ public class InputGainModifier : InputChannelModifier
     static public void sendInputGainToDSP(byte chNumber, float inputGain) {
 
         // Maps -20..+12 dB onto 0..255: 0 dB gives (byte)(255 × 20/32) = 159.
-        var newGain = (byte)(255d * ((inputGain + 20) / 32));
+        var newGain = (byte)(255d * ((inputGain - StaticVars.cMinInputGain) / StaticVars.cInputGainRange));
 
         Debug.Log("Gain value=" + newGain);
         // Gain frame has no zero byte after the command, unlike the delay and polarity frames.
