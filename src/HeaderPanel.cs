@@ -21,8 +21,8 @@ public class HeaderPanel : MonoBehaviour
     public MessageBox messageBoxPrefab;
     private MessageBox resetHWSettingsMessage;
     private MessageBox paramsChangedMessage;
-    private MessageBox autoconnetAudioStreamMessage;
-    private MessageBox hardwareWentOffline;
+    private MessageBox autoconnectAudioStreamMessage;
+    private MessageBox hardwareWentOfflineMessage;
     public static MessageBox pleaseWaitMessage;
     private MessageBox messageBox;
     public BluetoothDeviceList BTDeviceList;
@@ -133,7 +133,7 @@ public class HeaderPanel : MonoBehaviour
 
         if (USB_FTDI.instance != null && CommManager.didHardwareGoOffline() && mustShowHardwareOfflineMessage)
         {
-            hardwareWentOffline.Show(JsonController.GetText(TextID.connection_hardware_lost, "Connection with hardware has been lost!\nPlease check your connections."), JsonController.GetText(TextID.ok, "OK"), "");
+            hardwareWentOfflineMessage.Show(JsonController.GetText(TextID.connection_hardware_lost, "Connection with hardware has been lost!\nPlease check your connections."), JsonController.GetText(TextID.ok, "OK"), "");
             mustShowHardwareOfflineMessage = false;
         }
 
@@ -179,37 +179,37 @@ public class HeaderPanel : MonoBehaviour
             OnValueChangedProductDropdown(ProductDropdown);
         });
 
-        resetHWSettingsMessage = (MessageBox)Instantiate(messageBoxPrefab);
+        resetHWSettingsMessage = Instantiate(messageBoxPrefab);
         resetHWSettingsMessage.gameObject.transform.SetParent(this.transform.root, false);
         resetHWSettingsMessage.setRightBtnDelegate(yesBtnResetHWSettingsMsg);
 
-        paramsChangedMessage = (MessageBox)Instantiate(messageBoxPrefab);
+        paramsChangedMessage = Instantiate(messageBoxPrefab);
         paramsChangedMessage.gameObject.transform.SetParent(this.transform.root, false);
         paramsChangedMessage.setRightBtnDelegate(yesBtnParamsChangedMsg);
         paramsChangedMessage.setLeftBtnDelegate(noBtnParamsChangedMsg);
 
-        autoconnetAudioStreamMessage = (MessageBox)Instantiate(messageBoxPrefab);
-        autoconnetAudioStreamMessage.gameObject.transform.SetParent(this.transform.root, false);
-        autoconnetAudioStreamMessage.setRightBtnDelegate(yesBtnAutoconnChangedMsg);
-        autoconnetAudioStreamMessage.setLeftBtnDelegate(noBtnAutoconnChangedMsg);
+        autoconnectAudioStreamMessage = Instantiate(messageBoxPrefab);
+        autoconnectAudioStreamMessage.gameObject.transform.SetParent(this.transform.root, false);
+        autoconnectAudioStreamMessage.setRightBtnDelegate(yesBtnAutoconnChangedMsg);
+        autoconnectAudioStreamMessage.setLeftBtnDelegate(noBtnAutoconnChangedMsg);
         
-        hardwareWentOffline = (MessageBox)Instantiate(messageBoxPrefab);
-        hardwareWentOffline.gameObject.transform.SetParent(this.transform.root, false);
-        hardwareWentOffline.setLeftBtnDelegate(OKBtnHardwareWentOfflineMessage);
+        hardwareWentOfflineMessage = Instantiate(messageBoxPrefab);
+        hardwareWentOfflineMessage.gameObject.transform.SetParent(this.transform.root, false);
+        hardwareWentOfflineMessage.setLeftBtnDelegate(OKBtnHardwareWentOfflineMessage);
 
-        messageBox = (MessageBox)Instantiate(messageBoxPrefab);
+        messageBox = Instantiate(messageBoxPrefab);
         messageBox.gameObject.transform.SetParent(this.transform.root, false);
 
-        pleaseWaitMessage = (MessageBox)Instantiate(messageBoxPrefab);
+        pleaseWaitMessage = Instantiate(messageBoxPrefab);
         pleaseWaitMessage.gameObject.transform.SetParent(this.transform.root, false);
 
-        pinForm = (InputBoxModifier)Instantiate(inputBoxPrefab);
+        pinForm = Instantiate(inputBoxPrefab);
         pinForm.gameObject.transform.SetParent(this.transform.root, false);
         pinForm.setOKBtnDelegate(changePINFormOKButton);
         pinForm.setCancelBtnDelegate(changePINFormCancelButton);
         pinForm.setPromptText(JsonController.GetText(TextID.enter_new_pin, "Please enter new PIN:"));
 
-        inputForm = (InputBoxModifier)Instantiate(inputBoxPrefab);
+        inputForm = Instantiate(inputBoxPrefab);
         inputForm.gameObject.transform.SetParent(this.transform.root, false);
         
         _newFileOptionWasSelected = false;
@@ -233,14 +233,14 @@ public class HeaderPanel : MonoBehaviour
     {
         string result = inputForm.getUserInput();
         inputForm.Hide();
-        if (result.Length > 7)
+        if (result.Length > StaticVars.cMaxBluetoothNameLength)
         {
             messageBox.Show(JsonController.GetText(TextID.change_bluetooth_name_error, "ERROR!\nBluetooth device's name can't have more than 7 characters.\nDevice's name not updated!"), JsonController.GetText(TextID.ok, "OK"), "");
         }
         else
         {
             messageBox.Show(JsonController.GetText(TextID.change_bluetooth_name_ok, "Bluetooth device's name changed to: ") + result, JsonController.GetText(TextID.ok, "OK"), "");
-            byte[] BTName = Encoding.ASCII.GetBytes(@result);
+            byte[] BTName = Encoding.ASCII.GetBytes(result);
             sendBluetoothDeviceNameToHardware(BTName);
         }
     }
@@ -343,7 +343,7 @@ public class HeaderPanel : MonoBehaviour
             {
                 Debug.Log("PIN was changed!!!");
                 Persister.instance.hardwarePIN = result;
-                byte[] pin = Encoding.ASCII.GetBytes(@result);
+                byte[] pin = Encoding.ASCII.GetBytes(result);
                 sendPINToHardware(pin);
                 messageBox.Show(JsonController.GetText(TextID.change_pin_ok, "PIN has been changed successfully!"), JsonController.GetText(TextID.ok, "OK"), "");
             }
@@ -441,13 +441,13 @@ public class HeaderPanel : MonoBehaviour
         if (_disableAudioStreamerAutoconnectWasSelected)
         {
             Persister.instance.streamAutoconnect = false;
-            setAutoconnectcAudioStreamer(false);
+            setAutoconnectAudioStreamer(false);
             updateToolsMenu();
         }
         else if (_enableAudioStreamerAutoconnectWasSelected)
         {
             Persister.instance.streamAutoconnect = true;
-            setAutoconnectcAudioStreamer(true);
+            setAutoconnectAudioStreamer(true);
             updateToolsMenu();
         }
 
@@ -729,8 +729,7 @@ public class HeaderPanel : MonoBehaviour
         {
             try
             {
-                string path = "";
-                path = paths[0].Substring(7).Replace("%20", " ");
+                string path = paths[0].Substring(7).Replace("%20", " ");
                 Debug.Log("Path to site file: " + path);
 
                 using (FileStream fileStream = new FileStream(path, FileMode.Open))
@@ -760,8 +759,7 @@ public class HeaderPanel : MonoBehaviour
         {
             try
             {
-                string path = "";
-                path = paths[0].Substring(7).Replace("%20", " ");
+                string path = paths[0].Substring(7).Replace("%20", " ");
                 Debug.Log("Path to RTA file: " + path);
 
                 using (FileStream fileStream = new FileStream(path, FileMode.Open))
@@ -939,12 +937,12 @@ public class HeaderPanel : MonoBehaviour
         binaryPaths = SFB.StandaloneFileBrowser.OpenFilePanel(title, directory, extension, multiselect);
         if (binaryPaths[0].Length > 0)
         {
-            string[] binaryFilename = binaryPaths[0].Split(new string[]{"/"}, StringSplitOptions.None);
-            string[] deviceModelSelected = binaryFilename[binaryFilename.Length - 1].Split(new string[]{"_"}, StringSplitOptions.None);
+            string[] binaryPathParts = binaryPaths[0].Split(new string[]{"/"}, StringSplitOptions.None);
+            string[] fileNameParts = binaryPathParts[binaryPathParts.Length - 1].Split(new string[]{"_"}, StringSplitOptions.None);
 
             messageBox.setLeftBtnDelegate(updateFirmwareNoMessageBox);
             messageBox.setRightBtnDelegate(updateFirmwareYesMessageBox);
-            messageBox.Show(JsonController.GetText(TextID.firmware_autoupdate_confirmation, "Selecting the wrong hardware can lead to unexpected and dangerous results such as the unit getting bricked.") + "\n\n" + JsonController.GetText(TextID.model_selected, "Please confirm the hardware model that's been selected is correct: ") + deviceModelSelected[0], JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
+            messageBox.Show(JsonController.GetText(TextID.firmware_autoupdate_confirmation, "Selecting the wrong hardware can lead to unexpected and dangerous results such as the unit getting bricked.") + "\n\n" + JsonController.GetText(TextID.model_selected, "Please confirm the hardware model that's been selected is correct: ") + fileNameParts[0], JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
         }
     }
 
@@ -972,33 +970,33 @@ public class HeaderPanel : MonoBehaviour
 
     public void updateToolsMenu()
     {
-        var itemsHelpList = new List<string>();
+        var itemsToolsList = new List<string>();
         ToolsDropdown.ClearOptions();
 
-        itemsHelpList.Add( JsonController.GetText(TextID.reset_hw_settings_menu, "Reset hardware settings...") );
-        itemsHelpList.Add( JsonController.GetText(TextID.change_pin_menu, "Change PIN...") );
-        itemsHelpList.Add(JsonController.GetText(TextID.language, "Language..."));
-        itemsHelpList.Add(JsonController.GetText(TextID.english, "    English"));
-        itemsHelpList.Add(JsonController.GetText(TextID.chinese, "    Chinese"));
-        itemsHelpList.Add(JsonController.GetText(TextID.spanish, "    Spanish"));
-        itemsHelpList.Add( JsonController.GetText(TextID.change_output_delay_menu, "Change output delay unit (in > cm > mS)") );
+        itemsToolsList.Add( JsonController.GetText(TextID.reset_hw_settings_menu, "Reset hardware settings...") );
+        itemsToolsList.Add( JsonController.GetText(TextID.change_pin_menu, "Change PIN...") );
+        itemsToolsList.Add(JsonController.GetText(TextID.language, "Language..."));
+        itemsToolsList.Add(JsonController.GetText(TextID.english, "    English"));
+        itemsToolsList.Add(JsonController.GetText(TextID.chinese, "    Chinese"));
+        itemsToolsList.Add(JsonController.GetText(TextID.spanish, "    Spanish"));
+        itemsToolsList.Add( JsonController.GetText(TextID.change_output_delay_menu, "Change output delay unit (in > cm > mS)") );
 
-        itemsHelpList.Add( JsonController.GetText(TextID.update_device_firmware, "Update device's firmware...") );
+        itemsToolsList.Add( JsonController.GetText(TextID.update_device_firmware, "Update device's firmware...") );
         
         if(!Persister.instance.isADSMaestroHWOnline)
         {
             if(!Persister.instance.isADSMaestroOfflineEditingOn)
             {
-                itemsHelpList.Add( JsonController.GetText(TextID.enter_ads_mode, "Enter ADS Maestro mode...") );
+                itemsToolsList.Add( JsonController.GetText(TextID.enter_ads_mode, "Enter ADS Maestro mode...") );
             }
             else
             {
-                itemsHelpList.Add( JsonController.GetText(TextID.exit_ads_mode, "Exit ADS Maestro mode...") );
+                itemsToolsList.Add( JsonController.GetText(TextID.exit_ads_mode, "Exit ADS Maestro mode...") );
             }
         }
 
 	    CrossoverOutDelayModifier.mustUpdateDelaySliders = true;
-        ToolsDropdown.AddOptions(itemsHelpList);
+        ToolsDropdown.AddOptions(itemsToolsList);
     }
 
     public void OnValueChangeHelpDropdown(Dropdown dropdown)
@@ -1050,7 +1048,7 @@ public class HeaderPanel : MonoBehaviour
         CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_RESET_HW_SETTINGS, Convert.ToByte(mustResetPIN) });
     }
 
-    private void setAutoconnectcAudioStreamer(bool value)
+    private void setAutoconnectAudioStreamer(bool value)
     {
         CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_SET_AUTOCONNECT, Convert.ToByte(value) });
     }
@@ -1059,7 +1057,7 @@ public class HeaderPanel : MonoBehaviour
     {
         byte[] buff = new byte[25];
         buff[0] = StaticVars.CMD_APP_SET_PIN;
-        for (int i = 0; i < 24; ++i)
+        for (int i = 0; i < StaticVars.cMaxPINLength; ++i)
         {
             if (i < PIN.Length)
             {
@@ -1077,7 +1075,7 @@ public class HeaderPanel : MonoBehaviour
     {
         byte[] buff = new byte[8];
         buff[0] = StaticVars.CMD_APP_SET_BT_MODULE_NAME;
-        for (int i = 0; i < 7; ++i)
+        for (int i = 0; i < StaticVars.cMaxBluetoothNameLength; ++i)
         {
             if (i < bluetoothDeviceName.Length)
             {
