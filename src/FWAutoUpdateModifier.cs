@@ -15,7 +15,7 @@ public class FWAutoUpdateModifier : MonoBehaviour {
     public Text PromptText;
     public Dropdown FirmareList;
     public Button OkBtn;
-    private List<string> firmwareFullPathList = new List<string>();
+    private List<string> firmwareNameList = new List<string>();
     private int firmwareProductSelected = 0;
     private string[] firmwareFullPath;
 
@@ -26,7 +26,7 @@ public class FWAutoUpdateModifier : MonoBehaviour {
     /// Running index into firmwareFullPath while filling the dropdown; shared field, reset at the
     /// start of each fill.
     /// </summary>
-    int i = 0;
+    int firmwareIdx = 0;
 
 
     // Use this for initialization
@@ -49,11 +49,11 @@ public class FWAutoUpdateModifier : MonoBehaviour {
         FirmareList.ClearOptions();
         string[] files = Directory.GetFiles(Application.dataPath, "*.bin");
 
-        // Dropdown index i and firmwareFullPath[i] must stay aligned, because the Yes handler maps
+        // Dropdown index firmwareIdx and firmwareFullPath[firmwareIdx] must stay aligned, because the Yes handler maps
         // the dropdown value straight back to a path.
         firmwareFullPath = new string[files.Length];
 
-        i = 0;
+        firmwareIdx = 0;
         foreach (var file in files) {
             string[] words = file.Split('/', '\\');
             // The shown name is the file name up to the first underscore, so "X_v2.bin" lists as
@@ -61,19 +61,19 @@ public class FWAutoUpdateModifier : MonoBehaviour {
             string firmwareName = words[words.Length - 1].Split('_')[0];
             // The list is never cleared, so a second call appends duplicates after the first batch
             // and shifts them out of step with firmwareFullPath.
-            firmwareFullPathList.Add(firmwareName.ToString());
-            firmwareFullPath[i] = file;
-            i++;
+            firmwareNameList.Add(firmwareName);
+            firmwareFullPath[firmwareIdx] = file;
+            firmwareIdx++;
         }
 
-        FirmareList.AddOptions(firmwareFullPathList);
+        FirmareList.AddOptions(firmwareNameList);
     }
 
 
     public void OkButtonCallback() {
 
-        genericMessageBox.setLeftBtnDelegate(new MessageBox.callbackFncs( updateFirmwareNoMessageBox ));
-        genericMessageBox.setRightBtnDelegate(new MessageBox.callbackFncs( updateFirmwareYesMessageBox ));
+        genericMessageBox.setLeftBtnDelegate(updateFirmwareNoMessageBox);
+        genericMessageBox.setRightBtnDelegate(updateFirmwareYesMessageBox);
         genericMessageBox.Show(  JsonController.GetText(TextID.firmware_autoupdate_confirmation,"Selecting the wrong hardware can lead to unexpected and dangerous results such as the unit getting bricked.") +
             "\n\n" + JsonController.GetText(TextID.model_selected, "Please confirm the hardware model that's been selected is correct: ") + FirmareList.options[FirmareList.value].text,
             JsonController.GetText(TextID.no,"No"),

@@ -221,9 +221,9 @@ public class MemoriesModifier : MonoBehaviour
 	/// An empty edit keeps the previous name and just reshows the label; it is neither stored nor
 	/// sent.
 	/// </summary>
-	void OnEndEditMemoryInputField(InputField memName, int memoryIndex)
+	void OnEndEditMemoryInputField(InputField memInputField, int memoryIndex)
 	{
-		if(memName.text == "")
+		if(memInputField.text == "")
 		{
 			if(memoryIndex == 0) 
 				textMem1.gameObject.SetActive(true); 
@@ -236,22 +236,22 @@ public class MemoriesModifier : MonoBehaviour
 		}
 		else
 		{
-			Persister.instance.memoriesNames[memoryIndex] = memName.text; 
+			Persister.instance.memoriesNames[memoryIndex] = memInputField.text; 
 			
 			if(memoryIndex == 0)
-				textMem1.text = memName.text; 
+				textMem1.text = memInputField.text; 
 			else if(memoryIndex == 1)
-				textMem2.text = memName.text; 
+				textMem2.text = memInputField.text; 
 			else if(memoryIndex == 2)
-				textMem3.text = memName.text; 
+				textMem3.text = memInputField.text; 
 			else if(memoryIndex == 3)
-				textMem4.text = memName.text; 
+				textMem4.text = memInputField.text; 
 			
 			Persister.instance.globalParamChanged = true; 
 			
 			// Name changes go to the hardware immediately, independent of storing the preset
 			// itself.
-			sendPresetNameToMCU(memName.text, (byte)memoryIndex); 
+			sendPresetNameToMCU(memInputField.text, (byte)memoryIndex); 
 			
 		}
 	}
@@ -428,49 +428,49 @@ public class MemoriesModifier : MonoBehaviour
 			++i; 
 		}
 		
-		int ii = 0;
+		int outIdx = 0;
 		foreach(OutputChannel outputChan in device.outputChannels)
 		{
-			memories[presetIdx].outputChannelMemories[ii].levelLeft = outputChan.levelLeft;
-			memories[presetIdx].outputChannelMemories[ii].levelRight = outputChan.levelRight;
-			memories[presetIdx].outputChannelMemories[ii].monoOn = outputChan.monoOn;
-			memories[presetIdx].outputChannelMemories[ii].muteOnLeft = outputChan.muteOnLeft;
-			memories[presetIdx].outputChannelMemories[ii].muteOnRight = outputChan.muteOnRight;
-			memories[presetIdx].outputChannelMemories[ii]._180degOn = outputChan._180degOn;
-			memories[presetIdx].outputChannelMemories[ii].accubassBypassOn = outputChan.accubassBypassOn;
-			memories[presetIdx].outputChannelMemories[ii].ACR3LevelOn = outputChan.ACR3LevelOn;
-			memories[presetIdx].outputChannelMemories[ii].inputSummingChannels = outputChan.inputSummingChannels;
-			memories[presetIdx].outputChannelMemories[ii].accubassLevel = outputChan.accubassLevel;
-			memories[presetIdx].outputChannelMemories[ii].accubassThres = outputChan.accubassThres;
-			memories[presetIdx].outputChannelMemories[ii].xoverHighSlope12dB = outputChan.xoverHighSlope12dB;
-			memories[presetIdx].outputChannelMemories[ii].xoverLowSlope12dB  = outputChan.xoverLowSlope12dB;
-			memories[presetIdx].outputChannelMemories[ii].leftDelay = outputChan.leftDelay;
-			memories[presetIdx].outputChannelMemories[ii].rightDelay = outputChan.rightDelay;
-			memories[presetIdx].outputChannelMemories[ii].monoDelay = outputChan.monoDelay;
-			memories[presetIdx].outputChannelMemories[ii].EQBypass = outputChan.EQBypass;
-			memories[presetIdx].outputChannelMemories[ii].EQLinkState = outputChan.EQLinkState;
+			memories[presetIdx].outputChannelMemories[outIdx].levelLeft = outputChan.levelLeft;
+			memories[presetIdx].outputChannelMemories[outIdx].levelRight = outputChan.levelRight;
+			memories[presetIdx].outputChannelMemories[outIdx].monoOn = outputChan.monoOn;
+			memories[presetIdx].outputChannelMemories[outIdx].muteOnLeft = outputChan.muteOnLeft;
+			memories[presetIdx].outputChannelMemories[outIdx].muteOnRight = outputChan.muteOnRight;
+			memories[presetIdx].outputChannelMemories[outIdx]._180degOn = outputChan._180degOn;
+			memories[presetIdx].outputChannelMemories[outIdx].accubassBypassOn = outputChan.accubassBypassOn;
+			memories[presetIdx].outputChannelMemories[outIdx].ACR3LevelOn = outputChan.ACR3LevelOn;
+			memories[presetIdx].outputChannelMemories[outIdx].inputSummingChannels = outputChan.inputSummingChannels;
+			memories[presetIdx].outputChannelMemories[outIdx].accubassLevel = outputChan.accubassLevel;
+			memories[presetIdx].outputChannelMemories[outIdx].accubassThres = outputChan.accubassThres;
+			memories[presetIdx].outputChannelMemories[outIdx].xoverHighSlope12dB = outputChan.xoverHighSlope12dB;
+			memories[presetIdx].outputChannelMemories[outIdx].xoverLowSlope12dB  = outputChan.xoverLowSlope12dB;
+			memories[presetIdx].outputChannelMemories[outIdx].leftDelay = outputChan.leftDelay;
+			memories[presetIdx].outputChannelMemories[outIdx].rightDelay = outputChan.rightDelay;
+			memories[presetIdx].outputChannelMemories[outIdx].monoDelay = outputChan.monoDelay;
+			memories[presetIdx].outputChannelMemories[outIdx].EQBypass = outputChan.EQBypass;
+			memories[presetIdx].outputChannelMemories[outIdx].EQLinkState = outputChan.EQLinkState;
 			
 			// Exactly 30 EQ bands per side are copied; EQValuesLeft/Right on both channel and
 			// memory must hold at least 30 entries.
 			for(int n = 0; n < StaticVars.cMaxNumEQBands; n++)
 			{
-				memories[presetIdx].outputChannelMemories[ii].EQValuesLeft[n] = outputChan.EQValuesLeft[n]; 
-				memories[presetIdx].outputChannelMemories[ii].EQValuesRight[n] = outputChan.EQValuesRight[n]; 
+				memories[presetIdx].outputChannelMemories[outIdx].EQValuesLeft[n] = outputChan.EQValuesLeft[n]; 
+				memories[presetIdx].outputChannelMemories[outIdx].EQValuesRight[n] = outputChan.EQValuesRight[n]; 
 			}
 			
-			memories[presetIdx].outputChannelMemories[ii].chName = outputChan.chName; 
+			memories[presetIdx].outputChannelMemories[outIdx].chName = outputChan.chName; 
 			
 			// Routing and crossover frequencies are copied into every slot, not only presetIdx, so
 			// storing any preset changes these four fields in all presets.
 			for(int n = 0; n < StaticVars.cMaxNumPresets; n++)
 			{
-				memories[n].outputChannelMemories[ii].ADSOutputRoutingLeft = outputChan.ADSOutputRoutingLeft; 
-				memories[n].outputChannelMemories[ii].ADSOutputRoutingRight = outputChan.ADSOutputRoutingRight; 
-				memories[n].outputChannelMemories[ii].xoverHighFreq = outputChan.xoverHighFreq; 
-				memories[n].outputChannelMemories[ii].xoverLowFreq = outputChan.xoverLowFreq; 
+				memories[n].outputChannelMemories[outIdx].ADSOutputRoutingLeft = outputChan.ADSOutputRoutingLeft; 
+				memories[n].outputChannelMemories[outIdx].ADSOutputRoutingRight = outputChan.ADSOutputRoutingRight; 
+				memories[n].outputChannelMemories[outIdx].xoverHighFreq = outputChan.xoverHighFreq; 
+				memories[n].outputChannelMemories[outIdx].xoverLowFreq = outputChan.xoverLowFreq; 
 			}	
 			
-			++ii; 
+			++outIdx; 
 		}
 		
 		memories[presetIdx].chLinking.link12_34 = MemoriesModifier.currentChLinking.link12_34; 
@@ -507,45 +507,45 @@ public class MemoriesModifier : MonoBehaviour
 			}
 			
 			
-			int iii = 0;
+			int outIdx = 0;
 			foreach(OutputChannel outputChan in device.outputChannels)
 			{			
-				outputChan.levelLeft = memories[presetIdx].outputChannelMemories[iii].levelLeft;
-				outputChan.levelRight = memories[presetIdx].outputChannelMemories[iii].levelRight;
-				outputChan.ACR3LevelOn = memories[presetIdx].outputChannelMemories[iii].ACR3LevelOn;
-				outputChan.monoOn = memories[presetIdx].outputChannelMemories[iii].monoOn;
-				outputChan.muteOnLeft = memories[presetIdx].outputChannelMemories[iii].muteOnLeft;
-				outputChan.muteOnRight = memories[presetIdx].outputChannelMemories[iii].muteOnRight;
-				outputChan._180degOn = memories[presetIdx].outputChannelMemories[iii]._180degOn;
-				outputChan.inputSummingChannels = memories[presetIdx].outputChannelMemories[iii].inputSummingChannels;
-				outputChan.accubassBypassOn = memories[presetIdx].outputChannelMemories[iii].accubassBypassOn;
-				outputChan.accubassLevel = memories[presetIdx].outputChannelMemories[iii].accubassLevel;
-				outputChan.accubassThres = memories[presetIdx].outputChannelMemories[iii].accubassThres;
-				outputChan.xoverHighSlope12dB = memories[presetIdx].outputChannelMemories[iii].xoverHighSlope12dB; 
-				outputChan.xoverLowSlope12dB = memories[presetIdx].outputChannelMemories[iii].xoverLowSlope12dB;
-				outputChan.leftDelay = memories[presetIdx].outputChannelMemories[iii].leftDelay;
-				outputChan.rightDelay = memories[presetIdx].outputChannelMemories[iii].rightDelay;
-				outputChan.monoDelay = memories[presetIdx].outputChannelMemories[iii].monoDelay;
-				outputChan.EQBypass = memories[presetIdx].outputChannelMemories[iii].EQBypass;
-				outputChan.EQLinkState = memories[presetIdx].outputChannelMemories[iii].EQLinkState;
+				outputChan.levelLeft = memories[presetIdx].outputChannelMemories[outIdx].levelLeft;
+				outputChan.levelRight = memories[presetIdx].outputChannelMemories[outIdx].levelRight;
+				outputChan.ACR3LevelOn = memories[presetIdx].outputChannelMemories[outIdx].ACR3LevelOn;
+				outputChan.monoOn = memories[presetIdx].outputChannelMemories[outIdx].monoOn;
+				outputChan.muteOnLeft = memories[presetIdx].outputChannelMemories[outIdx].muteOnLeft;
+				outputChan.muteOnRight = memories[presetIdx].outputChannelMemories[outIdx].muteOnRight;
+				outputChan._180degOn = memories[presetIdx].outputChannelMemories[outIdx]._180degOn;
+				outputChan.inputSummingChannels = memories[presetIdx].outputChannelMemories[outIdx].inputSummingChannels;
+				outputChan.accubassBypassOn = memories[presetIdx].outputChannelMemories[outIdx].accubassBypassOn;
+				outputChan.accubassLevel = memories[presetIdx].outputChannelMemories[outIdx].accubassLevel;
+				outputChan.accubassThres = memories[presetIdx].outputChannelMemories[outIdx].accubassThres;
+				outputChan.xoverHighSlope12dB = memories[presetIdx].outputChannelMemories[outIdx].xoverHighSlope12dB; 
+				outputChan.xoverLowSlope12dB = memories[presetIdx].outputChannelMemories[outIdx].xoverLowSlope12dB;
+				outputChan.leftDelay = memories[presetIdx].outputChannelMemories[outIdx].leftDelay;
+				outputChan.rightDelay = memories[presetIdx].outputChannelMemories[outIdx].rightDelay;
+				outputChan.monoDelay = memories[presetIdx].outputChannelMemories[outIdx].monoDelay;
+				outputChan.EQBypass = memories[presetIdx].outputChannelMemories[outIdx].EQBypass;
+				outputChan.EQLinkState = memories[presetIdx].outputChannelMemories[outIdx].EQLinkState;
 				
 				for(int n = 0; n < StaticVars.cMaxNumEQBands; n++)
 				{
-					outputChan.EQValuesLeft[n] = memories[presetIdx].outputChannelMemories[iii].EQValuesLeft[n]; 
-					outputChan.EQValuesRight[n] = memories[presetIdx].outputChannelMemories[iii].EQValuesRight[n]; 
+					outputChan.EQValuesLeft[n] = memories[presetIdx].outputChannelMemories[outIdx].EQValuesLeft[n]; 
+					outputChan.EQValuesRight[n] = memories[presetIdx].outputChannelMemories[outIdx].EQValuesRight[n]; 
 				}	
-				outputChan.ADSOutputRoutingLeft = memories[presetIdx].outputChannelMemories[iii].ADSOutputRoutingLeft;
-				outputChan.ADSOutputRoutingRight = memories[presetIdx].outputChannelMemories[iii].ADSOutputRoutingRight; 
+				outputChan.ADSOutputRoutingLeft = memories[presetIdx].outputChannelMemories[outIdx].ADSOutputRoutingLeft;
+				outputChan.ADSOutputRoutingRight = memories[presetIdx].outputChannelMemories[outIdx].ADSOutputRoutingRight; 
 				
 				// Crossover frequencies always come from slot 0 whatever slot is recalled; this
 				// relies on storePreset writing them into all four slots, so they act as global
 				// rather than per-preset values.
-				outputChan.xoverHighFreq = memories[0].outputChannelMemories[iii].xoverHighFreq; 
-				outputChan.xoverLowFreq = memories[0].outputChannelMemories[iii].xoverLowFreq; 
+				outputChan.xoverHighFreq = memories[0].outputChannelMemories[outIdx].xoverHighFreq; 
+				outputChan.xoverLowFreq = memories[0].outputChannelMemories[outIdx].xoverLowFreq; 
 				
-				outputChan.chName = memories[presetIdx].outputChannelMemories[iii].chName; 
+				outputChan.chName = memories[presetIdx].outputChannelMemories[outIdx].chName; 
 				
-				++iii; 
+				++outIdx; 
 			}
 			
 			
@@ -595,11 +595,11 @@ public class MemoriesModifier : MonoBehaviour
 		message[0] = StaticVars.CMD_APP_SET_MEMORY_NAME;
 		message[1] = memoryIdx;
 		
-		byte[] b = System.Text.Encoding.ASCII.GetBytes(memoryName); 
+		byte[] nameBytes = System.Text.Encoding.ASCII.GetBytes(memoryName); 
 			
 		for(int i = 0; i < 24; i++)
-			if(i < b.Length) 
-				message[i+2] = b[i];
+			if(i < nameBytes.Length) 
+				message[i+2] = nameBytes[i];
 			else
 				message[i+2] = 0; 
 		
