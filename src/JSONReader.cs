@@ -38,7 +38,7 @@ public class JSONReader : MonoBehaviour {
 	/// Memory.init (Level2) needs the current device with 6 outputs, so DM-810 is set first.
 	/// </summary>
 	void Start() {
-		Persister.instance.currentDevice = devices[0];
+		Persister.instance.currentDevice = devices[StaticVars.cDM810];
 		Persister.instance.InitInputRTAValues();
 		Persister.instance.InitOutputRTAValues();
 		Persister.instance.InitEQValues();
