@@ -711,14 +711,14 @@ public class Persister : MonoBehaviour {
         }
     }
 
-    /// <summary>
-    /// Reloads the current model's description by currentDeviceIndex and resets it and all four
-    /// memories to factory values.
-    /// </summary>
     public bool isMasterPIN(string pin) {
         return !string.IsNullOrEmpty(MasterPIN) && pin == MasterPIN;
     }
 
+    /// <summary>
+    /// Reloads the current model's description by currentDeviceIndex and resets it and all four
+    /// memories to factory values.
+    /// </summary>
     public void setDeviceDefaultValues() {
         currentDevice = JSONReader.instance.readSpecificDevice(currentDeviceIndex);
 
@@ -941,8 +941,8 @@ public class Persister : MonoBehaviour {
     /// Loads a site file into the four presets and, if hardware is connected, starts pushing it
     /// there one step per frame. Element lists are read by position, so the file must hold at least
     /// 5 input_name, 6 output_name and 4 mem_name elements, 4 × 5 input elements and 4 × 6 output
-    /// elements, all in document order. Numbers are parsed with the current culture, the same way
-    /// the writer formats them.
+    /// elements, all in document order. Fractional numbers are parsed with the invariant culture,
+    /// the same way the writer formats them.
     /// </summary>
     public void readXMLFile(Stream fileToLoad) {
         XmlDocument xmlDoc = new XmlDocument();
@@ -1436,7 +1436,8 @@ public class Persister : MonoBehaviour {
 
     /// <summary>
     /// Writes the current model and all four presets as a site file in the layout readXMLFile
-    /// expects. The stream is closed afterwards. Numbers are formatted with the current culture.
+    /// expects. The stream is closed afterwards. Fractional numbers are formatted with the invariant
+    /// culture.
     /// </summary>
     public void writeXMLFile(FileStream fs) {
         XmlDocument xmlDoc = new XmlDocument();
