@@ -188,12 +188,12 @@ public class Persister : MonoBehaviour {
                 case 0: {
                     uint checkControl = System.Convert.ToUInt32(false);
 
-                    byte[] cmdViewIndex = new byte[2] {
-                        47,
+                    byte[] cmd = new byte[2] {
+                        StaticVars.CMD_APP_SET_ONLINE,
                         (byte)checkControl
                     };
 
-                    CommManager.sendDataToHardware(cmdViewIndex);
+                    CommManager.sendDataToHardware(cmd);
                 }
                     break;
                 case 1: //Mute AUDIO
@@ -479,7 +479,7 @@ public class Persister : MonoBehaviour {
                         MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx]
                             .EQValuesLeft;
 
-                    EQBaseController.sendEQAllBandsToDSP(_outputChFileIdx, eqValuesLeft, 0);
+                    EQBaseController.sendEQAllBandsToDSP(_outputChFileIdx, eqValuesLeft, StaticVars.cEQLinkStateOdd);
 
                     break;
                 case 24: //EQ Right
@@ -487,7 +487,7 @@ public class Persister : MonoBehaviour {
                         MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx]
                             .EQValuesRight;
 
-                    EQBaseController.sendEQAllBandsToDSP(_outputChFileIdx, eqValuesRight, 2);
+                    EQBaseController.sendEQAllBandsToDSP(_outputChFileIdx, eqValuesRight, StaticVars.cEQLinkStateEven);
 
                     break;
                 case 25: //EQ Link State
@@ -498,7 +498,7 @@ public class Persister : MonoBehaviour {
                     // EQ link states 0 and 1 send the left band values and any other state sends
                     // the right ones. The state itself goes along so the DSP applies the values to
                     // the matching side.
-                    if (linkState == 0 || linkState == 1) {
+                    if (linkState == StaticVars.cEQLinkStateOdd || linkState == StaticVars.cEQLinkStateLinked) {
                         values = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx]
                             .EQValuesLeft;
                     }
@@ -547,19 +547,19 @@ public class Persister : MonoBehaviour {
                     // The DM-608 has only two link pairs, at outputs 1-2 and 3-4. The other models
                     // have three, at outputs 0-1, 2-3 and 4-5. The first argument of
                     // sendChLinkToHardware is the pair number, in the order of the list below.
-                    if (Persister.instance.currentDeviceIndex == 1) //DM-608
+                    if (Persister.instance.currentDeviceIndex == StaticVars.cDM608) //DM-608
                     {
                         //0 = 1_2; 1 = 3_4; 2 = 5_6; 3 = 7_8; 4 = 9_10
 
                         if (_outputChFileIdx == 1 || _outputChFileIdx == 2) {
                             bool link = MemoriesModifier.memories[_memoryFileIdx].chLinking.link34_56;
 
-                            SummingModifier.sendChLinkToHardware(0, link);
+                            SummingModifier.sendChLinkToHardware(StaticVars.cLink34_56Index, link);
                         }
                         else if (_outputChFileIdx == 3 || _outputChFileIdx == 4) {
                             bool link = MemoriesModifier.memories[_memoryFileIdx].chLinking.link7_8;
 
-                            SummingModifier.sendChLinkToHardware(1, link);
+                            SummingModifier.sendChLinkToHardware(StaticVars.cLink7_8Index, link);
                         }
                         else {
                             _loadedParamIdx++;
@@ -573,17 +573,17 @@ public class Persister : MonoBehaviour {
                         if (_outputChFileIdx == 0 || _outputChFileIdx == 1) {
                             bool link = MemoriesModifier.memories[_memoryFileIdx].chLinking.link12_34;
 
-                            SummingModifier.sendChLinkToHardware(0, link);
+                            SummingModifier.sendChLinkToHardware(StaticVars.cLink12_34Index, link);
                         }
                         else if (_outputChFileIdx == 2 || _outputChFileIdx == 3) {
                             bool link = MemoriesModifier.memories[_memoryFileIdx].chLinking.link56_78;
 
-                            SummingModifier.sendChLinkToHardware(1, link);
+                            SummingModifier.sendChLinkToHardware(StaticVars.cLink56_78Index, link);
                         }
                         else if (_outputChFileIdx == 4 || _outputChFileIdx == 5) {
                             bool link = MemoriesModifier.memories[_memoryFileIdx].chLinking.link9_10;
 
-                            SummingModifier.sendChLinkToHardware(2, link);
+                            SummingModifier.sendChLinkToHardware(StaticVars.cLink9_10Index, link);
                         }
                         else {
                             _loadedParamIdx++;
@@ -662,7 +662,7 @@ public class Persister : MonoBehaviour {
 
                     break;
                 //FINISHING LOOP: Select 1st Preset
-                case 33: //Select Presen 0
+                case 33: //Select Preset 0
                     MemoriesModifier.sendPresetNumberToHW(0, false);
 
                     break;
@@ -699,12 +699,12 @@ public class Persister : MonoBehaviour {
                 case 37: {
                     uint checkControl = System.Convert.ToUInt32(true);
 
-                    byte[] cmdViewIndex = new byte[2] {
-                        47,
+                    byte[] cmd = new byte[2] {
+                        StaticVars.CMD_APP_SET_ONLINE,
                         (byte)checkControl
                     };
 
-                    CommManager.sendDataToHardware(cmdViewIndex);
+                    CommManager.sendDataToHardware(cmd);
                 }
                     break;
             }
@@ -732,7 +732,7 @@ public class Persister : MonoBehaviour {
     /// readXMLFile relies on when it writes bands by index.
     /// </summary>
     public void setDeviceDefaultValues(Device device) {
-        EQObject.eqType = 0; //EQ 30
+        EQObject.eqType = (int)EQObject.EQType._30Bands; //EQ 30
 
         // With ADS hardware online the inputs get the ADS default gain, and the flag records that
         // the gain differs from the normal default.
@@ -792,7 +792,7 @@ public class Persister : MonoBehaviour {
 
             outputCh.EQBypass = false;
             // Link state 1 is the default, and the reader uses it as well when eqLink is missing.
-            outputCh.EQLinkState = 1;
+            outputCh.EQLinkState = StaticVars.cEQLinkStateLinked;
             outputCh.EQValuesLeft.Clear();
             outputCh.EQValuesRight.Clear();
             for (int i = 0; i < 30; i++) {
@@ -872,7 +872,7 @@ public class Persister : MonoBehaviour {
                         device.outputChannels[outputCounter].defaultInputSummingChannels;
 
                     MemoriesModifier.memories[m].outputChannelMemories[outputCounter].EQBypass = false;
-                    MemoriesModifier.memories[m].outputChannelMemories[outputCounter].EQLinkState = 1;
+                    MemoriesModifier.memories[m].outputChannelMemories[outputCounter].EQLinkState = StaticVars.cEQLinkStateLinked;
                     MemoriesModifier.memories[m].outputChannelMemories[outputCounter].EQValuesLeft.Clear();
                     MemoriesModifier.memories[m].outputChannelMemories[outputCounter].EQValuesRight.Clear();
                     for (int i = 0; i < 30; i++) {
@@ -964,9 +964,9 @@ public class Persister : MonoBehaviour {
         // anything is read, so fields missing from the file keep the model's defaults.
         switch (siteFileProduct) {
             case "DM-608":
-                currentDevice = JSONReader.instance.devices[1];
+                currentDevice = JSONReader.instance.devices[StaticVars.cDM608];
 
-                HeaderPanel.newProductDropdownIndex = instance.currentDeviceIndex = 1;
+                HeaderPanel.newProductDropdownIndex = instance.currentDeviceIndex = StaticVars.cDM608;
 
                 setDeviceDefaultValues(currentDevice);
 
@@ -974,35 +974,35 @@ public class Persister : MonoBehaviour {
             case "D4-800":
             case "D4.800":
             case "D-4.800":
-                currentDevice = JSONReader.instance.devices[3];
+                currentDevice = JSONReader.instance.devices[StaticVars.cD4_800];
 
-                HeaderPanel.newProductDropdownIndex = instance.currentDeviceIndex = 3;
+                HeaderPanel.newProductDropdownIndex = instance.currentDeviceIndex = StaticVars.cD4_800;
 
                 setDeviceDefaultValues(currentDevice);
 
                 break;
             case "D6-1200":
             case "D-6.1200":
-                currentDevice = JSONReader.instance.devices[2];
+                currentDevice = JSONReader.instance.devices[StaticVars.cD6_1200];
 
-                HeaderPanel.newProductDropdownIndex = instance.currentDeviceIndex = 2;
+                HeaderPanel.newProductDropdownIndex = instance.currentDeviceIndex = StaticVars.cD6_1200;
 
                 setDeviceDefaultValues(currentDevice);
 
                 break;
             case "D5-1300":
             case "D-5.1300":
-                currentDevice = JSONReader.instance.devices[4];
+                currentDevice = JSONReader.instance.devices[StaticVars.cD5_1300];
 
-                HeaderPanel.newProductDropdownIndex = instance.currentDeviceIndex = 4;
+                HeaderPanel.newProductDropdownIndex = instance.currentDeviceIndex = StaticVars.cD5_1300;
 
                 setDeviceDefaultValues(currentDevice);
 
                 break;
             default:
-                currentDevice = JSONReader.instance.devices[0];
+                currentDevice = JSONReader.instance.devices[StaticVars.cDM810];
 
-                HeaderPanel.newProductDropdownIndex = instance.currentDeviceIndex = 0;
+                HeaderPanel.newProductDropdownIndex = instance.currentDeviceIndex = StaticVars.cDM810;
 
                 setDeviceDefaultValues(currentDevice);
 
@@ -1017,17 +1017,17 @@ public class Persister : MonoBehaviour {
             int eqTypeStored = System.Convert.ToInt32(xmlAudioControl[0].Attributes["eq_type"].Value);
 
             if (eqTypeStored == 30) {
-                EQObject.eqType = 0;
+                EQObject.eqType = (int)EQObject.EQType._30Bands;
             }
             else if (eqTypeStored == 14) {
-                EQObject.eqType = 2;
+                EQObject.eqType = (int)EQObject.EQType._14Bands;
             }
             else if (eqTypeStored == 10) {
-                EQObject.eqType = 1;
+                EQObject.eqType = (int)EQObject.EQType._10Bands;
             }
         }
         else {
-            EQObject.eqType = 0;
+            EQObject.eqType = (int)EQObject.EQType._30Bands;
         }
 
         //Read Memories
@@ -1192,7 +1192,7 @@ public class Persister : MonoBehaviour {
                 // On the DM-608 only outputs 1-4 carry a link value, and an empty value counts as
                 // not linked. The writer leaves link empty on the DM-608's outputs 0 and 5, and
                 // those outputs are not read here. Convert.ToBoolean throws on an empty string.
-                if (currentDeviceIndex == 1) //DM-608
+                if (currentDeviceIndex == StaticVars.cDM608) //DM-608
                 {
                     if (och == 1 || och == 2) {
                         if (xmlSummingParams.ChildNodes[0].Attributes["link"].Value != "") {
@@ -1252,7 +1252,7 @@ public class Persister : MonoBehaviour {
                 }
                 else {
                     MemoriesModifier.memories[m].outputChannelMemories[och].EQLinkState =
-                        1; //Default state = both
+                        StaticVars.cEQLinkStateLinked; //Default state = both
                 }
 
                 // The band lists must already hold 30 entries, filled by setDeviceDefaultValues
@@ -1291,12 +1291,12 @@ public class Persister : MonoBehaviour {
                     .Value, CultureInfo.InvariantCulture);
                 // Only a slope of exactly 12 selects 12 dB. Every other value, such as the
                 // writer's "24.0", means the steeper slope.
-                MemoriesModifier.memories[m].outputChannelMemories[och].xoverLowSlope12dB = xoverLowSlope == 12 ? true : false;
+                MemoriesModifier.memories[m].outputChannelMemories[och].xoverLowSlope12dB = xoverLowSlope == 12;
 
                 double xoverHighSlope = System.Convert.ToDouble(xmlXoverParams.ChildNodes[1].Attributes["slope_hi"]
                     .Value, CultureInfo.InvariantCulture);
                 MemoriesModifier.memories[m].outputChannelMemories[och].xoverHighSlope12dB =
-                    xoverHighSlope == 12 ? true : false;
+                    xoverHighSlope == 12;
 
                 XmlNode xmlDelayParams = xmlOutputChNode["delay"];
 
@@ -1457,13 +1457,13 @@ public class Persister : MonoBehaviour {
         XmlAttribute eqTypeAttribute = xmlDoc.CreateAttribute("eq_type");
         // Type index 0, 2 or 1 is saved as its band count of 30, 14 or 10. Any other index leaves
         // the value empty, and the reader loads an empty value as 30 bands.
-        if (EQObject.eqType == 0) {
+        if (EQObject.eqType == (int)EQObject.EQType._30Bands) {
             eqTypeAttribute.Value = 30.ToString();
         }
-        else if (EQObject.eqType == 2) {
+        else if (EQObject.eqType == (int)EQObject.EQType._14Bands) {
             eqTypeAttribute.Value = 14.ToString();
         }
-        else if (EQObject.eqType == 1) {
+        else if (EQObject.eqType == (int)EQObject.EQType._10Bands) {
             eqTypeAttribute.Value = 10.ToString();
         }
 
@@ -1677,7 +1677,7 @@ public class Persister : MonoBehaviour {
 
                 // On the DM-608, outputs 0 and 5 have no link pair and get an empty link value.
                 // The reader ignores those outputs.
-                if (currentDeviceIndex == 1) //DM-608
+                if (currentDeviceIndex == StaticVars.cDM608) //DM-608
                 {
                     if (och == 1 || och == 2) {
                         ch_link.Value = MemoriesModifier.memories[i].chLinking.link34_56.ToString();
@@ -1732,10 +1732,10 @@ public class Persister : MonoBehaviour {
                     ch_eqValueAttribute.Value =
                         MemoriesModifier.memories[i].outputChannelMemories[och].EQValuesLeft[eqb].ToString(CultureInfo.InvariantCulture);
                     band.Attributes.Append(ch_eqValueAttribute);
-                    XmlAttribute ch_eqValueAttribute2 = xmlDoc.CreateAttribute("valueRight");
-                    ch_eqValueAttribute2.Value =
+                    XmlAttribute ch_eqValueRightAttribute = xmlDoc.CreateAttribute("valueRight");
+                    ch_eqValueRightAttribute.Value =
                         MemoriesModifier.memories[i].outputChannelMemories[och].EQValuesRight[eqb].ToString(CultureInfo.InvariantCulture);
-                    band.Attributes.Append(ch_eqValueAttribute2);
+                    band.Attributes.Append(ch_eqValueRightAttribute);
 
                     outputChEQNode.AppendChild(band);
                 }
@@ -1781,26 +1781,26 @@ public class Persister : MonoBehaviour {
                 XmlNode outputChDelayNode = xmlDoc.CreateElement("delay");
                 outputChNode.AppendChild(outputChDelayNode);
 
-                XmlNode monoDelay = xmlDoc.CreateElement("delay_time");
+                XmlNode delayTimeNode = xmlDoc.CreateElement("delay_time");
                 XmlAttribute ch_timeMonoAttribute = xmlDoc.CreateAttribute("time_mono");
                 ch_timeMonoAttribute.Value =
                     (MemoriesModifier.memories[i].outputChannelMemories[och].monoDelay *
                      StaticVars.cMaxDelay_mS).ToString(CultureInfo.InvariantCulture);
-                monoDelay.Attributes.Append(ch_timeMonoAttribute);
+                delayTimeNode.Attributes.Append(ch_timeMonoAttribute);
 
                 XmlAttribute ch_timeLeftAttribute = xmlDoc.CreateAttribute("time_left");
                 ch_timeLeftAttribute.Value =
                     (MemoriesModifier.memories[i].outputChannelMemories[och].leftDelay *
                      StaticVars.cMaxDelay_mS).ToString(CultureInfo.InvariantCulture);
-                monoDelay.Attributes.Append(ch_timeLeftAttribute);
+                delayTimeNode.Attributes.Append(ch_timeLeftAttribute);
 
                 XmlAttribute ch_timeRightAttribute = xmlDoc.CreateAttribute("time_right");
                 ch_timeRightAttribute.Value =
                     (MemoriesModifier.memories[i].outputChannelMemories[och].rightDelay *
                      StaticVars.cMaxDelay_mS).ToString(CultureInfo.InvariantCulture);
-                monoDelay.Attributes.Append(ch_timeRightAttribute);
+                delayTimeNode.Attributes.Append(ch_timeRightAttribute);
 
-                outputChDelayNode.AppendChild(monoDelay);
+                outputChDelayNode.AppendChild(delayTimeNode);
 
                 #endregion
 
@@ -1857,12 +1857,12 @@ public class Persister : MonoBehaviour {
         uint checkControl1 = System.Convert.ToUInt32(mustMuteAudio);
         uint checkControl2 = System.Convert.ToUInt32(mustKeepAudioMuted);
 
-        byte[] cmdViewIndex = new byte[3] {
-            37,
+        byte[] cmd = new byte[3] {
+            StaticVars.CMD_APP_MUTE_UNMUTE_AUDIO,
             (byte)checkControl1,
             (byte)checkControl2
         };
 
-        CommManager.sendDataToHardware(cmdViewIndex, false);
+        CommManager.sendDataToHardware(cmd, false);
     }
 }
