@@ -584,7 +584,7 @@ public class CommManager : MonoBehaviour {
                             {
                                 Persister.instance.accubassLEDStatus[idxOutCh] = Convert.ToBoolean(_rxData[idx++]);
                             }
-                            Persister.instance.milcClicpStatus = Convert.ToBoolean(_rxData[idx++]);
+                            Persister.instance.milcClipStatus = Convert.ToBoolean(_rxData[idx++]);
 
                             for (int idxOutCh = 0; idxOutCh < Persister.instance.currentProductMaxNumOutputs; idxOutCh++)
                             {
@@ -875,8 +875,8 @@ public class CommManager : MonoBehaviour {
 
                             MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].ACR3LevelOn = Convert.ToBoolean(_rxData[idxPresetData++]);
                             MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].monoOn = Convert.ToBoolean(_rxData[idxPresetData++]);
-                            MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].xoverLowSlope12dB = (_rxData[idxPresetData++] == 12 ? true : false);
-                            MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].xoverHighSlope12dB = (_rxData[idxPresetData++] == 12 ? true : false);
+                            MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].xoverLowSlope12dB = (_rxData[idxPresetData++] == 12);
+                            MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].xoverHighSlope12dB = (_rxData[idxPresetData++] == 12);
                             int lowFreqCut = (_rxData[idxPresetData + 1] << 8 | _rxData[idxPresetData]);
                             MemoriesModifier.memories[m].outputChannelMemories[idxOutCh].xoverLowFreq = lowFreqCut;
                             idxPresetData += 4;

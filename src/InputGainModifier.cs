@@ -87,7 +87,7 @@ public class InputGainModifier : InputChannelModifier
         muteBtn.image.color = (channel.muteOn ? StaticVars.UI_BLUE : Color.black);
 
 
-        if (Persister.instance.milcClicpStatus) {
+        if (Persister.instance.milcClipStatus) {
             // Loads and builds a new sprite every update call.
             Texture2D tex = Resources.Load("ledMILCInactive") as Texture2D;                       
             Sprite sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), Vector2.zero);

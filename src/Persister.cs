@@ -31,7 +31,7 @@ public class Persister : MonoBehaviour {
 
     [HideInInspector] public bool[] accubassLEDStatus;
 
-    [HideInInspector] public bool milcClicpStatus;
+    [HideInInspector] public bool milcClipStatus;
 
     [HideInInspector] public bool streamAutoconnect;
 
