@@ -1415,7 +1415,7 @@ public class Persister : MonoBehaviour {
                 // A zero ISO frequency gets a 0 value and uses up no stored band. Only the
                 // non-zero entries take the next RecallMemory value in order.
                 if (StaticVars.ISOBands[i] != 0) {
-                    valueAttribute.Value = instance.RecallMemory[m, bandCount].ToString();
+                    valueAttribute.Value = instance.RecallMemory[m, bandCount].ToString(CultureInfo.InvariantCulture);
                     bandCount += 1;
                 }
                 else {
